@@ -1,0 +1,16 @@
+using DraveDor.Mx5Profile;
+using DraveDor.Mx5Define;
+
+namespace	DraveDor.Mx5Xml.Mx5XmlProfileDefs
+{
+	public class Mx5XmlProfileHwid : Mx5XmlProfile
+	{
+		/// <summary>
+		/// Accepts any value without checking it.
+		/// </summary>
+		public override bool Validate(Mx5BL3Profile Profile)
+		{
+			return true;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using DraveDor.Mx5Profile;
+
+namespace DraveDor.Mx5Xml.Mx5XmlProfileDefs
+{
+	public class Mx5XmlProfileIf : Mx5XmlProfile
+	{
+		/// <summary>
+		/// Accepts any value without checking it.
+		/// </summary>
+		public override bool Validate(Mx5BL3Profile Profile)
+		{
+			return true;
+		}
+	}
+}
