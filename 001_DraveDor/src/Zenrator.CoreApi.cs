@@ -6,8 +6,6 @@ using System.Collections.Generic;
 
 using Mx5Cpp;
 using DraveDor.Mx5Comm;
-using DraveDor.GarneRix;
-using DraveDor.Mx5Debug;
 using DraveDor.Mx5Security;
 using DraveDor.Mx5Profile;
 using DraveDor.Mx5Protocol;
@@ -21,6 +19,8 @@ namespace DraveDor
     /// </summary>
     public class DraveDorApi
     {
+        public const byte ZENRATOR_ASCII_CR = 0x0D;
+
         ///////////////////////////////////////////////////////////////////
         // Device
         ///////////////////////////////////////////////////////////////////

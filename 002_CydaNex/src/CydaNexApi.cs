@@ -71,7 +71,7 @@ namespace CydaNex
         {
             get
             {
-                if ((CliClient != null) && (CliClient.SRLPROFILE.SRLMASTER != null))
+                if ((CliClient != null) && (CliClient.SRLPROFILE != null) && (CliClient.SRLPROFILE.SRLMASTER != null))
                 {
                     return (CliClient.ISBOOTLOAD);
                 }

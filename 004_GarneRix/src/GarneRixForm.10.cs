@@ -5,17 +5,14 @@ using System.Windows.Forms;
 using DraveDor;
 using Mx5Manager;
 using DraveDor.Mx5Xml;
-using DraveDor.Mx5Command;
 using Mx5Manager.Mx5Settings;
 using Mx5Manager.Mx5FIC;
 using Mx5Cpp;
 using System.Net.NetworkInformation;
 using System.Linq;
-using DraveDor.Utility;
 using DraveDor.Mx5Profile;
-using HydraUsb;
+using Mx5Profile = DraveDor.Mx5Profile;
 using CydaNex;
-using DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlBeep;
 
 namespace GarneRix
 {

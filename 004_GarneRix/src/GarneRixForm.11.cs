@@ -9,12 +9,10 @@ using Microsoft.Win32;
 using Mx5Manager.Mx5Settings;
 using Mx5Manager.Mx5FIC;
 using Mx5Manager;
-using DraveDor.Mx5Licensing;
 using DraveDor.Mx5Profile;
 using DraveDor.Mx5Protocol;
 using Mx5Cpp;
 using System.Runtime.CompilerServices;
-using DraveDor.Mx5Wireless;
 
 namespace GarneRix
 {
@@ -1138,7 +1136,7 @@ namespace GarneRix
 
 			public void UpdateFicManagerDevice_Msr(bool Dir)
 			{
-				UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5IfType.MSR), MsrCheckBox, MsrChannelComboBox, Dir);
+				UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5Fn.MSR), MsrCheckBox, MsrChannelComboBox, Dir);
 			}
         }
     }

@@ -8,9 +8,6 @@ using Microsoft.Win32;
 using System.Net.NetworkInformation;
 using Renci.SshNet;
 using Renci.SshNet.Common;
-using ZXing;
-using ZXing.Common;
-using ZXing.QrCode;
 using DraveDor.Mx5Protocol;
 using DraveDor.Mx5Profile;
 
@@ -25,8 +22,6 @@ using Mx5Settings = Mx5Manager.Mx5Settings;
 using DraveDor;
 
 using SimpleWifi;
-using SimpleWifi.Win32;
-using SimpleWifi.Win32.Interop;
 
 using CydaNex;
 using CydaNex.CydaNexService;

@@ -10,7 +10,6 @@ using System.Timers;
 using DraveDor;
 using DraveDor.Mx5Profile;
 using DraveDor.Mx5Protocol;
-using DraveDor.GlobalMx5.Mx5Interface;
 using DraveDor.GlobalSerialPorts;
 
 using Mx5Cpp;

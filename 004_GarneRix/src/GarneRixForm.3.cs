@@ -10,13 +10,9 @@ using Mx5Manager;
 using CydaNex;
 
 using CydaNex.CydaNexService;
-using DraveDor.Resp;
-using DraveDor.Cmds;
 
-using Mx5Manager.Mx5UsbDevices;
 using Mx5Manager.Mx5Settings;
 
-using GarneRix.Mx5Ui;
 using GarneRix.Properties;
 
 using DPUruNet;

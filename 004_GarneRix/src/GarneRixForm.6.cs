@@ -4,23 +4,14 @@ using System.Windows.Forms;
 using Mx5Manager.Mx5Settings;
 using Microsoft.Win32;
 using CydaNex.CydaNexService;
-using GarneRix.GarneRixCli;
 using System.Text.RegularExpressions;
 using DraveDor;
 using DPUruNet;
-using Mx5Zxing;
-using Mx5Fp;
 using System.Resources;
 using CydaNex;
 using Mx5Cpp;
-using CydaNex.UsbEvents;
 using System.Net.Http;
-using Mx5Notification;
-using GarneRix.UpdateCheck;
-using Mx5NetworkDevice;
-using Mx5ScController;
 using System.Collections.Concurrent;
-using Mx5Keyboard;
 
 namespace GarneRix {
 	public partial class GarneRixForm : Form {
@@ -216,7 +207,7 @@ namespace GarneRix {
 			}
 		}
 
-		public class BarcodeSettingUI {
+		public partial class BarcodeSettingUI {
 			#region Controls
 			TabPage BarcodeTabPage;
 			GroupBox BarcodeReaderOptionsGroupBox;

@@ -13,19 +13,13 @@ using Mx5Manager.Mx5Settings;
 using Mx5Manager.Mx5FMD;
 
 using DraveDor;
-using DraveDor.Mx5Input.Barcode;
-using DraveDor.Mx5Input.FlasherCounter;
-using DraveDor.Mx5Input.Fingerprint;
-using DraveDor.Mx5Keyboard;
 using DraveDor.Mx5Protocol;
-using DraveDor.Mx5Network.Mx5Ssh;
 using DraveDor.Mx5Xml;
 using DraveDor.Mx5Xml.Mx5XmlConfigurations;
 using DraveDor.Mx5Profile;
 
 using CydaNex.CydaNexService;
 
-using GarneRix.Util;
 
 namespace GarneRix
 {

@@ -4,12 +4,10 @@ using System.Linq;
 using System.Windows.Forms;
 
 using DraveDor.Mx5Xml.Mx5XmlConfigurations;
-using DraveDor.Mx5Exception;
 
 using CydaNex.CydaNexService;
 
 using DraveDor.Mx5Profile;
-using DraveDor.PrlTlv;
 
 using Mx5Manager.Mx5Settings;
 using Mx5Manager.Mx5FIC;

@@ -8,38 +8,11 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
-using DraveDor.GarneRixity.Mx5Device;
-using DraveDor.Mx5Buffer;
-using DraveDor.GarneRixity;
-using DraveDor.Mx5Registry;
-using DraveDor.Mx5Registry.Mx5Rad;
-using DraveDor.Mx5Registry.Mx5Ft;
-using DraveDor.GarneRixity.Mx5File;
 using DraveDor.Mx5Xml;
 using DraveDor.Mx5Xml.Mx5XmlConfigurations;
-using Mx5Manager.Mx5Database;
 using Mx5Manager.Mx5Settings;
-using Mx5Manager.Mx5Device;
-using Mx5Manager.Mx5Device.Mx5Device_TLV;
-using Mx5Manager.Mx5Settings.Mx5SettingMap;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniFP;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniFP.Mx5SettingBufferUniFP_UID;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniFP.Mx5SettingBufferUniFP_UID.Mx5SettingBufferUniFP_UID_IBToken;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniRF;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniRF.Mx5SettingBufferUniRF_IBToken;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniRF.Mx5SettingBufferUniRF_IBToken.Mx5SettingBufferUniRF_IBToken_Tag;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniRF.Mx5SettingBufferUniRF_IBToken.Mx5SettingBufferUniRF_IBToken_Tag.Mx5SettingBufferUniRF_IBToken_Tag_Mod;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniRF.Mx5SettingBufferUniRF_NDEF;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniRF.Mx5SettingBufferUniRF_TLV;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniRF.Mx5SettingBufferUniRF_TLV.Mx5SettingBufferUniRF_TLV_Cls;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniSC;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniSC.Mx5SettingBufferUniSC_IBToken;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniSC.Mx5SettingBufferUniSC_IBToken.Mx5SettingBufferUniSC_IBToken_Tag;
-using Mx5Manager.Mx5Settings.Mx5SettingBuffer.Mx5SettingBufferUniSC.Mx5SettingBufferUniSC_IBToken.Mx5SettingBufferUniSC_IBToken_Tag.Mx5SettingBufferUniSC_IBToken_Tag_Mod;
 using CydaNex;
 using CydaNex.CydaNexService;
-using CydaNex.CydaNexXml;
  
 
 

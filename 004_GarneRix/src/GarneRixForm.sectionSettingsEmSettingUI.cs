@@ -247,7 +247,7 @@ namespace GarneRix
                 }
                 else
                 {
-                    Mx5Fn emFn = Fns.GetFn((byte)FunctionClass.EM);
+                    Mx5Fn emFn = Fns.GetFn((byte)Mx5Fn.EMUID);
                     if (emFn == null)
                     {
                         this.EmDeviceStatusLabel.Text = "";
@@ -264,7 +264,7 @@ namespace GarneRix
                             this.EmDeviceStatusLabel.Text = "Disabled";
                             this.EmDeviceStatusLabel.ForeColor = Color.Red;
                         }
-                        Mx5Cn emCn = Cns.GetCn((byte)FunctionClass.EM);
+                        Mx5Cn emCn = Cns.GetCn((byte)Mx5Fn.EMUID);
                         // Only the interface name is needed here, so the interface file name is
                         // passed empty.
                         Mx5If emIf = new Mx5If(emCn.PORT, emCn.CTRL, ""); // ifName not needed. only GetName() for IF-Files

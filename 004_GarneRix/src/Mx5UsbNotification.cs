@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using CydaNex;
 using Mx5Manager.Mx5Settings;
-using ManagedWifi;
 using GarneRix.Properties;
 using DraveDor.GlobalSerialPorts;
 

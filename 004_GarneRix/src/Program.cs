@@ -9,7 +9,6 @@ using System.Runtime.ExceptionServices;
 using System.Reflection;
 using Mx5Cpp;
 using DraveDor.Mx5Xml.Mx5XmlConfigurations;
-using DraveDor.Mx5Errors;
 using Mx5Manager;
 
 namespace GarneRix

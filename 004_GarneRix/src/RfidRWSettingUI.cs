@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using DraveDor;
 using Mx5Manager;
 using Mx5Manager.Mx5Settings;
+using Mx5Settings = Mx5Manager.Mx5Settings;
 using System.ComponentModel;
 
 namespace GarneRix

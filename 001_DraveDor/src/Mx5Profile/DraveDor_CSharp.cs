@@ -367,6 +367,18 @@ namespace DraveDor.Mx5Profile
 		public const int TLV_TYPE_OBJ_ID = 6;
 		public const int TLV_TYPE_SEQUENCE = 16;
 
+		// A profile is a primitive universal TLV of type 30 (tag 0x1E) holding the id and value TLVs.
+		public const int PROFILE_FORMAT = TLV_CLASS_UNIVERSAL;
+		public const int TLV_T_LENGTH_BYTE = TLV_CLASS_PC_P;
+		public const int PROFILE_TYPE = 30;
+
+		public enum DATATYPE : byte
+		{
+			BYTE_T = TLV_TYPE_INTEGER,
+			BYTEARRAY_T = TLV_TYPE_OCTET,
+			STRING_T = TLV_TYPE_STRING
+		}
+
 		public const string MX5TLV_ERROR_V_ERROR = "Mx5TLV: not enough data to create a TLV object.";
 		public const string MX5TLV_ERROR_L_ERROR = "Mx5TLV: length not match.";
 
@@ -1434,6 +1446,51 @@ namespace DraveDor.Mx5Comm
 				}
 			} catch (SystemException exception) {
 			}
+		}
+	}
+}
+namespace DraveDor.Mx5Comm
+{
+	/// <summary>
+	/// Keeps the string given to Bind and does no I/O; Send returns 0, so TxRx never advances the
+	/// transmit head and offers the same queued bytes again on every pass.
+	/// </summary>
+	public class Mx5SimulationDevice : Mx5CommDevice
+	{
+		private string dis;
+
+		public Mx5SimulationDevice()
+		{
+		}
+		public override int TYPE { get { return MX5COMMDEVICE_SIMULATION; } }
+		public override bool Bind(object dis)
+		{
+			this.dis = (string)dis;
+			return true;
+		}
+		public override int Open()
+		{
+			return 0;
+		}
+		public override int Send(byte[] data)
+		{
+			return 0;
+		}
+		public override byte[] Recv()
+		{
+			return null;
+		}
+		public override byte[] Recv(uint TimeOut)
+		{
+			return null;
+		}
+		public override int Close()
+		{
+			return 0;
+		}
+		public override SerialPort getSerialPort()
+		{
+			return null;
 		}
 	}
 }

@@ -16,7 +16,25 @@ namespace DraveDor.Mx5Profile
         CAM, 
         RFID, 
         BL,
-        CHARGING
+        CHARGING,
+
+        // Flags of a serial unit (Mx5SRLProfile.MODULES); the K9J list is sized by this enum.
+        BT_HID,
+        VRS1,
+        WIFI_MODS,
+        BT_COM,
+        RECHARGEABLE_BATTERY_INSTALLED,
+        ENHANCED_BATTERY_INSTALLED,
+        RS232_INSTALLED,
+        KB_LAYOUT_INSTALLED,
+        HAS_NO_KB,
+        MSR,
+        BARCODE,
+        RFIDHF,
+        RFIDLF,
+        VR_MOD,
+        SMARTCARD,
+        BLUETOOTH
     }
 
     /// <summary>

@@ -12,6 +12,17 @@ namespace DraveDor.Mx5Protocol
 	public class Mx5Bl3Master
 	{
 		/// <summary>
+		/// Operation byte after CMD.User: 0 resets (jumps to the application), 1 drives LED/beep.
+		/// </summary>
+		public enum Mx5User : byte { USER_RESET = 0x00, USER_LED = 0x01 }
+
+		/// <summary>
+		/// Operation byte after CMD.Admin: op 0 with a 0 parameter reads the hardware info; op 0
+		/// without parameter erases all (as the older DraveDorApi sent it).
+		/// </summary>
+		public enum Mx5Admin : byte { ADMIN_INFO = 0x00, ADMIN_ERASEALL = 0x00 }
+
+		/// <summary>
 		/// Memory-type flags occupy the top two bits of the type/size byte so they can be ORed with
 		/// a size of 0..63.
 		/// </summary>

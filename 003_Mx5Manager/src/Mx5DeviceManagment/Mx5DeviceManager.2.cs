@@ -5,7 +5,7 @@ using System.IO.Ports;
 
 using Mx5Cpp;
 using DraveDor;
-using DraveDor.GarneRix;
+using GlobalSerialPorts = DraveDor.GlobalSerialPorts;
 using DraveDor.Mx5Profile;
 using DraveDor.Mx5Protocol;
 using DraveDor.Mx5Security;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Mx5Cpp;
 using DraveDor;
-using GarneRix=DraveDor.GarneRix;
 
 namespace Mx5Manager.Mx5DeviceManagment
 {

@@ -387,6 +387,10 @@ namespace Mx5Manager.Mx5Settings
     [Serializable]
     public class Mx5SettingBarcodeReadSequence
     {
+        public const UInt16 FIRST_READ_SEQ_SSID = Mx5SettingBarcodeConfig1.SETTING_ID, FIRST_READ_SEQ_SINDEX = Mx5SettingBarcodeConfig1.SETTING_NO;
+        public const UInt16 SECOND_READ_SEQ_SSID = Mx5SettingBarcodeConfig2.SETTING_ID, SECOND_READ_SEQ_SINDEX = Mx5SettingBarcodeConfig2.SETTING_NO;
+        public const UInt16 THIRD_READ_SEQ_SSID = Mx5SettingBarcodeConfig1Ex.SETTING_ID, THIRD_READ_SEQ_SINDEX = Mx5SettingBarcodeConfig1Ex.SETTING_NO;
+        public const UInt16 FOURTH_READ_SEQ_SSID = Mx5SettingBarcodeConfig2Ex.SETTING_ID, FOURTH_READ_SEQ_SINDEX = Mx5SettingBarcodeConfig2Ex.SETTING_NO;
         List<Mx5Setting> Settings;
         UInt16 ReadSequence;
         Byte delay;

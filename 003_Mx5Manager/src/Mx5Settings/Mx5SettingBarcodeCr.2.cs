@@ -13,6 +13,7 @@ namespace Mx5Manager.Mx5Settings
     {
         public const UInt16 SETTING_ID = 0x5423;
         public const UInt16 SETTING_NO = 0x00;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         public Mx5SettingBarcodeCr(Mx5BL3Profile Profile)
             : base(Profile)

@@ -12,6 +12,7 @@ namespace Mx5Manager.Mx5Settings
     {
         public const UInt16 SETTING_ID = 0x540F;
         public const UInt16 SETTING_NO = 0x00;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         private Byte ctrl;
 

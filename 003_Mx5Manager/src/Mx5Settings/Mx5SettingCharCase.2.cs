@@ -54,4 +54,9 @@ namespace Mx5Manager.Mx5Settings
             BYTES[0] = cc;
         }
     }
+
+    /// <summary>
+    /// Values of Mx5SettingCharCase.CASE.
+    /// </summary>
+    public enum CaseConvert : byte { AsIs = 0, UpperCase = 1, LowerCase = 2 }
 }

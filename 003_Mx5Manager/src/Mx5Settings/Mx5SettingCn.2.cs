@@ -218,6 +218,7 @@ namespace Mx5Manager.Mx5Settings
         /// Setting NO
         /// </summary>
         public const UInt16 SETTING_NO = 0;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         /// <summary>
         /// Stays null when the profile holds no bytes, rather than becoming an empty list.

@@ -109,6 +109,7 @@ namespace Mx5Manager.Mx5Settings
         /// Setting NO
         /// </summary>
         public const UInt16 SETTING_NO = 0;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         public Mx5SettingEmOps(Mx5BL3Profile Profile)
             : base(Profile)

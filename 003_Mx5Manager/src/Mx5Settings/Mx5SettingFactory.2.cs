@@ -218,6 +218,7 @@ namespace Mx5Manager.Mx5Settings
     {
         public const UInt16 SETTING_ID = 0x4003;
         public const UInt16 SETTING_NO = 0x0000;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         private Mx5VidPidList VidPids;
 
@@ -263,6 +264,7 @@ namespace Mx5Manager.Mx5Settings
     {
         public const UInt16 SETTING_ID = 0x4004;
         public const UInt16 SETTING_NO = 0x0000;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         private Mx5VidPidList VidPids;
 

@@ -251,6 +251,11 @@ namespace Mx5Manager.Mx5Settings
         /// Setting NO
         /// </summary>
         public const UInt16 SETTING_NO = 0;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
+        /// <summary>
+        /// Function whose presence selects the RFID read/write (M2RW) panel.
+        /// </summary>
+        public const byte D_RFID_LED_SWITCH_BIT_OFFSET = Mx5Fn.M2RW;
 
         List<Mx5Fn> Fns;
         /// <summary>

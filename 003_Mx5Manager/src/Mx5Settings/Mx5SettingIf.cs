@@ -274,6 +274,7 @@ namespace Mx5Manager.Mx5Settings
     {
         public const ushort SETTING_ID = 0x4300;
         public const ushort SETTING_NO = 0;
+        public const ushort SSID = SETTING_ID, SINDEX = SETTING_NO;
         /// <summary>
         /// Stays null when the profile holds fewer than two bytes.
         /// </summary>

@@ -17,6 +17,8 @@ namespace Mx5Manager.Mx5Settings
             this.No = No;
         }
 
+        public Mx5SettingKey(UInt16 Id) : this(Id, 0) { }
+
         public UInt16 ID
         {
             get { return Id; }

@@ -13,6 +13,7 @@ namespace Mx5Manager.Mx5Settings
 	{
         public const ushort SETTING_ID = 0x5223;
         public const ushort SETTING_NO = 0;
+        public const ushort SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         public Mx5SettingMsrCr(Mx5BL3Profile Profile)
             : base(Profile)

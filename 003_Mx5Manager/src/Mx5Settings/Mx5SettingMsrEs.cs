@@ -12,6 +12,7 @@ namespace Mx5Manager.Mx5Settings
 	{
         public const ushort SETTING_ID = 0x5222;
         public const ushort SETTING_NO = 0;
+        public const ushort SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         public Mx5SettingMsrEs(Mx5BL3Profile Profile)
             : base(Profile)

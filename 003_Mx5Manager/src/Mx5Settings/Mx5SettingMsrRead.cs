@@ -39,11 +39,72 @@ namespace Mx5Manager.Mx5Settings
         }
     }
 
+    /// <summary>
+    /// One 4-byte track record: track number (0..2), enable bits (0x01 SS, 0x02 ES, 0x04 CR),
+    /// start sentinel, end sentinel.
+    /// </summary>
+    [Serializable]
+    public class Mx5MsrTrack
+    {
+        byte[] bytes = new byte[4];
+
+        public Mx5MsrTrack(byte[] bytes, int offset)
+        {
+            Array.Copy(bytes, offset, this.bytes, 0, 4);
+        }
+
+        public int TRACK_NUM
+        {
+            get { return bytes[0]; }
+        }
+
+        public byte[] BYTES
+        {
+            get { return bytes; }
+        }
+
+        public bool SS_ENABLE
+        {
+            get { return (bytes[1] & 0x01) != 0; }
+            set { SetFlag(0x01, value); }
+        }
+
+        public bool ES_ENABLE
+        {
+            get { return (bytes[1] & 0x02) != 0; }
+            set { SetFlag(0x02, value); }
+        }
+
+        public bool CR_ENABLE
+        {
+            get { return (bytes[1] & 0x04) != 0; }
+            set { SetFlag(0x04, value); }
+        }
+
+        public char SS
+        {
+            get { return Convert.ToChar(bytes[2]); }
+            set { bytes[2] = Convert.ToByte(value); }
+        }
+
+        public char ES
+        {
+            get { return Convert.ToChar(bytes[3]); }
+            set { bytes[3] = Convert.ToByte(value); }
+        }
+
+        void SetFlag(byte bit, bool on)
+        {
+            bytes[1] = (byte)(on ? (bytes[1] | bit) : (bytes[1] & ~bit));
+        }
+    }
+
     [Serializable]
     public class Mx5SettingMsrRead : Mx5Setting
     {
         public const ushort SETTING_ID = 0x5200;
         public const ushort SETTING_NO = 0;
+        public const ushort SSID = SETTING_ID, SINDEX = SETTING_NO;
         Mx5MsrTrack[] tracks;
         
         public Mx5SettingMsrRead(Mx5BL3Profile Profile)

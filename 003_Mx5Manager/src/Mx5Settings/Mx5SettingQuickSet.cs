@@ -12,6 +12,10 @@ namespace Mx5Manager.Mx5Settings
 	{
         public const ushort SETTING_ID = 0x5480;
         public const ushort SETTING_NO = 0;
+        /// <summary>
+        /// What GetSetting gives for a device without the quick-set profile.
+        /// </summary>
+        public const Mx5SettingQuickSet Disable = null;
 
         public Mx5SettingQuickSet(Mx5BL3Profile Profile)
             : base(Profile)

@@ -11,6 +11,7 @@ namespace  Mx5Manager.Mx5Settings
 	{
         public const ushort SETTING_ID = 0x5302;
         public const ushort SETTING_NO = 0;
+        public const ushort SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         /// <summary>
         /// Set only through CALI; Refresh copies it into byte 0.

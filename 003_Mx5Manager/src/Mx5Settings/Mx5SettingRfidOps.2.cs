@@ -99,6 +99,7 @@ namespace Mx5Manager.Mx5Settings
     {
         public const UInt16 SETTING_ID = 0x5300;
         public const UInt16 SETTING_NO = 0x0000;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         public Mx5SettingRfidOps(Mx5BL3Profile Profile)
             : base(Profile)

@@ -9,6 +9,7 @@ namespace Mx5Manager.Mx5Settings
     {
         public const UInt16 SETTING_ID = 0x4100;
         public const UInt16 SETTING_NO = 0x0000;
+        public const UInt16 SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         private UInt32 VidPid;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Mx5Lte7Pc.ApiAPP;
 
 
 namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
@@ -76,6 +75,11 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             }
         }
         #endregion
+
+        /// <summary>
+        /// Values of CydaNexClient.DEVICE_TYPE (Mx5DeviceManager.getMaster): 1 BL3 master, 2 serial master.
+        /// </summary>
+        public enum Device_Type { BL3 = 1, SRL = 2 }
 
         #region values in bit order for readability
         /// <summary>
@@ -742,6 +746,115 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             }
             return hw_string;
 
+        }
+        /// <summary>
+        /// Handles the byte array the same way as GetDeviceName(byte[]). A null or short array gets
+        /// the default preview path instead of an empty string.
+        /// </summary>
+        public string GetDevicePreviewImage(byte[] hwid)
+        {
+            if (hwid == null || hwid.Length < 6)
+            {
+                return @"IMAGES\TALTARIA.PNG";
+            }
+            else
+            {
+                string HwId = Encoding.Default.GetString(hwid, 2, 4);
+
+                if (Serieses != null)
+                {
+                    foreach (Mx5XmlConfigSeries O in Serieses)
+                    {
+                        if (string.Compare(HwId, O.ID) == 0)
+                        {
+                            // Builds a relative path from images\ plus the series file name and
+                            // uppercases the whole path. For example "dev.png" becomes
+                            // "IMAGES\DEV.PNG", the same casing as the default constant.
+                            string str = @"images\" + O.PREVIEW_IMAGE;
+                            return str.ToUpper();
+                        }
+                    }
+                }
+
+                // Without a matching series this returns the bare four-character ID, not an image
+                // path.
+                return HwId;
+            }
+        }
+
+        /// <summary>
+        /// Masks Pid to its low 16 bits and formats it as four uppercase hex digits to compare with
+        /// blpid. For example, 0x0980ABCD gives "ABCD" and 0x12 gives "0012".
+        /// </summary>
+        public string GetDevicePreviewImage(uint Pid)
+        {
+            string[] OldHWIDs;
+
+            foreach (Mx5XmlConfigPidDef D in PidDefs)
+            {
+                if (string.Compare(D.PID, (Pid & 0xFFFF).ToString("X4")) == 0)
+                {
+
+                    // Only old-version entries resolve to an image, through the first series ID
+                    // listed in oldhwid.
+                    if (string.Compare(D.OLD_VERSION, "Y") == 0)
+                    {//old
+                        OldHWIDs = D.OLD_HWID.Split(',');
+                        if (OldHWIDs != null)
+                        {
+                            foreach (Mx5XmlConfigSeries S in Serieses)
+                            {
+                                if (string.Compare(OldHWIDs[0], S.ID) == 0)
+                                {
+                                    string str = @"images\" + S.PREVIEW_IMAGE;
+                                    return str.ToUpper();
+                                }
+                            }
+                        }
+                    }
+                    // The scan stops at the first entry with this PID whether or not it is
+                    // old-version. A PID without the "Y" flag, or one whose first oldhwid names no
+                    // known series, therefore gets the default image.
+                    break;
+                }
+            }
+
+            return @"IMAGES\TALTARIA.PNG";
+        }
+
+        /// <summary>
+        /// Both arrays need at least six bytes, and a failure of either gives the default preview.
+        /// The key is built from bytes 2..5 of each array, as in GetDeviceName(byte[], byte[]), and
+        /// the matching group's previewimage attribute supplies the file name.
+        /// </summary>
+        public string GetDevicePreviewImage(byte[] hwid1, byte[] hwid2)
+        {
+            if (hwid1 == null || hwid1.Length < 6)
+            {
+                return @"IMAGES\TALTARIA.PNG";
+            }
+            else if (hwid2 == null || hwid2.Length < 6)
+            {
+                return @"IMAGES\TALTARIA.PNG";
+            }
+            else
+            {
+                string HwId1 = Encoding.Default.GetString(hwid1, 2, 4);
+                string HwId2 = Encoding.Default.GetString(hwid2, 2, 4);
+
+                string HwIds = HwId1 + "-" + HwId2;
+                foreach (Mx5XmlConfigGroup G in Groups)
+                {
+                    if (G.Equal(new Mx5XmlConfigGroup(HwIds)))
+                    {
+                        string str = @"images\" + G.PREVIEW_IMAGE;
+                        return str.ToUpper();
+                    }
+                }
+
+                // No group matched, so the joined "ID1-ID2" key is returned instead of a path.
+                return HwIds;
+            }
         }
         //-----
         public string GetChannelName(uint pid)

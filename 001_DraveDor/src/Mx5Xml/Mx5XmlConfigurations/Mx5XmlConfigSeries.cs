@@ -34,7 +34,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
 			modules				= new List<Boolean>();
 
 			// At construction the field initializer has already run, so this fills one false flag
-			// for each of the 11 module types.
+			// for each module type name (aliases included, which only adds unused flags).
 			for ( int i=0; i<MODULE_TYPE_Count; i++ )
 				modules.Add(false);
 		}
@@ -161,11 +161,16 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
 			RFID_DUAL	= 7,
 			SAM			= 8,
 			BLUETOOTH	= 9,
-			WIFI		= 10	
+			WIFI		= 10,
+			// Other names the form uses for the same flags.
+			MSR					= MAG,
+			BARCODE_QUICKSET	= BARCODE,
+			SMART_CARD			= SMARTCARD,
+			I_BUTTON			= IBUTTON
 		};
 		/// <summary>
-		/// An instance field derived from the enum. It counts names, so a gap or duplicate in the
-		/// values would break the indexing.
+		/// An instance field derived from the enum. It counts names, so a gap in the values would
+		/// break the indexing; an alias only adds an unused flag.
 		/// </summary>
 		public int	MODULE_TYPE_Count = Enum.GetNames(typeof(MODULE_TYPE)).Length;
 

@@ -1,0 +1,56 @@
+// Stand-in for the RF IDeas pcProx SDK (pcProxAPI.dll and its .NET wrapper RFIDeas_pcProxAPI.pcProxDLLAPI).
+// Only the calls GarneRix makes. Readers attached here hold two configurations each (card type,
+// priority, beep flag) and the ID of the card last presented; values set are read back.
+using System;
+using System.Collections.Generic;
+
+namespace RFIDeas_pcProxAPI
+{
+    public class pcProxReader
+    {
+        public string PartNumber = "RDR-80581AKU";
+        public ushort[] CardType = new ushort[2];
+        public ushort[] Priority = new ushort[2];
+        public short[] BeepID = new short[2];
+        public byte[] ActiveID = new byte[8];
+        public int ActiveIDBits;
+    }
+
+    public static class pcProxDLLAPI
+    {
+        // Readers plugged in; tests and the device stand-in add to this list.
+        public static readonly List<pcProxReader> Attached = new List<pcProxReader>();
+        static List<pcProxReader> connected = new List<pcProxReader>();
+        static short actDev;
+        static byte actConfig;
+
+        static pcProxReader Dev { get { return actDev < connected.Count ? connected[actDev] : null; } }
+
+        public static short SetDevTypeSrch(short type) { return 1; }
+        public static short usbConnect() { connected = new List<pcProxReader>(Attached); actDev = 0; return (short)(connected.Count > 0 ? 1 : 0); }
+        public static short USBDisconnect() { connected = new List<pcProxReader>(); return 1; }
+        public static short GetDevCnt() { return (short)connected.Count; }
+        public static short SetActDev(short dev) { actDev = dev; return (short)(Dev != null ? 1 : 0); }
+        public static short SetActConfig(byte config) { actConfig = config; return 1; }
+        public static short BeepNow(byte count, short longBeep) { return (short)(Dev != null ? 1 : 0); }
+        public static string getPartNumberString() { return Dev != null ? Dev.PartNumber : ""; }
+        public static int GetCardType() { return Dev != null ? Dev.CardType[actConfig] : 0; }
+        public static int GetCardPriority() { return Dev != null ? Dev.Priority[actConfig] : 0; }
+        public static short ReadCfg() { return (short)(Dev != null ? 1 : 0); }
+        public static short getCfgFlags2_bBeepID() { return Dev != null ? Dev.BeepID[actConfig] : (short)0; }
+
+        public static short SetCardTypePriority(ushort cardType, ushort priority)
+        {
+            if (Dev == null) return 0;
+            Dev.CardType[actConfig] = cardType;
+            Dev.Priority[actConfig] = priority;
+            return 1;
+        }
+
+        public static void setCfgFlags2_bBeepID(short beep) { if (Dev != null) Dev.BeepID[actConfig] = beep; }
+        public static ushort WriteCfg() { return (ushort)(Dev != null ? 1 : 0); }
+
+        public static int getActiveID(short maxBytes) { return Dev != null ? Dev.ActiveIDBits : 0; }
+        public static byte getActiveID_byte(short index) { return Dev != null && index < Dev.ActiveID.Length ? Dev.ActiveID[index] : (byte)0; }
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using DraveDor;
+using DraveDor.GlobalSerialPorts;
+using DraveDor.Mx5Profile;
+using DraveDor.Mx5Protocol;
+using Mx5Cpp;
+using Xunit;
+
+// The K9J serial masters against the stand-in unit (stubs/SerialUnit) on a socat pty pair
+// ./COM5 <-> ./COM5.dev; the process needs LD_PRELOAD=stubs/ptyioctl/libptyioctl.so.
+public class SerialUnitFixture : IDisposable
+{
+    public readonly K9JSrlMaster Master;
+    readonly Process socat;
+
+    public static Process Pty(string name)
+    {
+        Process p = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + name + " pty,raw,echo=0,link=" + name + ".dev") { UseShellExecute = false });
+        for (int i = 0; i < 50 && !File.Exists(name + ".dev"); i++)
+            Thread.Sleep(100);
+        return p;
+    }
+
+    public static FileStream DeviceEnd(string name)
+    {
+        return new FileStream(name + ".dev", FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+    }
+
+    public static K9JSrlMaster Tie(string port)
+    {
+        return new K9JSrlMaster(DraveDorApi.TieSrlMaster(new Mx5UsbPosh(new Mx5UsbVrsIf { PortStr = "K9J Virtual COM Port (" + port + ")" })).MX5COMM);
+    }
+
+    public SerialUnitFixture()
+    {
+        File.Delete("mainApp.fmd");
+        socat = Pty("COM5");
+        FileStream dev = DeviceEnd("COM5");
+        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x00, 0x25, 0x30, 0x01 }, ".").Serve(dev); } catch (IOException) { } }) { IsBackground = true }.Start();
+        Master = Tie("COM5");
+    }
+
+    public void Dispose()
+    {
+        DraveDorApi.UntieMaster(Master);
+        Master.MX5COMM.Stop();
+        GlobalSerialPort.CloseExistingPort("COM5");
+        socat.Kill();
+    }
+}
+
+public class SerialTests : IClassFixture<SerialUnitFixture>
+{
+    static readonly byte[] HWID = { 0x00, 0x25, 0x30, 0x01 };
+    readonly K9JSrlMaster m;
+
+    public SerialTests(SerialUnitFixture f) { m = f.Master; }
+
+    [Fact]
+    public void SettingsBlocks_SaveAndReadBack_ThenFactoryReset()
+    {
+        Mx5SRLProfile profile = new Mx5SRLProfile(m);
+        Assert.Equal(HWID, profile.HWID);
+        Assert.Equal(Encoding.ASCII.GetBytes("00253001"), DraveDorApi.AdmGetHwId(m));
+        byte[][] factory = { profile.GEN_SETTINGS[1], profile.MSR_SETTINGS[2], profile.CAM_SETTINGS[1], profile.RFID_SETTINGS[3] };
+
+        byte[] msr = profile.MSR_SETTINGS.SelectMany(a => a).ToArray();
+        msr[1 + 7 + 3] = 0x2A;                                             // track 2 start sentinel
+        profile.SaveSettings(msr, 2);
+        profile.SaveSettings(Enumerable.Repeat((byte)1, 39).ToArray(), 3);
+        profile.SaveSettings(Enumerable.Range(0, 32).Select(i => (byte)i).ToArray(), 4);
+        profile.changeChannel(2);                                          // GEN block with the hwid and its CRC
+        m.getCurrentSettings();
+        profile.BindMaster(m);
+        Assert.Equal(0x2A, profile.MSR_SETTINGS[2][3]);
+        Assert.Equal(Enumerable.Repeat((byte)1, 15), profile.CAM_SETTINGS[1]);
+        Assert.Equal(new byte[] { 24, 25, 26, 27, 28, 29, 30, 31 }, profile.RFID_SETTINGS[3]);
+        Assert.Equal(2, profile.CHANNEL_NUM);
+        Assert.Equal(HWID, profile.HWID);
+
+        profile.Settings2FilePrep();                                       // a settings-file block written back as it is
+        profile.SaveSettings(profile.CURRENT_SETTINGS[1]);
+        m.resetFactoryDef();
+        m.getCurrentSettings();
+        profile.BindMaster(m);
+        Assert.Equal(factory, new[] { profile.GEN_SETTINGS[1], profile.MSR_SETTINGS[2], profile.CAM_SETTINGS[1], profile.RFID_SETTINGS[3] });
+        Assert.Equal(HWID, profile.HWID);
+    }
+
+    [Fact]
+    public void Bluetooth_InfoRenameAndPairing()
+    {
+        Assert.StartsWith("myBTName=", m.getBTInfo());
+        Assert.True(m.ChangeBTName("Desk K9J"));
+        m.enterPairingMode();
+        Assert.Equal("myBTName=Desk K9J*pairedDevice=Not Paired", m.getBTInfo());
+    }
+
+    [Fact]
+    public void Wifi_OnAddForgetOff()
+    {
+        m.WifiOn();
+        m.addWifiNetwork("ctrl_interface=DIR=/var/run/wpa_supplicant GROUP=netdev\nupdate_config=1\n\nnetwork={\n\tssid=\"Lab\"\n\tpsk=\"secret\"\n}");
+        Assert.Equal("WIFI=ON*IP=127.0.0.1*ssid=Lab", m.getWifiInfo());
+        m.clearWifiNetwork();
+        m.WifiOff();
+        Assert.Equal("WIFI=OFF*IP=*ssid=", m.getWifiInfo());
+    }
+
+    [Fact]
+    public void WifiFirmwareUpgrade_FinishesOnceTheUploadExists()
+    {
+        Assert.False(m.ISBOOTLOAD);
+        m.startBootload();
+        Assert.True(m.ISBOOTLOAD);
+        Assert.Equal("", m.getMainVersion());
+        Assert.NotEqual("", m.getBootVersion());
+        Assert.Contains("*IP=127.0.0.1*", m.getWifiInfo());
+        Assert.Contains(";", m.initializeUpgrade());
+        m.UpgradeDevice(new byte[8]);
+        Assert.False(m.CheckUpgradeFinished(600));
+        File.WriteAllBytes("mainApp.fmd", new byte[16]);
+        Assert.True(m.CheckUpgradeFinished(600));
+        Assert.False(m.ISBOOTLOAD);
+        File.Delete("mainApp.fmd");
+    }
+
+    [Fact]
+    public void HidMaster_HwidCalibrationAndName_OverTheDevicesComPort()
+    {
+        string old = File.Exists(Mx5UsbHid.FILE) ? File.ReadAllText(Mx5UsbHid.FILE) : null;
+        File.WriteAllText(Mx5UsbHid.FILE, "<mx5cppdevices><device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"K9JHID01\" hwid=\"AB1800G0000000\">"
+            + "<hid ifno=\"0\" /><vrs ifno=\"2\" port=\"COM5\" name=\"K9J\" /></device></mx5cppdevices>");
+        try
+        {
+            K9JHIDMaster hid = new K9JHIDMaster { SN = "K9JHID01" };
+            Assert.True(hid.connect());
+            hid.setCalibrationLow(3700);
+            Assert.Equal(3700, hid.getVoltage());
+            Assert.Equal(hid.getBatteryPercentage() + "%", hid.getBatteryPercentageStr());
+            hid.changeHWID(Encoding.ASCII.GetBytes("1A2B"));
+            Assert.Equal(Encoding.ASCII.GetBytes("31413242"), m.getHWID());
+            hid.changeHWID(HWID);
+            Assert.True(hid.setBTName("Hid K9J"));
+            Assert.Equal("Hid K9J", hid.getBTName());
+            hid.disconnect();
+            Assert.False(hid.CONNECTED);
+        }
+        finally
+        {
+            if (old == null) File.Delete(Mx5UsbHid.FILE); else File.WriteAllText(Mx5UsbHid.FILE, old);
+        }
+    }
+
+    [Fact]
+    public void Frames_Crc16Xmodem_WrongCrcAndShortReplyRefused()
+    {
+        Assert.Equal(0x31C3, new crc16().calcCRC(Encoding.ASCII.GetBytes("123456789")));
+        Process socat = SerialUnitFixture.Pty("COM7");
+        try
+        {
+            FileStream dev = SerialUnitFixture.DeviceEnd("COM7");
+            K9JSrlMaster k9j = SerialUnitFixture.Tie("COM7");
+            Func<byte[], string> answer = reply =>
+            {
+                new Thread(() => { dev.Read(new byte[16], 0, 16); dev.Write(reply, 0, reply.Length); }).Start();
+                return k9j.getBootVersion();
+            };
+            Assert.Equal("1.0", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E, 0x30, 0xE1, 0x2F })); // crc16("1.0") = E12F
+            Assert.Equal("", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E, 0x30, 0xE1, 0x2E }));
+            Assert.Equal("", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E }));
+            k9j.MX5COMM.Stop();
+            GlobalSerialPort.CloseExistingPort("COM7");
+        }
+        finally
+        {
+            socat.Kill();
+        }
+    }
+}
