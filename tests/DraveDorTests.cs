@@ -77,9 +77,9 @@ public class DraveDorTests
         {
             DraveDorApi.Jmp2Bl3(m);
             Assert.True(DraveDorApi.IsBootload("0980" + DraveDorApi.GetDevices()[0].Pid.ToString("X4")));
-            Assert.True(DraveDorApi.BurnFlash(m, 0x8000, image));
+            Assert.True(DraveDorApi.BurnFlash(m, 0x08006000, image));
             uint crc;
-            Assert.True(DraveDorApi.GetFlashCrc32(m, 0x8000, image.Length, out crc));
+            Assert.True(DraveDorApi.GetFlashCrc32(m, 0x08006000, image.Length, out crc));
             Assert.Equal(Mx5CRC32.CRC32(image), crc);
             DraveDorApi.Jmp2App(m);
         });

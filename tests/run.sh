@@ -2,7 +2,7 @@
 # Builds the program and the tests, then runs the xunit tests under Mono and Xvfb.
 set -eu
 cd "$(dirname "$0")/.."
-dotnet build tests/Tests.csproj -c Release -nologo -v q
+dotnet build tests/Tests.csproj -c Release -nologo -v q -clp:ErrorsOnly
 runner=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 cd tests/bin/Release/net48
 export MONO_IOMAP=all

@@ -10,6 +10,7 @@ using Mx5Manager.Mx5Settings;
 using Mx5Manager.Mx5FIC;
 using Mx5Manager;
 using DraveDor.Mx5Profile;
+using DraveDor.Mx5Xml.Mx5XmlConfigurations;
 using DraveDor.Mx5Protocol;
 using Mx5Cpp;
 using System.Runtime.CompilerServices;
@@ -920,7 +921,7 @@ namespace GarneRix
                     else
                     {
                         //check SRL else continue for non SRL devices
-                        if (CliClient.DEVICE_TYPE == (int)XmlConfig.Device_Type.SRL) //SRL Check
+                        if (CliClient.DEVICE_TYPE == (int)Mx5XmlConfig.Device_Type.SRL) //SRL Check
                         {
                             if (NewFwFlag)
                             {
@@ -1071,7 +1072,7 @@ namespace GarneRix
 			{
                 // SRL devices reset through the master. Other devices load factory defaults
                 // through the client.
-                if (CliClient.DEVICE_TYPE == (int)XmlConfig.Device_Type.SRL)
+                if (CliClient.DEVICE_TYPE == (int)Mx5XmlConfig.Device_Type.SRL)
                 {
                     ((Mx5SrlMaster)SrlProfile.SRLMASTER).resetFactoryDef();
                 }

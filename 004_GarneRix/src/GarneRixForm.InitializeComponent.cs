@@ -757,11 +757,13 @@ namespace GarneRix
             this.MainSettingsFileButton.Name = "MainSettingsFileButton";
             this.MainSettingsFileButton.Size = new System.Drawing.Size(110, 30);
             this.MainSettingsFileButton.Text = "Settings File";
+            this.MainSettingsFileButton.Enabled = false;
             this.MainSettingsFileButton.Click += new System.EventHandler(this.MainSettingsFileButton_Click);
             this.MainQuicksetButton.Location = new System.Drawing.Point(384, 600);
             this.MainQuicksetButton.Name = "MainQuicksetButton";
             this.MainQuicksetButton.Size = new System.Drawing.Size(90, 30);
             this.MainQuicksetButton.Text = "Quickset";
+            this.MainQuicksetButton.Enabled = false;
             this.MainQuicksetButton.Click += new System.EventHandler(this.MainQuicksetButton_Click);
             this.MainHelpButton.Location = new System.Drawing.Point(482, 600);
             this.MainHelpButton.Name = "MainHelpButton";

@@ -81,6 +81,7 @@ namespace GarneRix
 
         public GarneRixForm(Mx5XmlConfig XmlConfig)
         {
+            SplashScreen.Displayed.WaitOne(2000);
             GarneRixForm.XmlConfig = XmlConfig;
             CliUi = new CydaNexUI();
             ListViewItems = new List<GarneRixMainListViewItem>();

@@ -13,9 +13,9 @@ namespace Mx5Cpp
     {
         private static Dictionary<string, Mx5SimReader> Readers = new Dictionary<string, Mx5SimReader>();
 
-        // Flash layout reported by FMD GetInfo: 256 KiB of 1 KiB pages, the application from 0x8000.
-        private const uint FLASH_ADDR = 0x00000000, FLASH_SIZE = 0x40000, PAGE_SIZE = 1024;
-        private const uint APP_ADDR = 0x00008000, APP_SIZE = FLASH_SIZE - APP_ADDR;
+        // Flash layout reported by FMD GetInfo: 256 KiB of 1 KiB pages, the application from 0x08006000 (Mx5FmdFile.ADDRESS).
+        private const uint FLASH_ADDR = 0x08000000, FLASH_SIZE = 0x40000, PAGE_SIZE = 1024;
+        private const uint APP_ADDR = 0x08006000, APP_SIZE = FLASH_ADDR + FLASH_SIZE - APP_ADDR;
 
         public bool Bootloader;
         private byte[] HwId;

@@ -1,8 +1,11 @@
 // Stand-in for the RF IDeas pcProx SDK (pcProxAPI.dll and its .NET wrapper RFIDeas_pcProxAPI.pcProxDLLAPI).
 // Only the calls GarneRix makes. Readers attached here hold two configurations each (card type,
 // priority, beep flag) and the ID of the card last presented; values set are read back.
+// The readers plugged in are listed in pcProxReaders.txt beside the program, one a line:
+// "part-number [card-id-hex bits]"; the card fields are re-read at each poll.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace RFIDeas_pcProxAPI
 {
@@ -18,8 +21,9 @@ namespace RFIDeas_pcProxAPI
 
     public static class pcProxDLLAPI
     {
-        // Readers plugged in; tests and the device stand-in add to this list.
+        // Readers plugged in: those of FILE when it exists, else whatever a test puts here.
         public static readonly List<pcProxReader> Attached = new List<pcProxReader>();
+        public const string FILE = "pcProxReaders.txt";
         static List<pcProxReader> connected = new List<pcProxReader>();
         static short actDev;
         static byte actConfig;
@@ -27,7 +31,24 @@ namespace RFIDeas_pcProxAPI
         static pcProxReader Dev { get { return actDev < connected.Count ? connected[actDev] : null; } }
 
         public static short SetDevTypeSrch(short type) { return 1; }
-        public static short usbConnect() { connected = new List<pcProxReader>(Attached); actDev = 0; return (short)(connected.Count > 0 ? 1 : 0); }
+        static void Load()
+        {
+            if (!File.Exists(FILE)) return;
+            string[] lines = Array.FindAll(File.ReadAllLines(FILE), l => l.Trim().Length > 0);
+            while (Attached.Count > lines.Length) Attached.RemoveAt(Attached.Count - 1);
+            for (int i = 0; i < lines.Length; i++)
+            {
+                if (i == Attached.Count) Attached.Add(new pcProxReader());
+                string[] f = lines[i].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                Attached[i].PartNumber = f[0];
+                Attached[i].ActiveID = new byte[8];
+                Attached[i].ActiveIDBits = f.Length > 2 ? int.Parse(f[2]) : 0;
+                for (int b = 0; f.Length > 2 && b < 8 && 2 * b + 2 <= f[1].Length; b++)
+                    Attached[i].ActiveID[b] = Convert.ToByte(f[1].Substring(2 * b, 2), 16);
+            }
+        }
+
+        public static short usbConnect() { Load(); connected = new List<pcProxReader>(Attached); actDev = 0; return (short)(connected.Count > 0 ? 1 : 0); }
         public static short USBDisconnect() { connected = new List<pcProxReader>(); return 1; }
         public static short GetDevCnt() { return (short)connected.Count; }
         public static short SetActDev(short dev) { actDev = dev; return (short)(Dev != null ? 1 : 0); }
@@ -50,7 +71,7 @@ namespace RFIDeas_pcProxAPI
         public static void setCfgFlags2_bBeepID(short beep) { if (Dev != null) Dev.BeepID[actConfig] = beep; }
         public static ushort WriteCfg() { return (ushort)(Dev != null ? 1 : 0); }
 
-        public static int getActiveID(short maxBytes) { return Dev != null ? Dev.ActiveIDBits : 0; }
+        public static int getActiveID(short maxBytes) { Load(); return Dev != null ? Dev.ActiveIDBits : 0; }
         public static byte getActiveID_byte(short index) { return Dev != null && index < Dev.ActiveID.Length ? Dev.ActiveID[index] : (byte)0; }
     }
 }
