@@ -17,9 +17,12 @@ public class SerialUnitFixture : IDisposable
 {
     public readonly K9JSrlMaster Master;
     readonly Process socat;
+    readonly FileStream dev;
 
     public static Process Pty(string name)
     {
+        File.Delete(name);
+        File.Delete(name + ".dev");
         Process p = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + name + " pty,raw,echo=0,link=" + name + ".dev") { UseShellExecute = false });
         for (int i = 0; i < 50 && !File.Exists(name + ".dev"); i++)
             Thread.Sleep(100);
@@ -40,7 +43,7 @@ public class SerialUnitFixture : IDisposable
     {
         File.Delete("mainApp.fmd");
         socat = Pty("COM5");
-        FileStream dev = DeviceEnd("COM5");
+        dev = DeviceEnd("COM5");
         new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x00, 0x25, 0x30, 0x01 }, ".").Serve(dev); } catch (IOException) { } }) { IsBackground = true }.Start();
         Master = Tie("COM5");
     }
@@ -50,6 +53,7 @@ public class SerialUnitFixture : IDisposable
         DraveDorApi.UntieMaster(Master);
         Master.MX5COMM.Stop();
         GlobalSerialPort.CloseExistingPort("COM5");
+        dev.Dispose();
         socat.Kill();
     }
 }
@@ -176,6 +180,7 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
             Assert.Equal("", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E }));
             k9j.MX5COMM.Stop();
             GlobalSerialPort.CloseExistingPort("COM7");
+            dev.Dispose();
         }
         finally
         {

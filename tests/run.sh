@@ -3,6 +3,7 @@
 set -eu
 cd "$(dirname "$0")/.."
 dotnet build tests/Tests.csproj -c Release -nologo -v q -clp:ErrorsOnly
+export LD_PRELOAD=$(bash stubs/ptyioctl/build.sh)
 runner=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 cd tests/bin/Release/net48
 export MONO_IOMAP=all

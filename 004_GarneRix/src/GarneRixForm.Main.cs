@@ -9,6 +9,7 @@ using CydaNex;
 using CydaNex.CydaNexService;
 using DraveDor.Mx5Xml.Mx5XmlConfigurations;
 using Mx5Manager.Mx5Settings;
+using Mx5Manager.Mx5DeviceManagment;
 using Mx5Cpp;
 
 namespace GarneRix
@@ -232,14 +233,17 @@ namespace GarneRix
 
         /// <summary>
         /// One USB device as a unit of its own, as CydaNexServers.LookupCliUnits builds them.
-        /// Without a serial number no client can be opened for it.
+        /// Opening the device reads its serial number and hardware ID into dev; a device that
+        /// does not open gives null.
         /// </summary>
         private CydaNexUnit UsbDeviceToCliUnit(Mx5UsbDevice dev)
         {
-            if (String.IsNullOrEmpty(dev.SN))
+            Mx5DeviceManager Manager = new Mx5DeviceManager(dev);
+            if (!Manager.Open())
             {
                 return null;
             }
+            Manager.Close();
             CydaNexDevice CliDevice = new CydaNexDevice(dev.RegId);
             CliDevice.HWID = dev.HwId;
             CliDevice.SN = dev.SN;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using Mx5Cpp;
 
 namespace DraveDor.Mx5Protocol
