@@ -228,7 +228,7 @@ namespace GarneRix
                                 // Every report is cut or padded to reportSize bytes, so the dump
                                 // always grows in whole reports.
                                 tmp = new byte[t.reportSize];
-                                Array.Copy(data, 0, tmp, 0, tmp.Length);
+                                Array.Copy(data, 0, tmp, 0, Math.Min(data.Length, tmp.Length));
                                 byte[] tmp2;
                                 if (t.hidReport == null)
                                 {

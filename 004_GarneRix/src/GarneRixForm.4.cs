@@ -291,6 +291,26 @@ namespace GarneRix
             QuicksetFilePathTextBox.Text = string.Empty;
         }
 
+        private void TestTabPage1_Enter(object sender, EventArgs e)
+        {
+            if (TestSettingUi1.IsEnabled) { TestSettingUi1.UpdateUI(); TestSettingUi1.startReading(); }
+        }
+
+        private void TestTabPage1_Leave(object sender, EventArgs e)
+        {
+            TestSettingUi1.stopReading();
+        }
+
+        private void TestTabPage2_Enter(object sender, EventArgs e)
+        {
+            if (TestSettingUi2.IsEnabled) { TestSettingUi2.UpdateUI(); TestSettingUi2.startReading(); }
+        }
+
+        private void TestTabPage2_Leave(object sender, EventArgs e)
+        {
+            TestSettingUi2.stopReading();
+        }
+
         private void MainSettingsFileButton_Click(object sender, EventArgs e)
         {
             // editAndOpenDevice runs first, so the tab pages checked below reflect the selected

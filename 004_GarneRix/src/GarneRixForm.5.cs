@@ -404,6 +404,9 @@ namespace GarneRix
         }
         private void RFIDDualTabPage_Enter(object sender, EventArgs e)
         {
+            // Mono raises Enter again at each focus change inside the page; only entering it reloads.
+            if (RFIDDualTabPage.Contains(ActiveControl))
+                return;
             RFIDeas_pcProxAPI.pcProxDLLAPI.USBDisconnect(); //If going to RFID tab page with a com port open to an RFID-Dual (from "Save & Refresh" button of the config tag), 
                                                     //then close com port before reading again.
 

@@ -2801,6 +2801,8 @@ namespace GarneRix
             this.TestTabPage1.Size = new System.Drawing.Size(968, 534);
             this.TestTabPage1.Text = "Test 1";
             this.TestTabPage1.UseVisualStyleBackColor = true;
+            this.TestTabPage1.Enter += new System.EventHandler(this.TestTabPage1_Enter);
+            this.TestTabPage1.Leave += new System.EventHandler(this.TestTabPage1_Leave);
             this.test1_c1Label.Location = new System.Drawing.Point(8, 8);
             this.test1_c1Label.Name = "test1_c1Label";
             this.test1_c1Label.Size = new System.Drawing.Size(460, 15);
@@ -2853,6 +2855,8 @@ namespace GarneRix
             this.TestTabPage2.Size = new System.Drawing.Size(968, 534);
             this.TestTabPage2.Text = "Test 2";
             this.TestTabPage2.UseVisualStyleBackColor = true;
+            this.TestTabPage2.Enter += new System.EventHandler(this.TestTabPage2_Enter);
+            this.TestTabPage2.Leave += new System.EventHandler(this.TestTabPage2_Leave);
             this.test2_c1Label.Location = new System.Drawing.Point(8, 8);
             this.test2_c1Label.Name = "test2_c1Label";
             this.test2_c1Label.Size = new System.Drawing.Size(460, 15);

@@ -82,7 +82,6 @@ namespace GarneRix
 
         public GarneRixForm(Mx5XmlConfig XmlConfig)
         {
-            SplashScreen.Displayed.WaitOne(2000);
             GarneRixForm.XmlConfig = XmlConfig;
             CliUi = new CydaNexUI();
             ListViewItems = new List<GarneRixMainListViewItem>();
@@ -243,6 +242,7 @@ namespace GarneRix
             {
                 return null;
             }
+            Manager.RetrieveHwId();
             Manager.Close();
             CydaNexDevice CliDevice = new CydaNexDevice(dev.RegId);
             CliDevice.HWID = dev.HwId;
@@ -339,6 +339,9 @@ namespace GarneRix
         private void InitDevice()
         {
             bool settingsFile = mainTabControl.TabPages.Contains(SettingsFileDummyTabPage);
+            // Mono selects the first page added, which must not run the back-to-list logic.
+            mainTabControl.Selecting -= mainTabControl_Selecting;
+            mainTabControl.Focus();
             mainTabControl.TabPages.Clear();
             mainTabControl.TabPages.Add(SelectorDummyTabPage);
             mainTabControl.TabPages.Add(DeviceSettingsTabPage);
@@ -348,6 +351,7 @@ namespace GarneRix
             }
             mainTabControl.TabPages.Add(ManualTabPage);
             mainTabControl.TabPages.Add(AboutTabPage);
+            mainTabControl.Selecting += mainTabControl_Selecting;
 
             DeviceTabControl.TabPages.Clear();
             InitModule(CliUi.GetClient(SelectedCliUnit.CLIDEVICES[0]), ModuleSettingUI1, ModuleFwupUI1, ModuleTabPage_1, FwupTabPage_1, ref TestSettingUi1, TestTabPage1);
@@ -355,6 +359,7 @@ namespace GarneRix
             {
                 InitModule(CliUi.GetClient(SelectedCliUnit.CLIDEVICES[1]), ModuleSettingUI2, ModuleFwupUI2, ModuleTabPage_2, FwupTabPage_2, ref TestSettingUi2, TestTabPage2);
             }
+            DeviceTabControl.TabPages.Add(DebugTabPage);
             LastModuleSelected = ModuleSettingUI1;
             btnSaveDeviceSettings.Enabled = false;
             mainTabControl.SelectedTab = DeviceSettingsTabPage;

@@ -14,12 +14,11 @@ using Mx5Manager;
 namespace GarneRix
 {
     /// <summary>
-    /// Entry point. It shows the splash screen on its own thread while the configuration loads,
+    /// Entry point. It shows the splash screen while the configuration loads,
     /// then gates start-up on the version match.
     /// </summary>
     static class Program
     {
-        private static Thread _splashThread = null;
         private static SplashScreen splashForm;
 
         [STAThread]
@@ -51,10 +50,9 @@ namespace GarneRix
             }
 
             // Launches splash screen
-            _splashThread = new Thread(new ThreadStart(DoSplash));
-            // The splash runs on a separate thread so it stays responsive while Mx5XmlConfig loads
-            // here.
-            _splashThread.Start();
+            // Mono's WinForms draws from one UI thread only, so the splash is shown on this thread
+            // while Mx5XmlConfig loads here.
+            DoSplash();
             // Generates Configuration Variable
             Mx5XmlConfig XmlConfig = new Mx5XmlConfig();
 
@@ -73,7 +71,6 @@ namespace GarneRix
                 // The splash is closed only after the main form is built, so it covers the form's
                 // construction.
                 splashForm.Dispose();
-                _splashThread.Abort();
                 // Maintains the Application Run Sequence with Form
                 Application.Run(MainForm);
             }
@@ -81,27 +78,20 @@ namespace GarneRix
             {
                 MessageBox.Show("The Utility version you have installed does not match the version of the configuration file. This version of the Utility will not run with the current configuration file. Upgrade the Utility to the latest version."
                                  , "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // On a version mismatch the splash is stopped and Main returns without running a
+                // On a version mismatch the splash is closed and Main returns without running a
                 // form.
-                _splashThread.Abort();
+                splashForm.Dispose();
             }
         }
 
         /// <summary>
-        /// Runs on the splash thread. The thread is aborted from Main, so the abort is caught here
-        /// to release the form.
+        /// Shows the splash; Main disposes it once the main form is built.
         /// </summary>
         private static void DoSplash()
         {
             splashForm = new SplashScreen();
-            try
-            {
-                splashForm.ShowDialog();
-            }
-            catch(ThreadAbortException)
-            {
-                splashForm.Dispose();
-            }
+            splashForm.Show();
+            splashForm.Update();
         }
 
         private static void Shutdown()

@@ -20,6 +20,7 @@ namespace Mx5Cpp
         public bool Bootloader;
         private byte[] HwId;
         private List<byte[]>[] Files = { new List<byte[]>(), new List<byte[]>() };   // 0 = system, 1 = application profiles
+        private List<byte[]> Factory = new List<byte[]>();
         private byte[] Flash = new byte[FLASH_SIZE];
         private byte[] Page = new byte[PAGE_SIZE];
         public byte[] Led = new byte[16], Beep = new byte[16];                          // last LED / beeper pattern
@@ -32,6 +33,20 @@ namespace Mx5Cpp
             Files[1].Add(Profile(0x1001, HwId));
             uint bl3id = dev.HasAttribute("bl3id") ? Convert.ToUInt32(dev.GetAttribute("bl3id"), 16) : 0x01000000;
             Files[0].Add(Profile(0x3000, BitConverter.GetBytes(bl3id)));
+            // <profile id="5001" val="03" />: the application profiles the firmware sets up by default.
+            foreach (XmlElement e in dev.GetElementsByTagName("profile"))
+            {
+                List<byte> val = new List<byte>();
+                foreach (string b in e.GetAttribute("val").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)) val.Add(Convert.ToByte(b, 16));
+                Factory.Add(Profile(Convert.ToUInt16(e.GetAttribute("id"), 16), val.ToArray()));
+            }
+            Defaults();
+        }
+
+        // A starting application creates the default profiles that are missing.
+        private void Defaults()
+        {
+            foreach (byte[] f in Factory) if (!Files[1].Exists(x => Id(x) == Id(f))) Files[1].Add(f);
         }
 
         public static Mx5SimReader Get(XmlElement dev)
@@ -125,7 +140,7 @@ namespace Mx5Cpp
                             return new[] { Cat(0x85, p[1], p[2]) };
                         }
                     case 0x07: // User: 0 = reset (to the application), 1 = LED (param 1) / beeper (param 0)
-                        if (p[1] == 0) Jump(false);
+                        if (p[1] == 0) { Jump(false); Defaults(); }
                         else if (p[1] == 1) Array.Copy(p, 3, p[2] == 1 ? Led : Beep, 0, 16);
                         else break;
                         return new[] { Cat(0x87, p[1]) };

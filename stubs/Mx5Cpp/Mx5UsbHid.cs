@@ -6,6 +6,7 @@
 //     <hid ifno="0" />                                   first hid = the BL3 'posh' interface
 //     <hid ifno="1" channel="12" data="02 41 42 03" />   channel: port number for GetChannel; data: a report the reader sends
 //     <vrs ifno="2" port="COM5" name="Virtual COM Port" [channel="1"] />
+//     <profile id="5001" val="03" />                      a factory-default application profile of the reader
 //   </device>
 // </mx5cppdevices>
 // A reader in its bootloader enumerates with blpid and its posh interface only.
@@ -167,6 +168,7 @@ namespace Mx5Cpp
                 before = known;
                 known = now;
             }
+            Enumerate();    // queues the reports of interfaces whose data= changed
             if (before.Exists(id => !now.Contains(id)) && removed != null) removed(null, EventArgs.Empty);
             if (now.Exists(id => !before.Contains(id)) && arrived != null) arrived(null, EventArgs.Empty);
         }

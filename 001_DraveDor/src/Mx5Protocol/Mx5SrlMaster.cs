@@ -185,7 +185,7 @@ namespace DraveDor.Mx5Protocol
 
         protected virtual bool Write(byte[] frame)
         {
-            SerialPort port = mx5Comm.getSerial();
+            SerialPort port = mx5Comm == null ? null : mx5Comm.getSerial();
             if (port == null)
                 return false;
             if (port.BytesToRead > 0)
