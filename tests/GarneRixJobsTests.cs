@@ -44,6 +44,7 @@ public class GarneRixJobsTests
     internal static GarneRixForm Open(string sn)
     {
         Attach(sn);
+        Thread.Sleep(1000);     // the stand-in reports the change before the form listens
         Application.ThreadException += (s, e) => Console.WriteLine("UI exception: " + e.Exception);
         GarneRixForm f = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
         f.Show();
@@ -52,20 +53,125 @@ public class GarneRixJobsTests
         return f;
     }
 
+    // Presses a button of the message box the next handler shows.
+    internal static void Answer(string button)
+    {
+        System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 200 };
+        t.Tick += (s, e) =>
+        {
+            foreach (Form box in Application.OpenForms)
+                foreach (Control c in box.Controls)
+                    if (c is Button && c.Text.Replace("&", "") == button) { t.Stop(); ((Button)c).PerformClick(); return; }
+        };
+        t.Start();
+    }
+
+    static T C<T>(Form f, string name) where T : Control { return F<T>(f, name); }
+
+    static string Tabs(Form f, string control)
+    {
+        string tabs = "";
+        foreach (TabPage t in F<TabControl>(f, control).TabPages) tabs += t.Name + ";";
+        return tabs;
+    }
+
     [Fact]
-    public void Probe()
+    public void SelectsAndOpensTheReader()
     {
         GarneRixForm f = Open("GRX1");
-        Console.WriteLine("status=" + F<Label>(f, "ProgressStatusLabel").Text + " items=" + F<ListView>(f, "DevicesListView").Items.Count);
-        Console.WriteLine(F<Label>(f, "SelectedDeviceHWIDLabel").Text + " | " + F<Label>(f, "SelectedDeviceModelLabel").Text);
-        Console.WriteLine("clients=" + F<CydaNex.CydaNexUI>(f, "CliUi").GetClients().CLIENTS.Count);
-        foreach (var c in F<CydaNex.CydaNexUI>(f, "CliUi").GetClients().CLIENTS) Console.WriteLine("client SN=" + c.SN + " dev SN=" + c.DEVICE.SN + " " + Environment.StackTrace.Length);
-        F<Button>(f, "MainSelectButton").Focus();
+        Assert.Equal("Completed", C<Label>(f, "ProgressStatusLabel").Text);
+        Assert.Equal("Hardware ID: AB18", C<Label>(f, "SelectedDeviceHWIDLabel").Text);
+        Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", C<Label>(f, "SelectedDeviceModelLabel").Text);
+        Assert.True(C<CheckBox>(f, "MainMAGEnabledCheckBox").Checked && C<CheckBox>(f, "MainSmartCardEnabledCheckBox").Checked);
+
+        C<Button>(f, "MainSelectButton").Focus();
         Click(f, "MainSelectButton_Click");
-        foreach (TabPage t in F<TabControl>(f, "mainTabControl").TabPages) Console.Write(t.Text + ";");
-        Console.WriteLine();
-        foreach (TabPage t in F<TabControl>(f, "DeviceTabControl").TabPages) Console.Write(t.Text + ";");
-        Console.WriteLine();
+        Assert.Equal("DeviceSettingsTabPage", F<TabControl>(f, "mainTabControl").SelectedTab.Name);
+        Assert.Equal("ModuleTabPage_1;MsrTabPage;BarcodeTabPage;RfidTabPage;EmTabPage;SmartCardTabPage;TestTabPage1;DebugTabPage;", Tabs(f, "DeviceTabControl"));
+        Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", C<Label>(f, "ModuleInformation1Label_1").Text);
         f.Close();
+    }
+
+    [Fact]
+    public void ChangesSavesAndGetsSettingsOnEachTab()
+    {
+        GarneRixForm f = Open("GRX2");
+        Click(f, "MainSelectButton_Click");
+        Assert.True(C<CheckBox>(f, "SoundOnCheckBox_1").Checked);
+        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
+        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = true;
+        Assert.False(C<Button>(f, "btnSaveDeviceSettings").Enabled);    // only a real change counts
+        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
+        C<CheckBox>(f, "MsrTrack1SsCheckBox").Checked = false;
+        C<CheckBox>(f, "BarcodeSendCRCheckBox").Checked = false;
+        C<RadioButton>(f, "RfidHexRadioButton").Checked = true;
+        C<CheckBox>(f, "EmSendCRCheckBox").Checked = true;
+        Assert.True(C<Button>(f, "btnSaveDeviceSettings").Enabled);
+
+        Click(f, "btnSaveNewSettings_Click");
+        Assert.False(C<Button>(f, "btnSaveDeviceSettings").Enabled);
+        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = true;
+        Click(f, "btnGetCurrentSettings_Click");
+        Assert.False(C<CheckBox>(f, "SoundOnCheckBox_1").Checked);
+        Assert.False(C<CheckBox>(f, "MsrTrack1SsCheckBox").Checked);
+        Assert.False(C<CheckBox>(f, "BarcodeSendCRCheckBox").Checked);
+        Assert.True(C<RadioButton>(f, "RfidHexRadioButton").Checked);
+        Assert.True(C<CheckBox>(f, "EmSendCRCheckBox").Checked);
+        Assert.False(C<Button>(f, "btnSaveDeviceSettings").Enabled);
+        f.Close();
+    }
+
+    static void Scanned(GarneRixForm f)
+    {
+        for (int i = 0; i < 300 && F<System.ComponentModel.BackgroundWorker>(f, "DevicesListViewWorker").IsBusy; i++) Pump(100);
+        Pump(300);
+    }
+
+    [Fact]
+    public void RebootsAndResetsToFactoryDefaults()
+    {
+        GarneRixForm f = Open("GRX3");
+        Click(f, "MainSelectButton_Click");
+        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
+        Click(f, "btnSaveNewSettings_Click");
+        Click(f, "btnReboot_Click");
+        Click(f, "btnGetCurrentSettings_Click");
+        Assert.False(C<CheckBox>(f, "SoundOnCheckBox_1").Checked);
+
+        Answer("Yes");
+        Click(f, "btnResetToDefaults_Click");
+        Assert.Equal("DeviceSelectorTabPage", F<TabControl>(f, "mainTabControl").SelectedTab.Name);
+        Scanned(f);
+        Click(f, "MainSelectButton_Click");
+        Assert.True(C<CheckBox>(f, "SoundOnCheckBox_1").Checked);
+        f.Close();
+    }
+
+    [Fact]
+    public void ClosesOnUnplugShowsRefreshOnPlugAndExits()
+    {
+        GarneRixForm f = Open("GRX4");
+        CydaNex.CydaNexUI ui = F<CydaNex.CydaNexUI>(f, "CliUi");
+        Click(f, "MainSelectButton_Click");
+        Click(f, "DeviceSettingsCloseButton_Click");
+        Assert.Equal("DeviceSelectorTabPage", F<TabControl>(f, "mainTabControl").SelectedTab.Name);
+        Assert.Empty(ui.GetClients().CLIENTS);
+        Scanned(f);
+
+        Click(f, "MainSelectButton_Click");
+        Assert.Single(ui.GetClients().CLIENTS);
+        System.IO.File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices />");
+        Pump(2000);
+        Assert.Equal("DeviceSelectorTabPage", F<TabControl>(f, "mainTabControl").SelectedTab.Name);
+        Assert.Empty(F<CydaNex.CydaNexUI>(f, "CliUi").GetClients().CLIENTS);
+        Scanned(f);
+        Assert.Empty(F<ListView>(f, "DevicesListView").Items);
+
+        Attach("GRX4");
+        Pump(2000);
+        Assert.Equal("Refresh required", C<Label>(f, "ProgressStatusLabel").Text);
+
+        C<Button>(f, "MainExitButton").PerformClick();
+        Assert.True(f.IsDisposed);
     }
 }

@@ -51,7 +51,6 @@ public class SerialUnitFixture : IDisposable
     public void Dispose()
     {
         DraveDorApi.UntieMaster(Master);
-        Master.MX5COMM.Stop();
         GlobalSerialPort.CloseExistingPort("COM5");
         dev.Dispose();
         socat.Kill();

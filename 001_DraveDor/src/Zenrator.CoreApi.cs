@@ -184,8 +184,7 @@ namespace DraveDor
         }
 
         /// <summary>
-        /// A bootloader master is stopped, while a serial master below is closed. The two kinds of
-        /// master are torn down differently.
+        /// A bootloader master is stopped; a serial master below is stopped and closed.
         /// </summary>
         public static void UntieMaster( Mx5Bl3Master Master )
         {
@@ -194,6 +193,7 @@ namespace DraveDor
 
         public static void UntieMaster( Mx5SrlMaster Master )
         {
+            Master.MX5COMM.Stop( );
             Master.MX5COMM.Close( );
         }
 
@@ -534,7 +534,7 @@ namespace DraveDor
         public static Mx5BL3Profile GetSysProfile( Mx5Bl3Master Master, UInt16 Id )
         {
             Mx5BL3Profile Profile = null;
-            if( Master.ReadProfile( (byte)0,
+            if( Master != null && Master.ReadProfile( (byte)0,
                 (byte)2, ref Id, out Profile ) )
             {
                 return Profile;
@@ -546,7 +546,7 @@ namespace DraveDor
         public static Mx5BL3Profile GetAppProfile( Mx5Bl3Master Master, UInt16 Id )
         {
             Mx5BL3Profile Profile = null;
-            if( Master.ReadProfile( (byte)1,
+            if( Master != null && Master.ReadProfile( (byte)1,
                 (byte)2, ref Id, out Profile ) )
             {
                 return Profile;

@@ -774,6 +774,7 @@ namespace GarneRix
 
             // Tabs are cleared and re-added in this fixed order, so the device pages are dropped
             // and only the selector, placeholder, manual and about pages remain.
+            mainTabControl.Focus();
             mainTabControl.TabPages.Clear();
 
             mainTabControl.TabPages.Add(DeviceSelectorTabPage);

@@ -779,6 +779,7 @@ namespace GarneRix
             this.MainExitButton.Name = "MainExitButton";
             this.MainExitButton.Size = new System.Drawing.Size(80, 30);
             this.MainExitButton.Text = "Exit";
+            this.MainExitButton.Click += new System.EventHandler(this.MainExitButton_Click);
             // SelectorDummyTabPage
             this.SelectorDummyTabPage.AutoScroll = true;
             this.SelectorDummyTabPage.Location = new System.Drawing.Point(4, 22);

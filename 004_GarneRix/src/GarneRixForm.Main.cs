@@ -172,6 +172,7 @@ namespace GarneRix
         /// </summary>
         private void InitMain()
         {
+            mainTabControl.Focus();
             mainTabControl.TabPages.Clear();
             mainTabControl.TabPages.Add(DeviceSelectorTabPage);
             mainTabControl.TabPages.Add(SettingsDummyTabPage);
@@ -339,7 +340,8 @@ namespace GarneRix
         private void InitDevice()
         {
             bool settingsFile = mainTabControl.TabPages.Contains(SettingsFileDummyTabPage);
-            // Mono selects the first page added, which must not run the back-to-list logic.
+            // Mono selects the first page added, which must not run the back-to-list logic, and
+            // fails when the focus is in a page removed.
             mainTabControl.Selecting -= mainTabControl_Selecting;
             mainTabControl.Focus();
             mainTabControl.TabPages.Clear();

@@ -155,6 +155,11 @@ namespace GarneRix
                 SelectedCliUnit = null;
             }
         }
+
+        private void MainExitButton_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
         #endregion
 
         #region SELECTED DEVICE

@@ -436,6 +436,12 @@ namespace DraveDor.Mx5Profile
                 if (result > 0)
                     mods[(int)MODS.HAS_NO_KB] = 1;
 
+                // The reader modules, from the same fields as K9JBITMASKS (as the main page shows them)
+                mods[(int)MODS.MSR] = (hwidValue & (int)K9JBITMASKS.MAG) >> (int)K9JHWIDSHIFTS.MAG;
+                mods[(int)MODS.BARCODE] = (hwidValue & (int)K9JBITMASKS.CAM) >> (int)K9JHWIDSHIFTS.CAM;
+                mods[(int)MODS.RFID] = (hwidValue & (int)K9JBITMASKS.RFID) >> (int)K9JHWIDSHIFTS.RFID;
+                mods[(int)MODS.BLUETOOTH] = mods[(int)MODS.BT_HID];
+
                 temp = mods;
             }
             else
