@@ -45,11 +45,9 @@ public class GarneRixJobsTests
     {
         Attach(sn);
         Thread.Sleep(1000);     // the stand-in reports the change before the form listens
-        Application.ThreadException += (s, e) => Console.WriteLine("UI exception: " + e.Exception);
         GarneRixForm f = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
         f.Show();
-        for (int i = 0; i < 300 && F<System.ComponentModel.BackgroundWorker>(f, "DevicesListViewWorker").IsBusy; i++) Pump(100);
-        Pump(300);
+        Scanned(f);
         return f;
     }
 
@@ -66,8 +64,6 @@ public class GarneRixJobsTests
         t.Start();
     }
 
-    static T C<T>(Form f, string name) where T : Control { return F<T>(f, name); }
-
     static string Tabs(Form f, string control)
     {
         string tabs = "";
@@ -79,16 +75,16 @@ public class GarneRixJobsTests
     public void SelectsAndOpensTheReader()
     {
         GarneRixForm f = Open("GRX1");
-        Assert.Equal("Completed", C<Label>(f, "ProgressStatusLabel").Text);
-        Assert.Equal("Hardware ID: AB18", C<Label>(f, "SelectedDeviceHWIDLabel").Text);
-        Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", C<Label>(f, "SelectedDeviceModelLabel").Text);
-        Assert.True(C<CheckBox>(f, "MainMAGEnabledCheckBox").Checked && C<CheckBox>(f, "MainSmartCardEnabledCheckBox").Checked);
+        Assert.Equal("Completed", F<Label>(f, "ProgressStatusLabel").Text);
+        Assert.Equal("Hardware ID: AB18", F<Label>(f, "SelectedDeviceHWIDLabel").Text);
+        Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", F<Label>(f, "SelectedDeviceModelLabel").Text);
+        Assert.True(F<CheckBox>(f, "MainMAGEnabledCheckBox").Checked && F<CheckBox>(f, "MainSmartCardEnabledCheckBox").Checked);
 
-        C<Button>(f, "MainSelectButton").Focus();
+        F<Button>(f, "MainSelectButton").Focus();
         Click(f, "MainSelectButton_Click");
         Assert.Equal("DeviceSettingsTabPage", F<TabControl>(f, "mainTabControl").SelectedTab.Name);
         Assert.Equal("ModuleTabPage_1;MsrTabPage;BarcodeTabPage;RfidTabPage;EmTabPage;SmartCardTabPage;TestTabPage1;DebugTabPage;", Tabs(f, "DeviceTabControl"));
-        Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", C<Label>(f, "ModuleInformation1Label_1").Text);
+        Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", F<Label>(f, "ModuleInformation1Label_1").Text);
         f.Close();
     }
 
@@ -97,27 +93,27 @@ public class GarneRixJobsTests
     {
         GarneRixForm f = Open("GRX2");
         Click(f, "MainSelectButton_Click");
-        Assert.True(C<CheckBox>(f, "SoundOnCheckBox_1").Checked);
-        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
-        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = true;
-        Assert.False(C<Button>(f, "btnSaveDeviceSettings").Enabled);    // only a real change counts
-        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
-        C<CheckBox>(f, "MsrTrack1SsCheckBox").Checked = false;
-        C<CheckBox>(f, "BarcodeSendCRCheckBox").Checked = false;
-        C<RadioButton>(f, "RfidHexRadioButton").Checked = true;
-        C<CheckBox>(f, "EmSendCRCheckBox").Checked = true;
-        Assert.True(C<Button>(f, "btnSaveDeviceSettings").Enabled);
+        Assert.True(F<CheckBox>(f, "SoundOnCheckBox_1").Checked);
+        F<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
+        F<CheckBox>(f, "SoundOnCheckBox_1").Checked = true;
+        Assert.False(F<Button>(f, "btnSaveDeviceSettings").Enabled);    // only a real change counts
+        F<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
+        F<CheckBox>(f, "MsrTrack1SsCheckBox").Checked = false;
+        F<CheckBox>(f, "BarcodeSendCRCheckBox").Checked = false;
+        F<RadioButton>(f, "RfidHexRadioButton").Checked = true;
+        F<CheckBox>(f, "EmSendCRCheckBox").Checked = true;
+        Assert.True(F<Button>(f, "btnSaveDeviceSettings").Enabled);
 
         Click(f, "btnSaveNewSettings_Click");
-        Assert.False(C<Button>(f, "btnSaveDeviceSettings").Enabled);
-        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = true;
+        Assert.False(F<Button>(f, "btnSaveDeviceSettings").Enabled);
+        F<CheckBox>(f, "SoundOnCheckBox_1").Checked = true;
         Click(f, "btnGetCurrentSettings_Click");
-        Assert.False(C<CheckBox>(f, "SoundOnCheckBox_1").Checked);
-        Assert.False(C<CheckBox>(f, "MsrTrack1SsCheckBox").Checked);
-        Assert.False(C<CheckBox>(f, "BarcodeSendCRCheckBox").Checked);
-        Assert.True(C<RadioButton>(f, "RfidHexRadioButton").Checked);
-        Assert.True(C<CheckBox>(f, "EmSendCRCheckBox").Checked);
-        Assert.False(C<Button>(f, "btnSaveDeviceSettings").Enabled);
+        Assert.False(F<CheckBox>(f, "SoundOnCheckBox_1").Checked);
+        Assert.False(F<CheckBox>(f, "MsrTrack1SsCheckBox").Checked);
+        Assert.False(F<CheckBox>(f, "BarcodeSendCRCheckBox").Checked);
+        Assert.True(F<RadioButton>(f, "RfidHexRadioButton").Checked);
+        Assert.True(F<CheckBox>(f, "EmSendCRCheckBox").Checked);
+        Assert.False(F<Button>(f, "btnSaveDeviceSettings").Enabled);
         f.Close();
     }
 
@@ -132,18 +128,18 @@ public class GarneRixJobsTests
     {
         GarneRixForm f = Open("GRX3");
         Click(f, "MainSelectButton_Click");
-        C<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
+        F<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
         Click(f, "btnSaveNewSettings_Click");
         Click(f, "btnReboot_Click");
         Click(f, "btnGetCurrentSettings_Click");
-        Assert.False(C<CheckBox>(f, "SoundOnCheckBox_1").Checked);
+        Assert.False(F<CheckBox>(f, "SoundOnCheckBox_1").Checked);
 
         Answer("Yes");
         Click(f, "btnResetToDefaults_Click");
         Assert.Equal("DeviceSelectorTabPage", F<TabControl>(f, "mainTabControl").SelectedTab.Name);
         Scanned(f);
         Click(f, "MainSelectButton_Click");
-        Assert.True(C<CheckBox>(f, "SoundOnCheckBox_1").Checked);
+        Assert.True(F<CheckBox>(f, "SoundOnCheckBox_1").Checked);
         f.Close();
     }
 
@@ -169,9 +165,9 @@ public class GarneRixJobsTests
 
         Attach("GRX4");
         Pump(2000);
-        Assert.Equal("Refresh required", C<Label>(f, "ProgressStatusLabel").Text);
+        Assert.Equal("Refresh required", F<Label>(f, "ProgressStatusLabel").Text);
 
-        C<Button>(f, "MainExitButton").PerformClick();
+        F<Button>(f, "MainExitButton").PerformClick();
         Assert.True(f.IsDisposed);
     }
 }

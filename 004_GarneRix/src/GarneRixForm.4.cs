@@ -293,12 +293,15 @@ namespace GarneRix
 
         private void TestTabPage1_Enter(object sender, EventArgs e)
         {
-            if (TestSettingUi1.IsEnabled) { TestSettingUi1.UpdateUI(); TestSettingUi1.startReading(); }
+            // A serial unit's test page is served by SrlTestSettingUi on the same controls.
+            if (ModuleSettingUI1.GetClient() != null && ModuleSettingUI1.GetClient().DEVICE_TYPE == 2) { SrlTestSettingUi.UpdateUI(); SrlTestSettingUi.startReading(); }
+            else if (TestSettingUi1.IsEnabled) { TestSettingUi1.UpdateUI(); TestSettingUi1.startReading(); }
         }
 
         private void TestTabPage1_Leave(object sender, EventArgs e)
         {
-            TestSettingUi1.stopReading();
+            if (ModuleSettingUI1.GetClient() != null && ModuleSettingUI1.GetClient().DEVICE_TYPE == 2) SrlTestSettingUi.stopReading();
+            else TestSettingUi1.stopReading();
         }
 
         private void TestTabPage2_Enter(object sender, EventArgs e)

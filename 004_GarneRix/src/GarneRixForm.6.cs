@@ -171,6 +171,9 @@ namespace GarneRix {
 			DeveloperSettingUi = new DeveloperTabUI(DeveloperTabPage, DevTabEstimatedVoltageLabel,
 				DevTabHWIDInput, DevTabBatteryVoltageInput, DevTabHWIDSaveBtn,
 				DevTabEstimatedRefreshBtn, DevTabCalibrateLowBtn);
+			BluetoothSettingUi.updateParent(this);
+			WifiSettingUi.updateParent(this);
+			SrlTestSettingUi.updateParent(this);
 			// No wait form exists until one is created later.
 			UtilWaitForm = null;
 		}

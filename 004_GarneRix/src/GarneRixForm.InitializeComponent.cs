@@ -466,6 +466,7 @@ namespace GarneRix
             this.label29 = new System.Windows.Forms.Label();
             this.DevTabBatteryVoltageInput = new System.Windows.Forms.TextBox();
             this.DevTabCalibrateLowBtn = new System.Windows.Forms.Button();
+            this.DevTabCalibrateHighBtn = new System.Windows.Forms.Button();
             this.DevTabEstimatedVoltageLabel = new System.Windows.Forms.Label();
             this.DevTabEstimatedRefreshBtn = new System.Windows.Forms.Button();
             this.DebugTabPage = new System.Windows.Forms.TabPage();
@@ -2745,6 +2746,7 @@ namespace GarneRix
             this.SrlFwupReactivateFirmwareButton.Name = "SrlFwupReactivateFirmwareButton";
             this.SrlFwupReactivateFirmwareButton.Size = new System.Drawing.Size(130, 25);
             this.SrlFwupReactivateFirmwareButton.Text = "Reactivate Firmware";
+            this.SrlFwupReactivateFirmwareButton.Click += new System.EventHandler(this.SrlFwupReactivateFirmwareButton_Click);
             this.SrlFwupFileTextBox.Location = new System.Drawing.Point(8, 59);
             this.SrlFwupFileTextBox.Name = "SrlFwupFileTextBox";
             this.SrlFwupFileTextBox.Size = new System.Drawing.Size(600, 20);
@@ -2752,6 +2754,7 @@ namespace GarneRix
             this.SrlFwupBrowseButton.Name = "SrlFwupBrowseButton";
             this.SrlFwupBrowseButton.Size = new System.Drawing.Size(85, 25);
             this.SrlFwupBrowseButton.Text = "Browse...";
+            this.SrlFwupBrowseButton.Click += new System.EventHandler(this.SrlFwupBrowseButton_Click);
             this.SrlFwupFmdFileInfo1Label.Location = new System.Drawing.Point(8, 90);
             this.SrlFwupFmdFileInfo1Label.Name = "SrlFwupFmdFileInfo1Label";
             this.SrlFwupFmdFileInfo1Label.Size = new System.Drawing.Size(900, 15);
@@ -2762,6 +2765,7 @@ namespace GarneRix
             this.SrlFwupUpdateFirmwareButton.Name = "SrlFwupUpdateFirmwareButton";
             this.SrlFwupUpdateFirmwareButton.Size = new System.Drawing.Size(130, 25);
             this.SrlFwupUpdateFirmwareButton.Text = "Update Firmware";
+            this.SrlFwupUpdateFirmwareButton.Click += new System.EventHandler(this.SrlFwupUpdateFirmwareButton_Click);
             this.SrlFwupProgressBar.Location = new System.Drawing.Point(146, 132);
             this.SrlFwupProgressBar.Name = "SrlFwupProgressBar";
             this.SrlFwupProgressBar.Size = new System.Drawing.Size(500, 23);
@@ -2923,17 +2927,20 @@ namespace GarneRix
             this.pairingModeButton.Name = "pairingModeButton";
             this.pairingModeButton.Size = new System.Drawing.Size(120, 25);
             this.pairingModeButton.Text = "Pairing Mode";
+            this.pairingModeButton.Click += new System.EventHandler(this.pairingModeButton_Click);
             this.label24.Location = new System.Drawing.Point(8, 102);
             this.label24.Name = "label24";
             this.label24.Size = new System.Drawing.Size(70, 15);
             this.label24.Text = "New Name:";
             this.bluetoothNameComboBox.Location = new System.Drawing.Point(86, 102);
             this.bluetoothNameComboBox.Name = "bluetoothNameComboBox";
+            this.bluetoothNameComboBox.TextChanged += new System.EventHandler(this.bluetoothNameComboBox_TextChanged);
             this.bluetoothNameComboBox.Size = new System.Drawing.Size(250, 21);
             this.changeBluetoothNameButton.Location = new System.Drawing.Point(344, 102);
             this.changeBluetoothNameButton.Name = "changeBluetoothNameButton";
             this.changeBluetoothNameButton.Size = new System.Drawing.Size(120, 25);
             this.changeBluetoothNameButton.Text = "Change Name";
+            this.changeBluetoothNameButton.Click += new System.EventHandler(this.changeBluetoothNameButton_Click);
             // WifiTabPage
             this.WifiTabPage.Controls.Add(this.wifiStatusLabel);
             this.WifiTabPage.Controls.Add(this.ipAddressLabel);
@@ -2976,14 +2983,17 @@ namespace GarneRix
             this.wifiOnButton.Name = "wifiOnButton";
             this.wifiOnButton.Size = new System.Drawing.Size(85, 25);
             this.wifiOnButton.Text = "Wi-Fi On";
+            this.wifiOnButton.Click += new System.EventHandler(this.wifiOnButton_Click);
             this.wifiOffButton.Location = new System.Drawing.Point(101, 50);
             this.wifiOffButton.Name = "wifiOffButton";
             this.wifiOffButton.Size = new System.Drawing.Size(85, 25);
             this.wifiOffButton.Text = "Wi-Fi Off";
+            this.wifiOffButton.Click += new System.EventHandler(this.wifiOffButton_Click);
             this.forgetNetworkButton.Location = new System.Drawing.Point(194, 50);
             this.forgetNetworkButton.Name = "forgetNetworkButton";
             this.forgetNetworkButton.Size = new System.Drawing.Size(120, 25);
             this.forgetNetworkButton.Text = "Forget Network";
+            this.forgetNetworkButton.Click += new System.EventHandler(this.forgetNetworkButton_Click);
             this.label25.Location = new System.Drawing.Point(8, 81);
             this.label25.Name = "label25";
             this.label25.Size = new System.Drawing.Size(60, 15);
@@ -3002,10 +3012,12 @@ namespace GarneRix
             this.saveNetworkButton.Name = "saveNetworkButton";
             this.saveNetworkButton.Size = new System.Drawing.Size(120, 25);
             this.saveNetworkButton.Text = "Save Network";
+            this.saveNetworkButton.Click += new System.EventHandler(this.saveNetworkButton_Click);
             this.refreshWifiPageButton.Location = new System.Drawing.Point(8, 139);
             this.refreshWifiPageButton.Name = "refreshWifiPageButton";
             this.refreshWifiPageButton.Size = new System.Drawing.Size(85, 25);
             this.refreshWifiPageButton.Text = "Refresh";
+            this.refreshWifiPageButton.Click += new System.EventHandler(this.refreshWifiPageButton_Click);
             this.refreshWifiProgressBar.Location = new System.Drawing.Point(101, 139);
             this.refreshWifiProgressBar.Name = "refreshWifiProgressBar";
             this.refreshWifiProgressBar.Size = new System.Drawing.Size(250, 20);
@@ -3016,6 +3028,7 @@ namespace GarneRix
             this.DeveloperTabPage.Controls.Add(this.label29);
             this.DeveloperTabPage.Controls.Add(this.DevTabBatteryVoltageInput);
             this.DeveloperTabPage.Controls.Add(this.DevTabCalibrateLowBtn);
+            this.DeveloperTabPage.Controls.Add(this.DevTabCalibrateHighBtn);
             this.DeveloperTabPage.Controls.Add(this.DevTabEstimatedVoltageLabel);
             this.DeveloperTabPage.Controls.Add(this.DevTabEstimatedRefreshBtn);
             this.DeveloperTabPage.AutoScroll = true;
@@ -3036,6 +3049,7 @@ namespace GarneRix
             this.DevTabHWIDSaveBtn.Name = "DevTabHWIDSaveBtn";
             this.DevTabHWIDSaveBtn.Size = new System.Drawing.Size(85, 25);
             this.DevTabHWIDSaveBtn.Text = "Save HWID";
+            this.DevTabHWIDSaveBtn.Click += new System.EventHandler(this.DevTabHWIDSaveBtn_Click);
             this.label29.Location = new System.Drawing.Point(8, 39);
             this.label29.Name = "label29";
             this.label29.Size = new System.Drawing.Size(120, 15);
@@ -3047,6 +3061,12 @@ namespace GarneRix
             this.DevTabCalibrateLowBtn.Name = "DevTabCalibrateLowBtn";
             this.DevTabCalibrateLowBtn.Size = new System.Drawing.Size(110, 25);
             this.DevTabCalibrateLowBtn.Text = "Calibrate Low";
+            this.DevTabCalibrateLowBtn.Click += new System.EventHandler(this.DevTabCalibrateLowBtn_Click);
+            this.DevTabCalibrateHighBtn.Location = new System.Drawing.Point(462, 39);
+            this.DevTabCalibrateHighBtn.Name = "DevTabCalibrateHighBtn";
+            this.DevTabCalibrateHighBtn.Size = new System.Drawing.Size(110, 25);
+            this.DevTabCalibrateHighBtn.Text = "Calibrate High";
+            this.DevTabCalibrateHighBtn.Click += new System.EventHandler(this.DevTabCalibrateHighBtn_Click);
             this.DevTabEstimatedVoltageLabel.Location = new System.Drawing.Point(8, 70);
             this.DevTabEstimatedVoltageLabel.Name = "DevTabEstimatedVoltageLabel";
             this.DevTabEstimatedVoltageLabel.Size = new System.Drawing.Size(330, 15);
@@ -3055,6 +3075,7 @@ namespace GarneRix
             this.DevTabEstimatedRefreshBtn.Name = "DevTabEstimatedRefreshBtn";
             this.DevTabEstimatedRefreshBtn.Size = new System.Drawing.Size(85, 25);
             this.DevTabEstimatedRefreshBtn.Text = "Refresh";
+            this.DevTabEstimatedRefreshBtn.Click += new System.EventHandler(this.DevTabEstimatedRefreshBtn_Click);
             // DebugTabPage
             this.DebugTabPage.Controls.Add(this.DebugGetProfilesButton);
             this.DebugTabPage.Controls.Add(this.DebugSetProfilesButton);
@@ -4157,6 +4178,7 @@ namespace GarneRix
         private System.Windows.Forms.Label label29;
         private System.Windows.Forms.TextBox DevTabBatteryVoltageInput;
         private System.Windows.Forms.Button DevTabCalibrateLowBtn;
+        private System.Windows.Forms.Button DevTabCalibrateHighBtn;
         private System.Windows.Forms.Label DevTabEstimatedVoltageLabel;
         private System.Windows.Forms.Button DevTabEstimatedRefreshBtn;
         private System.Windows.Forms.TabPage DebugTabPage;

@@ -156,12 +156,18 @@ namespace GarneRix
 
         private void UsbStandInArrived(object sender, EventArgs e)
         {
-            BeginInvoke(new Action<int>(UsbDeviceChange), Mx5UsbNotification.DbtDevicearrival);
+            if (IsHandleCreated)
+            {
+                BeginInvoke(new Action<int>(UsbDeviceChange), Mx5UsbNotification.DbtDevicearrival);
+            }
         }
 
         private void UsbStandInRemoved(object sender, EventArgs e)
         {
-            BeginInvoke(new Action<int>(UsbDeviceChange), Mx5UsbNotification.DbtDeviceremovecomplete);
+            if (IsHandleCreated)
+            {
+                BeginInvoke(new Action<int>(UsbDeviceChange), Mx5UsbNotification.DbtDeviceremovecomplete);
+            }
         }
         #endregion
 
@@ -392,6 +398,14 @@ namespace GarneRix
                     BluetoothSettingUi.TYPE = BluetoothSettingUI.TYPES.SRL;
                     BluetoothSettingUi.UpdateClient(client);
                     DeviceTabControl.TabPages.Add(BluetoothTabPage);
+                    DeveloperSettingUi.UpdateClient(client);
+                    DeviceTabControl.TabPages.Add(DeveloperTabPage);
+                }
+                // Wi-Fi of a serial unit, when its series lists the module (as Bluetooth for HID readers)
+                if (XmlConfig.GetConfigSeries(client.DEVICE.HWID).HasModuleType(Mx5XmlConfigSeries.MODULE_TYPE.WIFI))
+                {
+                    WifiSettingUi.UpdateClient(client);
+                    DeviceTabControl.TabPages.Add(WifiTabPage);
                 }
                 return;
             }
@@ -415,6 +429,8 @@ namespace GarneRix
                 BluetoothSettingUi.TYPE = BluetoothSettingUI.TYPES.HID;
                 BluetoothSettingUi.UpdateClient(client);
                 DeviceTabControl.TabPages.Add(BluetoothTabPage);
+                DeveloperSettingUi.UpdateClient(client);
+                DeviceTabControl.TabPages.Add(DeveloperTabPage);
             }
         }
         #endregion

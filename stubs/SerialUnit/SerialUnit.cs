@@ -12,19 +12,21 @@ namespace SerialUnit
     {
         readonly byte[][] blocks = new byte[4][]; // GEN, MSR, CAM, RFID: 48 bytes each; GEN holds the hwid
         readonly List<string> networks = new List<string>();
-        readonly string uploadFile;
+        readonly string uploadFile, cardFile;
         string btName = "K9J-Unit", paired = "001A7DDA7113", mainVersion = "2.10", bootVersion = "1.05", login = "k9j;k9j";
         bool wifi, bootload, upgrading, testMode, blinking;
         byte[] iv;
         int rawMv = 3900;
         int[] calLow, calHigh; // { raw mV, reference mV }
 
-        /// <summary>Upgrades are expected as mainApp.fmd in uploadDir.</summary>
+        /// <summary>Upgrades are expected as mainApp.fmd in uploadDir; in test mode the unit sends
+        /// the bytes of card.txt there (a card it reads) and removes the file.</summary>
         public Unit(byte[] hwid, string uploadDir)
         {
             blocks[0] = new byte[48];
             Buffer.BlockCopy(hwid, 0, blocks[0], 0, 4);
             uploadFile = Path.Combine(uploadDir, "mainApp.fmd");
+            cardFile = Path.Combine(uploadDir, "card.txt");
             Defaults();
         }
 
@@ -131,6 +133,23 @@ namespace SerialUnit
             List<byte> rx = new List<byte>();
             byte[] buf = new byte[512];
             int n;
+            new System.Threading.Thread(() =>
+            {
+                while (true)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    if (testMode && File.Exists(cardFile))
+                    {
+                        byte[] card = File.ReadAllBytes(cardFile);
+                        File.Delete(cardFile);
+                        lock (s)
+                        {
+                            s.Write(card, 0, card.Length);
+                            s.Flush();
+                        }
+                    }
+                }
+            }) { IsBackground = true }.Start();
             while ((n = s.Read(buf, 0, buf.Length)) > 0)
             {
                 rx.AddRange(Sub(buf, 0, n));
@@ -174,8 +193,11 @@ namespace SerialUnit
             payload.CopyTo(frame, 5);
             frame[frame.Length - 2] = (byte)(crc >> 8);
             frame[frame.Length - 1] = (byte)crc;
-            s.Write(frame, 0, frame.Length);
-            s.Flush();
+            lock (s)
+            {
+                s.Write(frame, 0, frame.Length);
+                s.Flush();
+            }
         }
 
         /// <summary>CRC-16/XMODEM (poly 0x1021, init 0).</summary>
@@ -201,7 +223,7 @@ namespace SerialUnit
         /// <summary>SerialUnit.exe device-end [upload folder] [hwid as 8 hex digits]</summary>
         static void Main(string[] args)
         {
-            string hex = args.Length > 2 ? args[2] : "00253001";
+            string hex = args.Length > 2 ? args[2] : "1C241001";
             byte[] hwid = new byte[4];
             for (int i = 0; i < 4; i++)
                 hwid[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
