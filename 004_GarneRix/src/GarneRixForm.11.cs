@@ -999,8 +999,8 @@ namespace GarneRix
                         {
                             //Update FicManager to reflect UI
                             UpdateFicManager(false);
-                            wasFlashed = false;
                         }
+                        wasFlashed = false;
 
                         CliClient.SaveSysSettings();
 

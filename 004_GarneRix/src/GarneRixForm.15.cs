@@ -238,7 +238,8 @@ namespace GarneRix {
                             // The buffer is sized to exactly what is waiting. When nothing is
                             // waiting, Read is asked for zero bytes and Data stays 0.
                             tmp = new byte[Size];   // to record trailing data for processing.
-                            int Data = t.comPort.Read(tmp, 0, Size);
+                            // Mono's Read waits for data even for zero bytes, so nothing waiting reads nothing.
+                            int Data = Size > 0 ? t.comPort.Read(tmp, 0, Size) : 0;
 
 
                             if (Data > 0) {

@@ -12,7 +12,7 @@ namespace SerialUnit
     {
         readonly byte[][] blocks = new byte[4][]; // GEN, MSR, CAM, RFID: 48 bytes each; GEN holds the hwid
         readonly List<string> networks = new List<string>();
-        readonly string uploadFile, cardFile;
+        readonly string uploadFile, cardFile, apFile;
         string btName = "K9J-Unit", paired = "001A7DDA7113", mainVersion = "2.10", bootVersion = "1.05", login = "k9j;k9j";
         bool wifi, bootload, upgrading, testMode, blinking;
         byte[] iv;
@@ -20,13 +20,15 @@ namespace SerialUnit
         int[] calLow, calHigh; // { raw mV, reference mV }
 
         /// <summary>Upgrades are expected as mainApp.fmd in uploadDir; in test mode the unit sends
-        /// the bytes of card.txt there (a card it reads) and removes the file.</summary>
+        /// the bytes of card.txt there (a card it reads) and removes the file. Its bootloader's
+        /// access point "Mx5-AP" is listed in AccessPoints.txt there (the PC's Wi-Fi stand-in reads it).</summary>
         public Unit(byte[] hwid, string uploadDir)
         {
             blocks[0] = new byte[48];
             Buffer.BlockCopy(hwid, 0, blocks[0], 0, 4);
             uploadFile = Path.Combine(uploadDir, "mainApp.fmd");
             cardFile = Path.Combine(uploadDir, "card.txt");
+            apFile = Path.Combine(uploadDir, "AccessPoints.txt");
             Defaults();
         }
 
@@ -65,11 +67,14 @@ namespace SerialUnit
             byte[] ok = new byte[0];
             switch (cmd)
             {
-                case 0x3F: // PING: 1 main application, 0 bootloader
+                case 0x3F: // PING: 1 main application, 0 bootloader; an upgrade installs the upload
                     if (upgrading && File.Exists(uploadFile))
-                        upgrading = bootload = false;
+                    {
+                        File.Delete(uploadFile);
+                        upgrading = Bootload(false);
+                    }
                     return new byte[] { (byte)(bootload ? 0 : 1) };
-                case 0x03: bootload = true; return ok;
+                case 0x03: Bootload(true); return ok;
                 case 0x07: case 0x08: testMode = cmd == 0x07; return ok;
                 case 0x11: // SET_HWID
                     if (d.Length != 4)
@@ -86,7 +91,7 @@ namespace SerialUnit
                     return ok;
                 case 0x16: Defaults(); return ok;
                 case 0x18: case 0x19: blinking = cmd == 0x19; return ok;
-                case 0x22: bootload = upgrading = false; return ok;
+                case 0x22: upgrading = Bootload(false); return ok;
                 case 0x23: case 0x24: wifi = cmd == 0x23; return ok;
                 case 0x25: return Encoding.UTF8.GetBytes(login);
                 case 0x26: iv = d; upgrading = true; return ok;
@@ -125,6 +130,16 @@ namespace SerialUnit
                 case 0x3E: return Encoding.UTF8.GetBytes(bootload ? "" : mainVersion);
             }
             return null;
+        }
+
+        bool Bootload(bool on)
+        {
+            bootload = on;
+            if (on)
+                File.WriteAllText(apFile, "Mx5-AP\n");
+            else
+                File.Delete(apFile);
+            return on;
         }
 
         /// <summary>Answers the frames read from s until it ends.</summary>
