@@ -44,7 +44,7 @@ public class SerialUnitFixture : IDisposable
         File.Delete("mainApp.fmd");
         socat = Pty("COM5");
         dev = DeviceEnd("COM5");
-        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x00, 0x25, 0x30, 0x01 }, ".").Serve(dev); } catch (IOException) { } }) { IsBackground = true }.Start();
+        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, ".").Serve(dev); } catch (IOException) { } }) { IsBackground = true }.Start();
         Master = Tie("COM5");
     }
 
@@ -59,7 +59,7 @@ public class SerialUnitFixture : IDisposable
 
 public class SerialTests : IClassFixture<SerialUnitFixture>
 {
-    static readonly byte[] HWID = { 0x00, 0x25, 0x30, 0x01 };
+    static readonly byte[] HWID = { 0x1C, 0x24, 0x10, 0x01 };
     readonly K9JSrlMaster m;
 
     public SerialTests(SerialUnitFixture f) { m = f.Master; }
@@ -69,7 +69,7 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
     {
         Mx5SRLProfile profile = new Mx5SRLProfile(m);
         Assert.Equal(HWID, profile.HWID);
-        Assert.Equal(Encoding.ASCII.GetBytes("00253001"), DraveDorApi.AdmGetHwId(m));
+        Assert.Equal(Encoding.ASCII.GetBytes("1C241001"), DraveDorApi.AdmGetHwId(m));
         byte[][] factory = { profile.GEN_SETTINGS[1], profile.MSR_SETTINGS[2], profile.CAM_SETTINGS[1], profile.RFID_SETTINGS[3] };
 
         byte[] msr = profile.MSR_SETTINGS.SelectMany(a => a).ToArray();
@@ -93,6 +93,58 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
         profile.BindMaster(m);
         Assert.Equal(factory, new[] { profile.GEN_SETTINGS[1], profile.MSR_SETTINGS[2], profile.CAM_SETTINGS[1], profile.RFID_SETTINGS[3] });
         Assert.Equal(HWID, profile.HWID);
+    }
+
+    [Fact]
+    public void K9JModules_FromTheHardwareIdFields()
+    {
+        Mx5SRLProfile profile = new Mx5SRLProfile(m);
+        Assert.True(new[] { MODS.MSR, MODS.BARCODE, MODS.RFID, MODS.BLUETOOTH }.All(profile.isModuleInstalled));
+    }
+
+    [Fact]
+    public void TestMode_SendsTheCardRead()
+    {
+        m.EnterTestMode();
+        File.WriteAllText("card.txt", ";1234=5678?");
+        System.IO.Ports.SerialPort port = m.MX5COMM.getSerial();
+        port.ReadTimeout = 3000;
+        byte[] card = new byte[11];
+        for (int n = 0; n < card.Length; )
+            n += port.Read(card, n, card.Length - n);
+        m.ExitTestMode();
+        Assert.Equal(";1234=5678?", Encoding.ASCII.GetString(card));
+    }
+
+    [Fact]
+    public void WifiFirmwareUpgrade_UploadsOverSftpToTheReportedLogin()
+    {
+        if (!File.Exists("/usr/sbin/sshd"))
+        {
+            Console.WriteLine("SKIPPED WifiFirmwareUpgrade_UploadsOverSftpToTheReportedLogin: Debian's openssh-server is not installed");
+            return;
+        }
+        Process sshd = Process.Start(new ProcessStartInfo("bash", "../../../../stubs/SerialUnit/sftp.sh .") { UseShellExecute = false, RedirectStandardOutput = true });
+        int pid = int.Parse(sshd.StandardOutput.ReadLine());
+        try
+        {
+            m.startBootload();
+            Assert.Equal("Mx5-AP", File.ReadAllText("AccessPoints.txt").Trim());
+            string login = m.initializeUpgrade(), info = m.getWifiInfo();
+            string host = info.Substring(info.IndexOf("*IP=") + 4).Split('*')[0];
+            using (var client = new Renci.SshNet.SftpClient(host, 22, login.Split(';')[0], login.Split(';')[1]))
+            {
+                client.Connect();
+                client.UploadFile(new MemoryStream(new byte[64]), "mainApp.fmd", true);
+            }
+            m.UpgradeDevice(new byte[8]);
+            Assert.True(m.CheckUpgradeFinished(2000));
+            Assert.False(File.Exists("AccessPoints.txt"));
+        }
+        finally
+        {
+            Process.GetProcessById(pid).Kill();
+        }
     }
 
     [Fact]

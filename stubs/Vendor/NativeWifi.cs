@@ -1,6 +1,8 @@
 // Stand-in for ManagedWifi's NativeWifi.WlanClient (the Windows WLAN API, wlanapi.dll).
-// This PC has no wireless interfaces here, so the interface list is empty.
+// One wireless interface, which sees the networks listed in AccessPoints.txt in the working folder.
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 
 namespace NativeWifi
 {
@@ -22,9 +24,20 @@ namespace NativeWifi
     {
         public class WlanInterface
         {
-            public Wlan.WlanAvailableNetwork[] GetAvailableNetworkList(int flags) { return new Wlan.WlanAvailableNetwork[0]; }
+            public Wlan.WlanAvailableNetwork[] GetAvailableNetworkList(int flags)
+            {
+                List<Wlan.WlanAvailableNetwork> list = new List<Wlan.WlanAvailableNetwork>();
+                foreach (string name in File.Exists("AccessPoints.txt") ? File.ReadAllLines("AccessPoints.txt") : new string[0])
+                {
+                    Wlan.WlanAvailableNetwork n = new Wlan.WlanAvailableNetwork();
+                    n.dot11Ssid.SSID = Encoding.ASCII.GetBytes(name);
+                    n.dot11Ssid.SSIDLength = (uint)n.dot11Ssid.SSID.Length;
+                    list.Add(n);
+                }
+                return list.ToArray();
+            }
         }
 
-        public WlanInterface[] Interfaces { get { return new WlanInterface[0]; } }
+        public WlanInterface[] Interfaces { get { return new WlanInterface[] { new WlanInterface() }; } }
     }
 }
