@@ -21,7 +21,7 @@ public class GarneRixFileJobsTests
 {
     // Answers the modal dialogs a handler opens while it runs: types the file name into a file
     // dialog and presses Yes/OK/Open/Save; the message box texts are collected in said.
-    static IDisposable Dialogs(string file, List<string> said = null)
+    internal static IDisposable Dialogs(string file, List<string> said = null)
     {
         Timer t = new Timer { Interval = 300 };
         t.Tick += (s, e) =>

@@ -117,7 +117,7 @@ public class GarneRixJobsTests
         f.Close();
     }
 
-    static void Scanned(GarneRixForm f)
+    internal static void Scanned(GarneRixForm f)
     {
         for (int i = 0; i < 300 && F<System.ComponentModel.BackgroundWorker>(f, "DevicesListViewWorker").IsBusy; i++) Pump(100);
         Pump(300);

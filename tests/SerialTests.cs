@@ -4,12 +4,17 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
+using CydaNex;
 using DraveDor;
 using DraveDor.GlobalSerialPorts;
 using DraveDor.Mx5Profile;
 using DraveDor.Mx5Protocol;
+using GarneRix;
 using Mx5Cpp;
 using Xunit;
+using static GarneRixFileJobsTests;
+using static GarneRixJobsTests;
 
 // The K9J serial masters against the stand-in unit (stubs/SerialUnit) on a socat pty pair
 // ./COM5 <-> ./COM5.dev; the process needs LD_PRELOAD=stubs/ptyioctl/libptyioctl.so.
@@ -235,6 +240,59 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
         }
         finally
         {
+            socat.Kill();
+        }
+    }
+}
+
+// Job 9: a K9J unit's settings file (its four blocks and hardware ID) through the form's handlers.
+[Collection("devices")]
+public class SerialFileJobTests
+{
+    [Fact]
+    public void SettingsFile_SavedLoadedAndWrittenToTheUnit()
+    {
+        Directory.CreateDirectory("k9j");
+        Process socat = SerialUnitFixture.Pty("COM6");
+        FileStream dev = SerialUnitFixture.DeviceEnd("COM6");
+        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, "k9j").Serve(dev); } catch (IOException) { } }) { IsBackground = true }.Start();
+        // The K9J beside a HID reader (Mx5Usb lists virtual COM interfaces only next to HID ones).
+        File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices><device vid=\"0980\" pid=\"9050\" blpid=\"9050\" sn=\"K9JSMD\" hwid=\"1C241001\">"
+            + "<vrs ifno=\"0\" port=\"COM6\" name=\"Virtual COM Port\" /></device>"
+            + "<device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"RDR1\" hwid=\"AB1800G0000000\" hub=\"HUB1\"><hid ifno=\"0\" /><hid ifno=\"1\" /></device></mx5cppdevices>");
+        Thread.Sleep(1000);
+        GarneRixForm f = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
+        try
+        {
+            f.Show();
+            Scanned(f);
+            foreach (ListViewItem it in F<ListView>(f, "DevicesListView").Items) if (((GarneRixMainListViewItem)it).CLIUNIT?.CLIDEVICES[0].HWID.Length == 8) it.Selected = true;
+            Pump(1000);
+            Click(f, "MainSettingsFileButton_Click");
+            Assert.Same(F<TabPage>(f, "SettingsFileTabPage"), F<TabControl>(f, "mainTabControl").SelectedTab);
+            string smd = Path.GetFullPath("K9J.smd");
+            File.Delete(smd);
+            using (Dialogs(smd)) Click(f, "BrowseSaveSettingFileBtn_Click");
+
+            Mx5SRLProfile profile = F<CydaNexUI>(f, "CliUi").GetClients().CLIENTS[0].SRLPROFILE;
+            byte saved = profile.MSR_SETTINGS[2][3];
+            byte[] msr = profile.MSR_SETTINGS.SelectMany(a => a).ToArray();
+            msr[1 + 7 + 3] = 0x2A;                                         // track 2 start sentinel
+            profile.SaveSettings(msr, 2);
+            using (Dialogs(smd)) Click(f, "BrowseReadSettingsFileBtn_Click");
+            Assert.True(F<Button>(f, "FlashSettingsFileBtn").Enabled);
+            using (Dialogs(null)) Click(f, "FlashSettingsFileBtn_Click");
+            f.Close();
+
+            K9JSrlMaster m = SerialUnitFixture.Tie("COM6");
+            Assert.Equal(saved, new Mx5SRLProfile(m).MSR_SETTINGS[2][3]);
+            DraveDorApi.UntieMaster(m);
+        }
+        finally
+        {
+            f.Dispose();
+            GlobalSerialPort.CloseExistingPort("COM6");
+            dev.Dispose();
             socat.Kill();
         }
     }

@@ -353,7 +353,7 @@ namespace GarneRix
             mainTabControl.TabPages.Clear();
             mainTabControl.TabPages.Add(SelectorDummyTabPage);
             mainTabControl.TabPages.Add(DeviceSettingsTabPage);
-            if (settingsFile)
+            if (settingsFile || CliUi.GetClient(SelectedCliUnit.CLIDEVICES[0])?.DEVICE_TYPE == 2)
             {
                 mainTabControl.TabPages.Add(SettingsFileTabPage);
             }

@@ -558,6 +558,7 @@ namespace DraveDor.Mx5Profile
             byte[] cam = camSettings.SelectMany(a=>a).ToArray();
             byte[] rfid = rfidSettings.SelectMany(a => a).ToArray();
 
+            currentSettings.Clear();
             currentSettings.Add(packetCreator.CreateBlock(gen, (int)BlockTypes.GEN_BLOCK)); 
             currentSettings.Add(packetCreator.CreateBlock(msr, (int)BlockTypes.MSR_BLOCK)); 
             currentSettings.Add(packetCreator.CreateBlock(cam, (int)BlockTypes.CAM_BLOCK)); 
