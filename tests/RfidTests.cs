@@ -21,7 +21,7 @@ public class RfidTests
         try
         {
             FileStream dev = SerialUnitFixture.DeviceEnd("COM6");
-            new Thread(() => { try { new M2RWReader.Reader().Serve(dev); } catch (IOException) { } }) { IsBackground = true }.Start();
+            new Thread(() => { try { new M2RWReader.Reader().Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
             M2RWController m = new M2RWController();
             Assert.True(m.openPort("COM6"));
             m.getReadableSettings();

@@ -49,7 +49,7 @@ public class SerialUnitFixture : IDisposable
         File.Delete("mainApp.fmd");
         socat = Pty("COM5");
         dev = DeviceEnd("COM5");
-        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, ".").Serve(dev); } catch (IOException) { } }) { IsBackground = true }.Start();
+        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, ".").Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
         Master = Tie("COM5");
     }
 
@@ -228,7 +228,7 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
             K9JSrlMaster k9j = SerialUnitFixture.Tie("COM7");
             Func<byte[], string> answer = reply =>
             {
-                new Thread(() => { dev.Read(new byte[16], 0, 16); dev.Write(reply, 0, reply.Length); }).Start();
+                new Thread(() => { try { dev.Read(new byte[16], 0, 16); dev.Write(reply, 0, reply.Length); } catch (Exception) { } }).Start();
                 return k9j.getBootVersion();
             };
             Assert.Equal("1.0", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E, 0x30, 0xE1, 0x2F })); // crc16("1.0") = E12F
@@ -255,7 +255,7 @@ public class SerialFileJobTests
         Directory.CreateDirectory("k9j");
         Process socat = SerialUnitFixture.Pty("COM6");
         FileStream dev = SerialUnitFixture.DeviceEnd("COM6");
-        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, "k9j").Serve(dev); } catch (IOException) { } }) { IsBackground = true }.Start();
+        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, "k9j").Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
         // The K9J beside a HID reader (Mx5Usb lists virtual COM interfaces only next to HID ones).
         File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices><device vid=\"0980\" pid=\"9050\" blpid=\"9050\" sn=\"K9JSMD\" hwid=\"1C241001\">"
             + "<vrs ifno=\"0\" port=\"COM6\" name=\"Virtual COM Port\" /></device>"

@@ -157,10 +157,17 @@ namespace SerialUnit
                     {
                         byte[] card = File.ReadAllBytes(cardFile);
                         File.Delete(cardFile);
-                        lock (s)
+                        try
                         {
-                            s.Write(card, 0, card.Length);
-                            s.Flush();
+                            lock (s)
+                            {
+                                s.Write(card, 0, card.Length);
+                                s.Flush();
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            return;     // the port has closed
                         }
                     }
                 }
