@@ -10,20 +10,20 @@ using DraveDor.Mx5Xml.Mx5XmlConfigurations;
 using GarneRix;
 using Xunit;
 
-// M2RW reader (stubs/M2RWReader on a socat pty pair ./COM6 <-> ./COM6.dev, needs LD_PRELOAD as in
+// M2RW reader (stubs/M2RWReader on a socat pty pair ./COM8 <-> ./COM8.dev, needs LD_PRELOAD as in
 // SerialTests) and the RFID-Dual tab on the pcProx stand-in.
 public class RfidTests
 {
     [Fact]
     public void M2RW_SettingsSavedAndReadBack()
     {
-        Process socat = SerialUnitFixture.Pty("COM6");
+        Process socat = SerialUnitFixture.Pty("COM8");
         try
         {
-            FileStream dev = SerialUnitFixture.DeviceEnd("COM6");
+            FileStream dev = SerialUnitFixture.DeviceEnd("COM8");
             new Thread(() => { try { new M2RWReader.Reader().Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
             M2RWController m = new M2RWController();
-            Assert.True(m.openPort("COM6"));
+            Assert.True(m.openPort("COM8"));
             m.getReadableSettings();
             Assert.True(m.RFIDAutoRead && m.UIDAutoRead && !m.EMOn);
             Assert.Equal("FFFFFFFFFFFF", m.readPass);
@@ -37,14 +37,14 @@ public class RfidTests
             Assert.Equal(0, m.setSettings());
 
             m = new M2RWController();
-            m.openPort("COM6");
+            m.openPort("COM8");
             m.getReadableSettings();
             Assert.True(m.MemoryAutoRead && !m.UIDAutoRead && m.EMOn && m.RFIDAutoRead);
             Assert.Equal(new object[] { 2, "A1B2C3D4E5F6", "0010", "0004" }, new object[] { m.supportedCardType, m.readPass, m.startAddress, m.readLength });
         }
         finally
         {
-            GlobalSerialPort.CloseExistingPort("COM6");
+            GlobalSerialPort.CloseExistingPort("COM8");
             socat.Kill();
         }
     }
