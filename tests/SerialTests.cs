@@ -245,29 +245,59 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
     }
 }
 
-// Job 9: a K9J unit's settings file (its four blocks and hardware ID) through the form's handlers.
+// A K9J unit (stubs/SerialUnit) on a socat pty pair ./port <-> ./port.dev with its upload folder,
+// listed beside a HID reader (Mx5Usb lists virtual COM interfaces only next to HID ones), and the
+// form with the unit selected on the device list.
+internal sealed class K9JForm : IDisposable
+{
+    public readonly GarneRixForm Form;
+    readonly string port;
+    readonly Process socat;
+    readonly FileStream dev;
+
+    public K9JForm(string port, string folder)
+    {
+        this.port = port;
+        Directory.CreateDirectory(folder);
+        socat = SerialUnitFixture.Pty(port);
+        dev = SerialUnitFixture.DeviceEnd(port);
+        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, folder).Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
+        File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices><device vid=\"0980\" pid=\"9050\" blpid=\"9050\" sn=\"K9J" + port + "\" hwid=\"1C241001\">"
+            + "<vrs ifno=\"0\" port=\"" + port + "\" name=\"Virtual COM Port\" /></device>"
+            + "<device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"RDR1\" hwid=\"AB1800G0000000\" hub=\"HUB1\"><hid ifno=\"0\" /><hid ifno=\"1\" /></device></mx5cppdevices>");
+        Thread.Sleep(1000);
+        Form = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
+        Form.Show();
+        Scanned(Form);
+        foreach (ListViewItem it in F<ListView>(Form, "DevicesListView").Items)
+        {
+            if (((GarneRixMainListViewItem)it).CLIUNIT?.CLIDEVICES[0].HWID.Length == 8)
+            {
+                it.Selected = true;
+            }
+        }
+        Pump(1000);
+    }
+
+    public void Dispose()
+    {
+        Form.Dispose();
+        GlobalSerialPort.CloseExistingPort(port);
+        dev.Dispose();
+        socat.Kill();
+    }
+}
+
+// Job 7: a K9J unit's settings file (its four blocks and hardware ID) through the form's handlers.
 [Collection("devices")]
 public class SerialFileJobTests
 {
     [Fact]
     public void SettingsFile_SavedLoadedAndWrittenToTheUnit()
     {
-        Directory.CreateDirectory("k9j");
-        Process socat = SerialUnitFixture.Pty("COM6");
-        FileStream dev = SerialUnitFixture.DeviceEnd("COM6");
-        new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, "k9j").Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
-        // The K9J beside a HID reader (Mx5Usb lists virtual COM interfaces only next to HID ones).
-        File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices><device vid=\"0980\" pid=\"9050\" blpid=\"9050\" sn=\"K9JSMD\" hwid=\"1C241001\">"
-            + "<vrs ifno=\"0\" port=\"COM6\" name=\"Virtual COM Port\" /></device>"
-            + "<device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"RDR1\" hwid=\"AB1800G0000000\" hub=\"HUB1\"><hid ifno=\"0\" /><hid ifno=\"1\" /></device></mx5cppdevices>");
-        Thread.Sleep(1000);
-        GarneRixForm f = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
-        try
+        using (K9JForm k9j = new K9JForm("COM6", "k9j"))
         {
-            f.Show();
-            Scanned(f);
-            foreach (ListViewItem it in F<ListView>(f, "DevicesListView").Items) if (((GarneRixMainListViewItem)it).CLIUNIT?.CLIDEVICES[0].HWID.Length == 8) it.Selected = true;
-            Pump(1000);
+            GarneRixForm f = k9j.Form;
             Click(f, "MainSettingsFileButton_Click");
             Assert.Same(F<TabPage>(f, "SettingsFileTabPage"), F<TabControl>(f, "mainTabControl").SelectedTab);
             string smd = Path.GetFullPath("K9J.smd");
@@ -287,13 +317,6 @@ public class SerialFileJobTests
             K9JSrlMaster m = SerialUnitFixture.Tie("COM6");
             Assert.Equal(saved, new Mx5SRLProfile(m).MSR_SETTINGS[2][3]);
             DraveDorApi.UntieMaster(m);
-        }
-        finally
-        {
-            f.Dispose();
-            GlobalSerialPort.CloseExistingPort("COM6");
-            dev.Dispose();
-            socat.Kill();
         }
     }
 }
