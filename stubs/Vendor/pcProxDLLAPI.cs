@@ -9,9 +9,9 @@ using System.IO;
 
 namespace RFIDeas_pcProxAPI
 {
-    public class pcProxReader
+    internal class pcProxReader
     {
-        public string PartNumber = "RDR-80581AKU";
+        public string PartNumber;
         public ushort[] CardType = new ushort[2];
         public ushort[] Priority = new ushort[2];
         public short[] BeepID = new short[2];
@@ -21,38 +21,46 @@ namespace RFIDeas_pcProxAPI
 
     public static class pcProxDLLAPI
     {
-        // Readers plugged in: those of FILE when it exists, else whatever a test puts here.
-        public static readonly List<pcProxReader> Attached = new List<pcProxReader>();
         public const string FILE = "pcProxReaders.txt";
+        // Readers plugged in: those of FILE (none when it is absent); each keeps its configurations while listed.
+        static List<pcProxReader> Plugged = new List<pcProxReader>();
         static List<pcProxReader> connected = new List<pcProxReader>();
+        static short devTypeSrch = -1;
         static short actDev;
         static byte actConfig;
 
         static pcProxReader Dev { get { return actDev < connected.Count ? connected[actDev] : null; } }
 
-        public static short SetDevTypeSrch(short type) { return 1; }
+        // The readers here are USB readers: usbConnect finds them when the search is for USB (0) or all types (-1).
+        public static void SetDevTypeSrch(short type) { devTypeSrch = type; }
         static void Load()
         {
-            if (!File.Exists(FILE)) return;
-            string[] lines = Array.FindAll(File.ReadAllLines(FILE), l => l.Trim().Length > 0);
-            while (Attached.Count > lines.Length) Attached.RemoveAt(Attached.Count - 1);
+            string[] lines = File.Exists(FILE) ? Array.FindAll(File.ReadAllLines(FILE), l => l.Trim().Length > 0) : new string[0];
+            while (Plugged.Count > lines.Length) Plugged.RemoveAt(Plugged.Count - 1);
             for (int i = 0; i < lines.Length; i++)
             {
-                if (i == Attached.Count) Attached.Add(new pcProxReader());
+                if (i == Plugged.Count) Plugged.Add(new pcProxReader());
                 string[] f = lines[i].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                Attached[i].PartNumber = f[0];
-                Attached[i].ActiveID = new byte[8];
-                Attached[i].ActiveIDBits = f.Length > 2 ? int.Parse(f[2]) : 0;
+                Plugged[i].PartNumber = f[0];
+                Plugged[i].ActiveID = new byte[8];
+                Plugged[i].ActiveIDBits = f.Length > 2 ? int.Parse(f[2]) : 0;
                 for (int b = 0; f.Length > 2 && b < 8 && 2 * b + 2 <= f[1].Length; b++)
-                    Attached[i].ActiveID[b] = Convert.ToByte(f[1].Substring(2 * b, 2), 16);
+                    Plugged[i].ActiveID[b] = Convert.ToByte(f[1].Substring(2 * b, 2), 16);
             }
         }
 
-        public static short usbConnect() { Load(); connected = new List<pcProxReader>(Attached); actDev = 0; return (short)(connected.Count > 0 ? 1 : 0); }
-        public static short USBDisconnect() { connected = new List<pcProxReader>(); return 1; }
+        public static short usbConnect()
+        {
+            Load();
+            connected = devTypeSrch == 0 || devTypeSrch == -1 ? new List<pcProxReader>(Plugged) : new List<pcProxReader>();
+            actDev = 0;
+            return (short)(connected.Count > 0 ? 1 : 0);
+        }
+
+        public static void USBDisconnect() { connected = new List<pcProxReader>(); }
         public static short GetDevCnt() { return (short)connected.Count; }
         public static short SetActDev(short dev) { actDev = dev; return (short)(Dev != null ? 1 : 0); }
-        public static short SetActConfig(byte config) { actConfig = config; return 1; }
+        public static void SetActConfig(byte config) { actConfig = config; }
         public static short BeepNow(byte count, short longBeep) { return (short)(Dev != null ? 1 : 0); }
         public static string getPartNumberString() { return Dev != null ? Dev.PartNumber : ""; }
         public static int GetCardType() { return Dev != null ? Dev.CardType[actConfig] : 0; }
