@@ -23,7 +23,6 @@ namespace Mx5Cpp
         private List<byte[]> Factory = new List<byte[]>();
         private byte[] Flash = new byte[FLASH_SIZE];
         private byte[] Page = new byte[PAGE_SIZE];
-        public byte[] Led = new byte[16], Beep = new byte[16];                          // last LED / beeper pattern
 
         private Mx5SimReader(XmlElement dev)
         {
@@ -139,10 +138,9 @@ namespace Mx5Cpp
                             else if (p[2] == 2) file.RemoveAll(x => Id(x) == (p[3] | p[4] << 8));
                             return new[] { Cat(0x85, p[1], p[2]) };
                         }
-                    case 0x07: // User: 0 = reset (to the application), 1 = LED (param 1) / beeper (param 0)
+                    case 0x07: // User: 0 = reset (to the application), 1 = LED (param 1) / beeper (param 0) pattern of 16 bytes
                         if (p[1] == 0) { Jump(false); Defaults(); }
-                        else if (p[1] == 1) Array.Copy(p, 3, p[2] == 1 ? Led : Beep, 0, 16);
-                        else break;
+                        else if (p[1] != 1 || p[2] > 1 || p.Length != 19) break;
                         return new[] { Cat(0x87, p[1]) };
                     case 0x08: // Admin: 08 00 = erase all profiles, 08 00 00 = info (hardware ID)
                         if (p.Length == 2) { Files[0].Clear(); Files[1].Clear(); return new[] { Cat(0x88, p[1]) }; }
