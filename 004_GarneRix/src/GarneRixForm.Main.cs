@@ -103,8 +103,7 @@ namespace GarneRix
                 }
             }
 
-            // RegisterDeviceNotification has no entry point outside Windows; there the USB
-            // stand-in reports arrival and removal instead.
+            // RegisterDeviceNotification has no entry point outside Windows.
             try
             {
                 Mx5UsbNotification.RegisterUsbDeviceNotification(this.Handle);
@@ -112,16 +111,12 @@ namespace GarneRix
             catch (EntryPointNotFoundException)
             {
             }
-            Mx5UsbHid.DeviceArrived += UsbStandInArrived;
-            Mx5UsbHid.DeviceRemoved += UsbStandInRemoved;
 
             InitMain();
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
-            Mx5UsbHid.DeviceArrived -= UsbStandInArrived;
-            Mx5UsbHid.DeviceRemoved -= UsbStandInRemoved;
             try
             {
                 Mx5UsbNotification.UnregisterUsbDeviceNotification();
@@ -151,22 +146,6 @@ namespace GarneRix
             else if (change == Mx5UsbNotification.DbtDeviceremovecomplete)
             {
                 Usb_DeviceRemoved();
-            }
-        }
-
-        private void UsbStandInArrived(object sender, EventArgs e)
-        {
-            if (IsHandleCreated)
-            {
-                BeginInvoke(new Action<int>(UsbDeviceChange), Mx5UsbNotification.DbtDevicearrival);
-            }
-        }
-
-        private void UsbStandInRemoved(object sender, EventArgs e)
-        {
-            if (IsHandleCreated)
-            {
-                BeginInvoke(new Action<int>(UsbDeviceChange), Mx5UsbNotification.DbtDeviceremovecomplete);
             }
         }
         #endregion

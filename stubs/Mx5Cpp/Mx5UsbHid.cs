@@ -1,6 +1,7 @@
-// Stands in for the native Mx5Cpp USB layer (C++/CLI): enumeration of the attached readers and
-// attach/detach notification. The attached readers are listed in Mx5CppDevices.xml in the current
-// folder, re-read at each enumeration, so editing the file attaches/detaches readers:
+// Stands in for the native Mx5Cpp USB layer (C++/CLI): enumeration of the attached readers; and for
+// Windows, which tells the program's windows of arrival and removal with WM_DEVICECHANGE. The attached
+// readers are listed in Mx5CppDevices.xml in the current folder, re-read at each enumeration, so
+// editing the file attaches/detaches readers:
 // <mx5cppdevices>
 //   <device vid="0980" pid="9201" blpid="9200" sn="SIM0001" hwid="AB1800G0000000" hub="HUB1" [bl3id="01000000"]>
 //     <hid ifno="0" />                                   first hid = the BL3 'posh' interface
@@ -10,10 +11,14 @@
 //   </device>
 // </mx5cppdevices>
 // A reader in its bootloader enumerates with blpid and its posh interface only.
+// From the first enumeration on, each change of the file is sent to the program's open forms, on
+// their UI thread, as WM_DEVICECHANGE with DBT_DEVICEARRIVAL / DBT_DEVICEREMOVECOMPLETE.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
 
 namespace Mx5Cpp
@@ -22,12 +27,10 @@ namespace Mx5Cpp
     {
         public const string FILE = "Mx5CppDevices.xml";
 
-        private static EventHandler arrived, removed;
+        private const int WM_DEVICECHANGE = 0x0219, DBT_DEVICEARRIVAL = 0x8000, DBT_DEVICEREMOVECOMPLETE = 0x8004;
+        private static readonly MethodInfo WndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
         private static FileSystemWatcher watcher;
         private static List<string> known;
-
-        public static event EventHandler DeviceArrived { add { Watch(); arrived += value; } remove { arrived -= value; } }
-        public static event EventHandler DeviceRemoved { add { Watch(); removed += value; } remove { removed -= value; } }
 
         public static List<Mx5UsbHidIf> EnumerateHidIfs()
         {
@@ -92,6 +95,7 @@ namespace Mx5Cpp
 
         private static List<Mx5UsbIf> Enumerate()
         {
+            Watch();
             List<Mx5UsbIf> list = new List<Mx5UsbIf>();
             foreach (XmlElement dev in Devices())
             {
@@ -169,8 +173,17 @@ namespace Mx5Cpp
                 known = now;
             }
             Enumerate();    // queues the reports of interfaces whose data= changed
-            if (before.Exists(id => !now.Contains(id)) && removed != null) removed(null, EventArgs.Empty);
-            if (now.Exists(id => !before.Contains(id)) && arrived != null) arrived(null, EventArgs.Empty);
+            if (before.Exists(id => !now.Contains(id))) Post(DBT_DEVICEREMOVECOMPLETE);
+            if (now.Exists(id => !before.Contains(id))) Post(DBT_DEVICEARRIVAL);
+        }
+
+        private static void Post(int change)
+        {
+            foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+            {
+                if (!form.IsHandleCreated) continue;
+                form.BeginInvoke(new Action(() => WndProc.Invoke(form, new object[] { Message.Create(form.Handle, WM_DEVICECHANGE, (IntPtr)change, IntPtr.Zero) })));
+            }
         }
     }
 }
