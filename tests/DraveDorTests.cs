@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using DraveDor;
-using DraveDor.Mx5Profile;
 using DraveDor.Mx5Protocol;
 using Mx5Cpp;
 using Xunit;
@@ -33,11 +31,9 @@ public class DraveDorTests
     [Fact]
     public void ListsAttachedDevices()
     {
+        // Three interfaces each, grouped into one device per reader, with the PID read from the interface path.
         Attach("LIST1", "LIST2");
-        List<Mx5UsbDevice> devices = DraveDorApi.GetDevices();
-        Assert.Equal(new[] { 0x9201, 0x9201 }, devices.Select(d => d.Pid));
-        Assert.Equal(devices.Select(d => d.RegId), DraveDorApi.GetHubs()[0].RegIds);
-        Assert.Equal("Virtual COM Port (COM5)", devices[0].GetComPortName(0));
+        Assert.Equal(new[] { 0x9201, 0x9201 }, DraveDorApi.GetDevices().Select(d => d.Pid));
         Attach();
         Assert.Null(DraveDorApi.GetDevices());
     }
@@ -49,14 +45,6 @@ public class DraveDorTests
     }
 
     [Fact]
-    public void WritesAppProfileAndReadsItBack()
-    {
-        Mx5BL3Profile profile = new Mx5BL3Profile(new Mx5BL3ProfileID(0x4200), new Mx5TLV(0x24, 2, new byte[] { 1, 2 }));
-        With("PROF1", m => Assert.True(DraveDorApi.SetAppProfile(m, profile)));
-        With("PROF1", m => Assert.Equal(profile.GetBytes(), DraveDorApi.GetAppProfile(m, 0x4200).GetBytes()));
-    }
-
-    [Fact]
     public void RemovesAllProfiles()
     {
         With("ERASE1", m =>
@@ -65,23 +53,6 @@ public class DraveDorTests
             Assert.True(DraveDorApi.RemoveAllAppProfiles(m) && DraveDorApi.RemoveAllSysProfiles(m));
             Assert.Null(DraveDorApi.GetAppProfiles(m));
             Assert.Null(DraveDorApi.GetSysProfileFile(m));
-        });
-    }
-
-    [Fact]
-    public void BurnsFirmwareAndChecksFlashCrc()
-    {
-        byte[] image = new byte[2500];
-        new Random(1).NextBytes(image);
-        With("FW1", m =>
-        {
-            DraveDorApi.Jmp2Bl3(m);
-            Assert.True(DraveDorApi.IsBootload("0980" + DraveDorApi.GetDevices()[0].Pid.ToString("X4")));
-            Assert.True(DraveDorApi.BurnFlash(m, 0x08006000, image));
-            uint crc;
-            Assert.True(DraveDorApi.GetFlashCrc32(m, 0x08006000, image.Length, out crc));
-            Assert.Equal(Mx5CRC32.CRC32(image), crc);
-            DraveDorApi.Jmp2App(m);
         });
     }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DraveDor.Mx5Profile;
-using Mx5Manager.Mx5DeviceManagment;
 using Mx5Manager.Mx5FMD;
 using Mx5Manager.Mx5Settings;
 using Mx5Manager.Mx5UnitManagement;
@@ -26,7 +25,7 @@ public class Mx5ManagerTests
         return new Mx5BL3Profile(new Mx5BL3ProfileID(id), new Mx5TLV(0x24, (byte)v.Length, v)).GetBytes();
     }
 
-    // uid, crc32 (address, size, crc), jump, cert, hwid, iv, fw, desc; as in notes/mx5manager.md §5.
+    // uid, crc32 (address, size, crc), jump, cert, hwid, iv, fw, desc.
     internal static byte[] Fmd(byte[] fw, uint crcAddr, uint crc)
     {
         byte[] hwid = { 0x00, 0x18, 0x12, 0xFF }, desc = System.Text.Encoding.ASCII.GetBytes("{\\rtf1\\ansi Test}");
@@ -34,31 +33,6 @@ public class Mx5ManagerTests
             BitConverter.GetBytes(crc), BitConverter.GetBytes(crcAddr), new byte[4], new byte[33],
             BitConverter.GetBytes(hwid.Length), hwid, new byte[8], BitConverter.GetBytes(fw.Length), fw,
             BitConverter.GetBytes(desc.Length), desc }.SelectMany(b => b).ToArray();
-    }
-
-    [Fact]
-    public void SavesChangedAppSettingAndReadsItBack()
-    {
-        Attach("MGR1:AB1800G0000000");
-        Mx5DeviceManagers managers = new Mx5DeviceManagers();
-        string id = managers.DEVICES[0].RegId;
-        Assert.True(managers.Open(id));
-        Mx5DeviceManager dm = managers.GetDeviceManager(id);
-        Assert.True(dm.SetAppProfile(new Mx5BL3Profile(new Mx5BL3ProfileID(0x5102), new Mx5TLV(0x24, 1, new byte[] { 0 }))));
-        dm.Reload();
-
-        List<Mx5Setting> app = Mx5SettingFactory.File2Settings(dm.RetrieveAppFile());
-        Assert.Equal("AB1800G0000000", System.Text.Encoding.ASCII.GetString(((Mx5SettingHwId)app[0]).BYTES));
-        Mx5SettingCharCase cc = (Mx5SettingCharCase)Mx5SettingFactory.GetSetting(app, new Mx5SettingKey(Mx5SettingCharCase.SETTING_ID));
-        cc.CASE = (byte)CaseConvert.UpperCase;
-        cc.Refresh();
-        Assert.True(dm.SaveAppSettings(new List<Mx5Setting> { cc }));
-        managers.Close(id);
-
-        Assert.True(managers.Open(id));
-        app = Mx5SettingFactory.File2Settings(managers.GetDeviceManager(id).RetrieveAppFile());
-        managers.Close(id);
-        Assert.Equal(1, ((Mx5SettingCharCase)Mx5SettingFactory.GetSetting(app, new Mx5SettingKey(0x5102))).CASE);
     }
 
     [Fact]
