@@ -184,7 +184,8 @@ namespace DraveDor
         }
 
         /// <summary>
-        /// A bootloader master is stopped; a serial master below is stopped and closed.
+        /// A bootloader master is stopped, while a serial master below is closed. The two kinds of
+        /// master are torn down differently.
         /// </summary>
         public static void UntieMaster( Mx5Bl3Master Master )
         {
@@ -193,6 +194,7 @@ namespace DraveDor
 
         public static void UntieMaster( Mx5SrlMaster Master )
         {
+            // TieSrlMaster starts the comm thread too; without Stop it runs on after the port closes.
             Master.MX5COMM.Stop( );
             Master.MX5COMM.Close( );
         }
