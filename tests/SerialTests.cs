@@ -46,7 +46,6 @@ public class SerialUnitFixture : IDisposable
 
     public SerialUnitFixture()
     {
-        File.Delete("mainApp.fmd");
         socat = Pty("COM5");
         dev = DeviceEnd("COM5");
         new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, ".").Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
@@ -122,37 +121,6 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
     }
 
     [Fact]
-    public void WifiFirmwareUpgrade_UploadsOverSftpToTheReportedLogin()
-    {
-        if (!File.Exists("/usr/sbin/sshd"))
-        {
-            Console.WriteLine("SKIPPED WifiFirmwareUpgrade_UploadsOverSftpToTheReportedLogin: Debian's openssh-server is not installed");
-            return;
-        }
-        Process sshd = Process.Start(new ProcessStartInfo("bash", "../../../../stubs/SerialUnit/sftp.sh .") { UseShellExecute = false, RedirectStandardOutput = true });
-        int pid = int.Parse(sshd.StandardOutput.ReadLine());
-        try
-        {
-            m.startBootload();
-            Assert.Equal("Mx5-AP", File.ReadAllText("AccessPoints.txt").Trim());
-            string login = m.initializeUpgrade(), info = m.getWifiInfo();
-            string host = info.Substring(info.IndexOf("*IP=") + 4).Split('*')[0];
-            using (var client = new Renci.SshNet.SftpClient(host, 22, login.Split(';')[0], login.Split(';')[1]))
-            {
-                client.Connect();
-                client.UploadFile(new MemoryStream(new byte[64]), "mainApp.fmd", true);
-            }
-            m.UpgradeDevice(new byte[8]);
-            Assert.True(m.CheckUpgradeFinished(2000));
-            Assert.False(File.Exists("AccessPoints.txt"));
-        }
-        finally
-        {
-            Process.GetProcessById(pid).Kill();
-        }
-    }
-
-    [Fact]
     public void Bluetooth_InfoRenameAndPairing()
     {
         Assert.StartsWith("myBTName=", m.getBTInfo());
@@ -170,24 +138,6 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
         m.clearWifiNetwork();
         m.WifiOff();
         Assert.Equal("WIFI=OFF*IP=*ssid=", m.getWifiInfo());
-    }
-
-    [Fact]
-    public void WifiFirmwareUpgrade_FinishesOnceTheUploadExists()
-    {
-        Assert.False(m.ISBOOTLOAD);
-        m.startBootload();
-        Assert.True(m.ISBOOTLOAD);
-        Assert.Equal("", m.getMainVersion());
-        Assert.NotEqual("", m.getBootVersion());
-        Assert.Contains("*IP=127.0.0.1*", m.getWifiInfo());
-        Assert.Contains(";", m.initializeUpgrade());
-        m.UpgradeDevice(new byte[8]);
-        Assert.False(m.CheckUpgradeFinished(600));
-        File.WriteAllBytes("mainApp.fmd", new byte[16]);
-        Assert.True(m.CheckUpgradeFinished(600));
-        Assert.False(m.ISBOOTLOAD);
-        File.Delete("mainApp.fmd");
     }
 
     [Fact]

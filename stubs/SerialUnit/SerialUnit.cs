@@ -4,7 +4,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using Mx5Manager.Mx5FMD;
 
 namespace SerialUnit
 {
@@ -13,15 +15,16 @@ namespace SerialUnit
         readonly byte[][] blocks = new byte[4][]; // GEN, MSR, CAM, RFID: 48 bytes each; GEN holds the hwid
         readonly List<string> networks = new List<string>();
         readonly string uploadFile, cardFile, apFile;
-        string btName = "K9J-Unit", paired = "001A7DDA7113", mainVersion = "2.10", bootVersion = "1.05", login = "k9j;k9j";
-        bool wifi, bootload, upgrading, testMode, blinking;
+        string btName = "K9J-Unit", paired = "001A7DDA7113", mainVersion = "2.10", bootVersion = "1.05", login = "k9j;k9j", apPassword = "<ap-password>";
+        bool wifi, bootload, upgrading, testMode;
         byte[] iv;
         int rawMv = 3900;
         int[] calLow, calHigh; // { raw mV, reference mV }
 
         /// <summary>Upgrades are expected as mainApp.fmd in uploadDir; in test mode the unit sends
         /// the bytes of card.txt there (a card it reads) and removes the file. Its bootloader's
-        /// access point "Mx5-AP" is listed in AccessPoints.txt there (the PC's Wi-Fi stand-in reads it).</summary>
+        /// access point "Mx5-AP" is listed with its password in AccessPoints.txt there (the PC's
+        /// Wi-Fi stand-in reads it).</summary>
         public Unit(byte[] hwid, string uploadDir)
         {
             blocks[0] = new byte[48];
@@ -67,11 +70,18 @@ namespace SerialUnit
             byte[] ok = new byte[0];
             switch (cmd)
             {
-                case 0x3F: // PING: 1 main application, 0 bootloader; an upgrade installs the upload
+                case 0x3F: // PING: 1 main application, 0 bootloader; an upgrade installs an uploaded
+                    // firmware file that fits the unit, with the IV handed over, and runs its version
                     if (upgrading && File.Exists(uploadFile))
                     {
+                        Mx5FmdFile fmd = new Mx5FmdFile(File.ReadAllBytes(uploadFile));
                         File.Delete(uploadFile);
-                        upgrading = Bootload(false);
+                        upgrading = false;
+                        if (fmd.IsDeviceSupported(Encoding.ASCII.GetBytes(BitConverter.ToString(blocks[0], 0, 4).Replace("-", ""))) && fmd.IV.SequenceEqual(iv))
+                        {
+                            mainVersion = fmd.GetFileInfo2().Split(' ')[2];     // "Firmware Ver: M.N.R ..."
+                            Bootload(false);
+                        }
                     }
                     return new byte[] { (byte)(bootload ? 0 : 1) };
                 case 0x03: Bootload(true); return ok;
@@ -90,7 +100,7 @@ namespace SerialUnit
                     blocks[cmd - 0x12] = Sub(d, 0, 48);
                     return ok;
                 case 0x16: Defaults(); return ok;
-                case 0x18: case 0x19: blinking = cmd == 0x19; return ok;
+                case 0x18: case 0x19: return ok;
                 case 0x22: upgrading = Bootload(false); return ok;
                 case 0x23: case 0x24: wifi = cmd == 0x23; return ok;
                 case 0x25: return Encoding.UTF8.GetBytes(login);
@@ -136,7 +146,7 @@ namespace SerialUnit
         {
             bootload = on;
             if (on)
-                File.WriteAllText(apFile, "Mx5-AP\n");
+                File.WriteAllText(apFile, "Mx5-AP;" + apPassword + "\n");
             else
                 File.Delete(apFile);
             return on;

@@ -1,5 +1,6 @@
 // Stand-in for ManagedWifi's NativeWifi.WlanClient (the Windows WLAN API, wlanapi.dll).
-// One wireless interface, which sees the networks listed in AccessPoints.txt in the working folder.
+// One wireless interface, which sees the networks listed in AccessPoints.txt in the working folder
+// (one "name;password" a line, see SimpleWifi.cs).
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -30,7 +31,7 @@ namespace NativeWifi
                 foreach (string name in File.Exists("AccessPoints.txt") ? File.ReadAllLines("AccessPoints.txt") : new string[0])
                 {
                     Wlan.WlanAvailableNetwork n = new Wlan.WlanAvailableNetwork();
-                    n.dot11Ssid.SSID = Encoding.ASCII.GetBytes(name);
+                    n.dot11Ssid.SSID = Encoding.ASCII.GetBytes(name.Split(';')[0]);
                     n.dot11Ssid.SSIDLength = (uint)n.dot11Ssid.SSID.Length;
                     list.Add(n);
                 }
