@@ -29,7 +29,7 @@ public class Mx5ManagerTests
     // uid, crc32 (address, size, crc), jump, cert, hwid, iv, fw, desc; as in notes/mx5manager.md §5.
     internal static byte[] Fmd(byte[] fw, uint crcAddr, uint crc)
     {
-        byte[] hwid = { 0x00, 0x18, 0x12, 0xFF }, desc = System.Text.Encoding.ASCII.GetBytes("{\\rtf1\\ansi Test}");
+        byte[] hwid = { 0x00, 0x18, 0x1C, 0xFF }, desc = System.Text.Encoding.ASCII.GetBytes("{\\rtf1\\ansi Test}");
         return new[] { BitConverter.GetBytes(0x01020304u), BitConverter.GetBytes(crcAddr), BitConverter.GetBytes((uint)fw.Length),
             BitConverter.GetBytes(crc), BitConverter.GetBytes(crcAddr), new byte[4], new byte[33],
             BitConverter.GetBytes(hwid.Length), hwid, new byte[8], BitConverter.GetBytes(fw.Length), fw,

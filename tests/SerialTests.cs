@@ -121,26 +121,6 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
     }
 
     [Fact]
-    public void Bluetooth_InfoRenameAndPairing()
-    {
-        Assert.StartsWith("myBTName=", m.getBTInfo());
-        Assert.True(m.ChangeBTName("Desk K9J"));
-        m.enterPairingMode();
-        Assert.Equal("myBTName=Desk K9J*pairedDevice=Not Paired", m.getBTInfo());
-    }
-
-    [Fact]
-    public void Wifi_OnAddForgetOff()
-    {
-        m.WifiOn();
-        m.addWifiNetwork("ctrl_interface=DIR=/var/run/wpa_supplicant GROUP=netdev\nupdate_config=1\n\nnetwork={\n\tssid=\"Lab\"\n\tpsk=\"secret\"\n}");
-        Assert.Equal("WIFI=ON*IP=127.0.0.1*ssid=Lab", m.getWifiInfo());
-        m.clearWifiNetwork();
-        m.WifiOff();
-        Assert.Equal("WIFI=OFF*IP=*ssid=", m.getWifiInfo());
-    }
-
-    [Fact]
     public void HidMaster_HwidCalibrationAndName_OverTheDevicesComPort()
     {
         string old = File.Exists(Mx5UsbHid.FILE) ? File.ReadAllText(Mx5UsbHid.FILE) : null;
@@ -218,6 +198,11 @@ internal sealed class K9JForm : IDisposable
         Thread.Sleep(1000);
         Form = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
         Form.Show();
+        Select();
+    }
+
+    public void Select()
+    {
         Scanned(Form);
         foreach (ListViewItem it in F<ListView>(Form, "DevicesListView").Items)
         {
@@ -267,6 +252,78 @@ public class SerialFileJobTests
             K9JSrlMaster m = SerialUnitFixture.Tie("COM6");
             Assert.Equal(saved, new Mx5SRLProfile(m).MSR_SETTINGS[2][3]);
             DraveDorApi.UntieMaster(m);
+        }
+    }
+}
+
+// The K9J unit's Bluetooth, Wi-Fi and firmware tabs.
+[Collection("devices")]
+public class SerialTabJobTests
+{
+    static GarneRixForm Open(K9JForm k9j)
+    {
+        k9j.Select();
+        Click(k9j.Form, "MainSelectButton_Click");
+        return k9j.Form;
+    }
+
+    [Fact]
+    public void BluetoothTab_PairingInfoRename()
+    {
+        using (K9JForm k9j = new K9JForm("COM11", "k9j"))
+        using (Dialogs(null))
+        {
+            GarneRixForm f = Open(k9j);
+            Click(f, "pairingModeButton_Click");
+            Click(Open(k9j), "btnGetCurrentSettings_Click");
+            Assert.False(F<Button>(f, "pairingModeButton").Enabled);
+            F<ComboBox>(f, "bluetoothNameComboBox").Text = "Desk K9J";
+            Click(f, "changeBluetoothNameButton_Click");
+            Assert.Equal("Desk K9J", F<Label>(f, "myBTDeviceNameLabel").Text);
+        }
+    }
+
+    [Fact]
+    public void WifiTab_RefreshOnAddForgetOff()
+    {
+        using (K9JForm k9j = new K9JForm("COM12", "k9j"))
+        using (Dialogs(null))
+        {
+            GarneRixForm f = Open(k9j);
+            Action<string> click = h => { Click(f, h + "Button_Click"); Pump(1000); }; // waits out its progress bar
+            File.WriteAllText("AccessPoints.txt", "Lab;secret");
+            click("refreshWifiPage");
+            click("wifiOn");
+            F<ComboBox>(f, "ssidComboBox").SelectedItem = "Lab";
+            click("saveNetwork");
+            Assert.Equal("CONNECTED", F<Label>(f, "networkStatusLabel").Text);
+            click("forgetNetwork");
+            click("wifiOff");
+            Assert.Equal("NONE", F<Label>(f, "networkNameLabel").Text);
+            Assert.True(F<Button>(f, "wifiOnButton").Enabled);
+        }
+    }
+
+    [Fact]
+    public void FirmwareTab_Upgrade()
+    {
+        int sshd = int.Parse(Process.Start(new ProcessStartInfo("bash", "../../../../stubs/SerialUnit/sftp.sh .") { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadLine());
+        try
+        {
+            using (K9JForm k9j = new K9JForm("COM11", "."))
+            using (Dialogs(Path.GetFullPath("K9J.fmd")))
+            {
+                Click(Open(k9j), "btnFirmwareUpgrade_Click");
+                File.WriteAllBytes("K9J.fmd", Mx5ManagerTests.Fmd(new byte[16], 0, 0));
+                Click(Open(k9j), "SrlFwupBrowseButton_Click");
+                Click(k9j.Form, "SrlFwupUpdateFirmwareButton_Click");
+                Pump(15000); // upload, reboot
+                Assert.EndsWith("BOS Version: 0.48.4", F<Label>(Open(k9j), "ModuleInformation2Label_1").Text);
+            }
+        }
+        finally
+        {
+            Process.GetProcessById(sshd).Kill();
         }
     }
 }
