@@ -137,7 +137,7 @@ namespace SerialUnit
                     return Encoding.UTF8.GetBytes("WIFI=" + (wifi ? "ON" : "OFF") + "*IP=" + ip + "*ssid=" + (networks.Count > 0 ? networks[networks.Count - 1] : ""));
                 case 0x3C: return Encoding.UTF8.GetBytes(bootVersion);
                 case 0x3D: return Sub(blocks[0], 0, 4);
-                case 0x3E: return Encoding.UTF8.GetBytes(bootload ? "" : mainVersion);
+                case 0x3E: return Encoding.UTF8.GetBytes(mainVersion);   // the installed main application, asked in the bootloader too
             }
             return null;
         }
