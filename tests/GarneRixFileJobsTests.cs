@@ -72,8 +72,8 @@ public class GarneRixFileJobsTests
     public void FmdHardwareIdChecks()
     {
         Mx5FmdFile fmd = new Mx5FmdFile(Fmd(new byte[16], 0x18));
-        Assert.True(fmd.IsDeviceSupported(Encoding.ASCII.GetBytes("12345678")));
-        Assert.False(fmd.IsDeviceSupported(Encoding.ASCII.GetBytes("13345678")));
+        Assert.True(fmd.IsDeviceSupported(Encoding.ASCII.GetBytes("1C241001")));
+        Assert.False(fmd.IsDeviceSupported(Encoding.ASCII.GetBytes("1D241001")));
     }
 
     [Fact]
