@@ -43,7 +43,11 @@ namespace Mx5Cpp
         public List<string> RegIds { get; private set; }
         public List<string> HubDevices { get; private set; }
 
-        public Mx5Hub() { RegIds = new List<string>(); HubDevices = new List<string>(); }
+        public Mx5Hub()
+        {
+            RegIds = new List<string>();
+            HubDevices = new List<string>();
+        }
 
         public static List<Mx5Hub> EnumerateHubs()
         {

@@ -47,7 +47,11 @@ namespace Mx5Cpp
                 byte chk = (byte)payload.Length;
                 foreach (byte b in payload) chk += b;
                 report[3 + payload.Length] = (byte)-chk;
-                lock (Reports) { Reports.Enqueue(report); Monitor.PulseAll(Reports); }
+                lock (Reports)
+                {
+                    Reports.Enqueue(report);
+                    Monitor.PulseAll(Reports);
+                }
             }
             return data.Length;
         }
@@ -103,7 +107,11 @@ namespace Mx5Cpp
             foreach (string b in data.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
                 report.Add(byte.Parse(b, NumberStyles.HexNumber));
             Queue<byte[]> queue = Queue(path);
-            lock (queue) { queue.Enqueue(report.ToArray()); Monitor.PulseAll(queue); }
+            lock (queue)
+            {
+                queue.Enqueue(report.ToArray());
+                Monitor.PulseAll(queue);
+            }
         }
 
         private static Queue<byte[]> Queue(string path)

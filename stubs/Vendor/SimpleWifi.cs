@@ -33,7 +33,11 @@ namespace SimpleWifi
         internal string password;
         public string Name { get; set; }
         public bool IsConnected { get; private set; }
-        public bool Connect(AuthRequest request, bool overwriteProfile) { IsConnected = request.Password == password; return IsConnected; }
+        public bool Connect(AuthRequest request, bool overwriteProfile)
+        {
+            IsConnected = request.Password == password;
+            return IsConnected;
+        }
         public void DeleteProfile() { }
     }
 

@@ -59,7 +59,11 @@ namespace RFIDeas_pcProxAPI
 
         public static void USBDisconnect() { connected = new List<pcProxReader>(); }
         public static short GetDevCnt() { return (short)connected.Count; }
-        public static short SetActDev(short dev) { actDev = dev; return (short)(Dev != null ? 1 : 0); }
+        public static short SetActDev(short dev)
+        {
+            actDev = dev;
+            return (short)(Dev != null ? 1 : 0);
+        }
         public static void SetActConfig(byte config) { actConfig = config; }
         public static short BeepNow(byte count, short longBeep) { return (short)(Dev != null ? 1 : 0); }
         public static string getPartNumberString() { return Dev != null ? Dev.PartNumber : ""; }
@@ -79,7 +83,11 @@ namespace RFIDeas_pcProxAPI
         public static void setCfgFlags2_bBeepID(short beep) { if (Dev != null) Dev.BeepID[actConfig] = beep; }
         public static ushort WriteCfg() { return (ushort)(Dev != null ? 1 : 0); }
 
-        public static int getActiveID(short maxBytes) { Load(); return Dev != null ? Dev.ActiveIDBits : 0; }
+        public static int getActiveID(short maxBytes)
+        {
+            Load();
+            return Dev != null ? Dev.ActiveIDBits : 0;
+        }
         public static byte getActiveID_byte(short index) { return Dev != null && index < Dev.ActiveID.Length ? Dev.ActiveID[index] : (byte)0; }
     }
 }
