@@ -37,9 +37,9 @@ namespace GarneRix
 
             // Check if there is a duplicate process running
             Process current = Process.GetCurrentProcess();
-            // Another process is matched by exact, case-sensitive process name, excluding this
-            // one.
-            Process running = Process.GetProcesses().Where(process => process.Id != current.Id && process.ProcessName.Equals(current.ProcessName, StringComparison.Ordinal)).FirstOrDefault();
+            // Another process is matched by process name (ignoring case), excluding this one; a
+            // process that ends during the scan is left out instead of throwing.
+            Process running = Process.GetProcessesByName(current.ProcessName).Where(process => process.Id != current.Id).FirstOrDefault();
 
             if (running != null)
             {
