@@ -137,18 +137,21 @@ public class GarneRixFileJobsTests
         Click(f, "MainSettingsFileButton_Click");
         Assert.Same(F<TabPage>(f, "SettingsFileTabPage"), F<TabControl>(f, "mainTabControl").SelectedTab);
         Assert.Equal("Device Hardware ID: 1800", F<Label>(f, "SaveDeviceHWIDLabel").Text);
+        // Save File and Read File of the open reader's page take the settings-file page's route.
+        F<TabControl>(f, "mainTabControl").SelectedTab = F<TabPage>(f, "DeviceSettingsTabPage");
         F<TextBox>(f, "SaveUserCommentsTextBox").Text = "front desk";
         string smd = Path.GetFullPath("SMD1.smd");
         File.Delete(smd);
         List<string> said = new List<string>();
-        using (Dialogs(smd, said)) Click(f, "BrowseSaveSettingFileBtn_Click");
+        using (Dialogs(smd, said)) F<Button>(f, "btnSaveFile").PerformClick();
         Assert.Contains("Settings successfully saved.", said);
 
         // The reader's MSR start sentinel is changed; writing the file puts the saved one back.
         CydaNexClient client = F<CydaNexUI>(f, "CliUi").GetClients().CLIENTS[0];
         ((Mx5SettingMsrSs)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(0x5221))).SS = ';';
         Assert.True(client.SaveAppSettings());
-        using (Dialogs(smd)) Click(f, "BrowseReadSettingsFileBtn_Click");
+        F<TabControl>(f, "mainTabControl").SelectedTab = F<TabPage>(f, "DeviceSettingsTabPage");
+        using (Dialogs(smd)) F<Button>(f, "btnReadFile").PerformClick();
         Assert.Equal("front desk", F<TextBox>(f, "ReadSettingsDescriptionTextBox").Text);
         Assert.True(F<Button>(f, "FlashSettingsFileBtn").Enabled);
         using (Dialogs(null)) Click(f, "FlashSettingsFileBtn_Click");
@@ -174,6 +177,9 @@ public class GarneRixFileJobsTests
         Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", F<Label>(f, "QuicksetDeviceModelLabel").Text);
         Assert.Equal("Device Hardware ID: 1800", F<Label>(f, "QuicksetDeviceHWIDLabel").Text);
         Assert.Equal("Channel Number: 9201", F<Label>(f, "QuicksetDeviceChannelNumLabel").Text);
+        Click(f, "QuicksetExitButton_Click");
+        F<Button>(f, "btnQuickSettings").PerformClick();
+        Assert.Same(F<TabPage>(f, "QuicksetBarcodeTabPage"), F<TabControl>(f, "mainTabControl").SelectedTab);
         f.Close();
     }
 
