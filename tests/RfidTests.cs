@@ -66,12 +66,21 @@ public class RfidTests
     public void RfidDual_SaveRefreshAndCardId()
     {
         File.WriteAllText(RFIDeas_pcProxAPI.pcProxDLLAPI.FILE, "RDR-80581AKU 0A1B2C3D 26\n");
+        File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices><device vid=\"0C27\" pid=\"3BFA\" sn=\"RFD0001\"><hid ifno=\"0\" /></device></mx5cppdevices>");
+        Thread.Sleep(1000);
         GarneRixForm form = new GarneRixForm(new Mx5XmlConfig());
         Func<string, object> f = name => typeof(GarneRixForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         Action<string> call = name => typeof(GarneRixForm).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
         try
         {
-            call("RFIDDualTabPage_Enter");
+            // The reader selected, the main "Device Settings" header leads to its page, shown alone.
+            form.Show();
+            GarneRixJobsTests.Scanned(form);
+            ((ListView)f("DevicesListView")).Items[0].Selected = true;
+            ((TabControl)f("mainTabControl")).SelectedTab = (TabPage)f("SettingsDummyTabPage");
+            GarneRixJobsTests.Pump(1000);
+            Assert.Same(f("RFIDDualTabPage"), ((TabControl)f("mainTabControl")).SelectedTab);
+            Assert.False(((TabPage)f("SettingsDummyTabPage")).Visible);
             Assert.Equal(1, ((ComboBox)f("RFIDDualSelectionComboBox")).Items.Count);
             Assert.Equal("RFID-Dual Version: RDR-80581AKU", ((Label)f("RFIDDualFWVersion")).Text);
 

@@ -227,9 +227,11 @@ namespace GarneRix
                 }
                 else
                 {
-                    // The tab switch goes ahead and opens the selected device, the same as
-                    // pressing the select button.
-                    MainSelectButton_Click(sender, e);
+                    // The selected device is opened, the same as pressing the select button, once
+                    // this handler has returned: Mono shows the page being selected after the
+                    // handler, over any page selected in it, so this selection is cancelled.
+                    e.Cancel = true;
+                    BeginInvoke(new EventHandler(MainSelectButton_Click), sender, e);
                 }
             }
 
