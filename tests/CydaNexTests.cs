@@ -19,7 +19,7 @@ public class CydaNexTests
     [Fact]
     public void OpensReaderReadsAndSavesSettings()
     {
-        Mx5ManagerTests.Attach("CNX1:AB1800G0000000");
+        Mx5ManagerTests.Attach("CNX1:MX1800G0000000");
         CydaNexUI ui = new CydaNexUI();
         CydaNexDevice dev = Only(ui);
         Assert.Equal("CNX1", dev.SN);
@@ -46,7 +46,7 @@ public class CydaNexTests
     [Fact]
     public void UpgradesFirmwareInSteps()
     {
-        Mx5ManagerTests.Attach("CNX2:AB1800G0000000");
+        Mx5ManagerTests.Attach("CNX2:MX1800G0000000");
         CydaNexUI ui = new CydaNexUI();
         CydaNexDevice dev = Only(ui);
         ui.OpenClient(dev).SERVER.Jmp2Bl3();

@@ -16,7 +16,7 @@ public class DraveDorTests
     static void Attach(params string[] sns)
     {
         File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices>" + string.Concat(sns.Select(sn =>
-            "<device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"" + sn + "\" hwid=\"AB1800G0000000\" hub=\"HUB1\">"
+            "<device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"" + sn + "\" hwid=\"MX1800G0000000\" hub=\"HUB1\">"
             + "<hid ifno=\"0\" /><hid ifno=\"1\" /><vrs ifno=\"2\" port=\"COM5\" name=\"Virtual COM Port\" /></device>")) + "</mx5cppdevices>");
     }
 
@@ -45,7 +45,7 @@ public class DraveDorTests
     [Fact]
     public void ReadsHardwareId()
     {
-        With("HWID1", m => Assert.Equal("AB1800G0000000", Encoding.ASCII.GetString(DraveDorApi.AdmGetHwId(m))));
+        With("HWID1", m => Assert.Equal("MX1800G0000000", Encoding.ASCII.GetString(DraveDorApi.AdmGetHwId(m))));
     }
 
     [Fact]

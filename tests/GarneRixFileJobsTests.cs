@@ -73,8 +73,8 @@ public class GarneRixFileJobsTests
     {
         Mx5FmdFile fmd = new Mx5FmdFile(Fmd(new byte[16], 0x18));
         Assert.True(fmd.VALID);
-        Assert.True(fmd.Support(Encoding.ASCII.GetBytes("AB1800G0000000")));
-        Assert.False(fmd.Support(Encoding.ASCII.GetBytes("AB1900G0000000")));
+        Assert.True(fmd.Support(Encoding.ASCII.GetBytes("MX1800G0000000")));
+        Assert.False(fmd.Support(Encoding.ASCII.GetBytes("MX1900G0000000")));
         Assert.True(fmd.IsDeviceSupported(Encoding.ASCII.GetBytes("12345678")));
         Assert.False(fmd.IsDeviceSupported(Encoding.ASCII.GetBytes("13345678")));
         Assert.False(new Mx5FmdFile(Fmd(new byte[16], 0x18).Take(90).ToArray()).VALID);

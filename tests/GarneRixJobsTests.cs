@@ -76,7 +76,7 @@ public class GarneRixJobsTests
     {
         GarneRixForm f = Open("GRX1");
         Assert.Equal("Completed", F<Label>(f, "ProgressStatusLabel").Text);
-        Assert.Equal("Hardware ID: AB18", F<Label>(f, "SelectedDeviceHWIDLabel").Text);
+        Assert.Equal("Hardware ID: 1800", F<Label>(f, "SelectedDeviceHWIDLabel").Text);
         Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", F<Label>(f, "SelectedDeviceModelLabel").Text);
         Assert.True(F<CheckBox>(f, "MainMAGEnabledCheckBox").Checked && F<CheckBox>(f, "MainSmartCardEnabledCheckBox").Checked);
 

@@ -39,7 +39,7 @@ public class Mx5ManagerTests
     [Fact]
     public void SavesChangedAppSettingAndReadsItBack()
     {
-        Attach("MGR1:AB1800G0000000");
+        Attach("MGR1:MX1800G0000000");
         Mx5DeviceManagers managers = new Mx5DeviceManagers();
         string id = managers.DEVICES[0].RegId;
         Assert.True(managers.Open(id));
@@ -48,7 +48,7 @@ public class Mx5ManagerTests
         dm.Reload();
 
         List<Mx5Setting> app = Mx5SettingFactory.File2Settings(dm.RetrieveAppFile());
-        Assert.Equal("AB1800G0000000", System.Text.Encoding.ASCII.GetString(((Mx5SettingHwId)app[0]).BYTES));
+        Assert.Equal("MX1800G0000000", System.Text.Encoding.ASCII.GetString(((Mx5SettingHwId)app[0]).BYTES));
         Mx5SettingCharCase cc = (Mx5SettingCharCase)Mx5SettingFactory.GetSetting(app, new Mx5SettingKey(Mx5SettingCharCase.SETTING_ID));
         cc.CASE = (byte)CaseConvert.UpperCase;
         cc.Refresh();
@@ -94,8 +94,8 @@ public class Mx5ManagerTests
         Mx5FmdFile fmd = new Mx5FmdFile(file);
         Assert.True(fmd.VALID);
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, fmd.DATA);
-        Assert.True(fmd.Support(System.Text.Encoding.ASCII.GetBytes("AB1800G0000000")));
-        Assert.False(fmd.Support(System.Text.Encoding.ASCII.GetBytes("AB1900G0000000")));
+        Assert.True(fmd.Support(System.Text.Encoding.ASCII.GetBytes("MX1800G0000000")));
+        Assert.False(fmd.Support(System.Text.Encoding.ASCII.GetBytes("MX1900G0000000")));
         Assert.Equal(0x11223344u, new Mx5SettingCrc32Validation(fmd.GetCrc32()).CRC32);
         Assert.False(new Mx5FmdFile(file.Take(file.Length - 1).ToArray()).VALID);
     }
@@ -103,7 +103,7 @@ public class Mx5ManagerTests
     [Fact]
     public void UnitsGroupReadersSharingAGroupId()
     {
-        Attach("UNIT1:AB1800G0010000", "UNIT2:AB1800G0010000", "UNIT3:AB1800G0020000");
+        Attach("UNIT1:MX1800G0010000", "UNIT2:MX1800G0010000", "UNIT3:MX1800G0020000");
         List<Mx5Unit> units = new Mx5Units().UNITS;
         Assert.Equal(new[] { 2, 1 }, units.Select(u => u.DEVICES.Count));
         Assert.Equal(new[] { "UNIT1", "UNIT2" }, units[0].DEVICES.Select(d => d.SN));
