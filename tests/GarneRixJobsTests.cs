@@ -100,6 +100,11 @@ public class GarneRixJobsTests
         F<CheckBox>(f, "SoundOnCheckBox_1").Checked = false;
         F<CheckBox>(f, "MsrTrack1SsCheckBox").Checked = false;
         F<CheckBox>(f, "BarcodeSendCRCheckBox").Checked = false;
+        F<CheckBox>(f, "BarcodePrefixCheckBox").Checked = F<CheckBox>(f, "BarcodeSuffixCheckBox").Checked = true;
+        F<ComboBox>(f, "BarcodePrefixComboBox").SelectedIndex = '[';
+        F<ComboBox>(f, "BarcodeSuffixComboBox").SelectedIndex = ']';
+        F<TrackBar>(f, "BarcodeFirstReadSequenceTrackBar").Value = 9;
+        Click(f, "BarcodeFirstReadSequenceTrackBar_Scroll");
         F<RadioButton>(f, "RfidHexRadioButton").Checked = true;
         F<CheckBox>(f, "EmSendCRCheckBox").Checked = true;
         Assert.True(F<Button>(f, "btnSaveDeviceSettings").Enabled);
@@ -111,6 +116,7 @@ public class GarneRixJobsTests
         Assert.False(F<CheckBox>(f, "SoundOnCheckBox_1").Checked);
         Assert.False(F<CheckBox>(f, "MsrTrack1SsCheckBox").Checked);
         Assert.False(F<CheckBox>(f, "BarcodeSendCRCheckBox").Checked);
+        Assert.Equal("[]9", (char)F<ComboBox>(f, "BarcodePrefixComboBox").SelectedIndex + "" + (char)F<ComboBox>(f, "BarcodeSuffixComboBox").SelectedIndex + F<TrackBar>(f, "BarcodeFirstReadSequenceTrackBar").Value);
         Assert.True(F<RadioButton>(f, "RfidHexRadioButton").Checked);
         Assert.True(F<CheckBox>(f, "EmSendCRCheckBox").Checked);
         Assert.False(F<Button>(f, "btnSaveDeviceSettings").Enabled);
