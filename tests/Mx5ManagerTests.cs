@@ -68,8 +68,8 @@ public class Mx5ManagerTests
         Mx5FmdFile fmd = new Mx5FmdFile(file);
         Assert.True(fmd.VALID);
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, fmd.DATA);
-        Assert.True(fmd.Support(System.Text.Encoding.ASCII.GetBytes("AB1800G0000000")));
-        Assert.False(fmd.Support(System.Text.Encoding.ASCII.GetBytes("AB1900G0000000")));
+        Assert.True(fmd.Support(System.Text.Encoding.ASCII.GetBytes("MX1800G0000000")));
+        Assert.False(fmd.Support(System.Text.Encoding.ASCII.GetBytes("MX1900G0000000")));
         Assert.Equal(0x11223344u, new Mx5SettingCrc32Validation(fmd.GetCrc32()).CRC32);
         Assert.False(new Mx5FmdFile(file.Take(file.Length - 1).ToArray()).VALID);
     }
@@ -77,7 +77,7 @@ public class Mx5ManagerTests
     [Fact]
     public void UnitsGroupReadersSharingAGroupId()
     {
-        Attach("UNIT1:AB1800G0010000", "UNIT2:AB1800G0010000", "UNIT3:AB1800G0020000");
+        Attach("UNIT1:MX1800G0010000", "UNIT2:MX1800G0010000", "UNIT3:MX1800G0020000");
         List<Mx5Unit> units = new Mx5Units().UNITS;
         Assert.Equal(new[] { 2, 1 }, units.Select(u => u.DEVICES.Count));
         Assert.Equal(new[] { "UNIT1", "UNIT2" }, units[0].DEVICES.Select(d => d.SN));

@@ -124,7 +124,7 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
     public void HidMaster_HwidCalibrationAndName_OverTheDevicesComPort()
     {
         string old = File.Exists(Mx5UsbHid.FILE) ? File.ReadAllText(Mx5UsbHid.FILE) : null;
-        File.WriteAllText(Mx5UsbHid.FILE, "<mx5cppdevices><device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"K9JHID01\" hwid=\"AB1800G0000000\">"
+        File.WriteAllText(Mx5UsbHid.FILE, "<mx5cppdevices><device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"K9JHID01\" hwid=\"MX1800G0000000\">"
             + "<hid ifno=\"0\" /><vrs ifno=\"2\" port=\"COM5\" name=\"K9J\" /></device></mx5cppdevices>");
         try
         {
@@ -194,7 +194,7 @@ internal sealed class K9JForm : IDisposable
         new Thread(() => { try { new SerialUnit.Unit(new byte[] { 0x1C, 0x24, 0x10, 0x01 }, folder).Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
         File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices><device vid=\"0980\" pid=\"9050\" blpid=\"9050\" sn=\"K9J" + port + "\" hwid=\"1C241001\">"
             + "<vrs ifno=\"0\" port=\"" + port + "\" name=\"Virtual COM Port\" /></device>"
-            + "<device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"RDR1\" hwid=\"AB1800G0000000\" hub=\"HUB1\"><hid ifno=\"0\" /><hid ifno=\"1\" /></device></mx5cppdevices>");
+            + "<device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"RDR1\" hwid=\"MX1800G0000000\" hub=\"HUB1\"><hid ifno=\"0\" /><hid ifno=\"1\" /></device></mx5cppdevices>");
         Thread.Sleep(1000);
         Form = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
         Form.Show();
