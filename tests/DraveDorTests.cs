@@ -24,8 +24,15 @@ public class DraveDorTests
         Attach(sn);
         Mx5UsbPosh posh = DraveDorApi.OpenPosh(DraveDorApi.GetDevices()[0]);
         Mx5Bl3Master master = DraveDorApi.TieBL3Master(posh);
-        try { job(master); }
-        finally { DraveDorApi.UntieMaster(master); DraveDorApi.ClosePosh(posh); }
+        try
+        {
+            job(master);
+        }
+        finally
+        {
+            DraveDorApi.UntieMaster(master);
+            DraveDorApi.ClosePosh(posh);
+        }
     }
 
     [Fact]

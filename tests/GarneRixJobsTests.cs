@@ -59,7 +59,12 @@ public class GarneRixJobsTests
         {
             foreach (Form box in Application.OpenForms)
                 foreach (Control c in box.Controls)
-                    if (c is Button && c.Text.Replace("&", "") == button) { t.Stop(); ((Button)c).PerformClick(); return; }
+                    if (c is Button && c.Text.Replace("&", "") == button)
+                    {
+                        t.Stop();
+                        ((Button)c).PerformClick();
+                        return;
+                    }
         };
         t.Start();
     }

@@ -1137,20 +1137,75 @@ namespace GarneRix
                 refreshWifiProgressBar.Value = 0;
             }
         }
-        private void pairingModeButton_Click(object sender, EventArgs e) { BluetoothSettingUi.enterPairingMode(); }
-        private void changeBluetoothNameButton_Click(object sender, EventArgs e) { BluetoothSettingUi.ChangeBluetoothName(); }
-        private void bluetoothNameComboBox_TextChanged(object sender, EventArgs e) { changeBluetoothNameButton.Enabled = bluetoothNameComboBox.Text != "" && !BTNameRegex.IsMatch(bluetoothNameComboBox.Text); }
-        private void wifiOnButton_Click(object sender, EventArgs e) { WifiSettingUi.WifiOn(); }
-        private void wifiOffButton_Click(object sender, EventArgs e) { WifiSettingUi.WifiOff(); }
-        private void forgetNetworkButton_Click(object sender, EventArgs e) { WifiSettingUi.ForgetNetwork(); }
-        private void saveNetworkButton_Click(object sender, EventArgs e) { WifiSettingUi.SaveNetwork(); }
-        private void refreshWifiPageButton_Click(object sender, EventArgs e) { WifiSettingUi.RefreshUI(); }
-        private void DevTabHWIDSaveBtn_Click(object sender, EventArgs e) { DeveloperSettingUi.SetHwid(); }
-        private void DevTabCalibrateLowBtn_Click(object sender, EventArgs e) { DeveloperSettingUi.SetLowCalibration(); }
-        private void DevTabCalibrateHighBtn_Click(object sender, EventArgs e) { DeveloperSettingUi.SetHighCalibration(); }
-        private void DevTabEstimatedRefreshBtn_Click(object sender, EventArgs e) { DeveloperSettingUi.RefreshVoltageEstimate(); }
-        private void SrlFwupBrowseButton_Click(object sender, EventArgs e) { ModuleSrlFwupUi.Browse(ModuleSrlFwupUi.GetBrowseFilterString()); }
-        private void SrlFwupUpdateFirmwareButton_Click(object sender, EventArgs e) { ModuleSrlFwupUi.Upgrade(this, "ModuleTabPage_1"); }
+        private void pairingModeButton_Click(object sender, EventArgs e)
+        {
+            BluetoothSettingUi.enterPairingMode();
+        }
+
+        private void changeBluetoothNameButton_Click(object sender, EventArgs e)
+        {
+            BluetoothSettingUi.ChangeBluetoothName();
+        }
+
+        private void bluetoothNameComboBox_TextChanged(object sender, EventArgs e)
+        {
+            changeBluetoothNameButton.Enabled = bluetoothNameComboBox.Text != "" && !BTNameRegex.IsMatch(bluetoothNameComboBox.Text);
+        }
+
+        private void wifiOnButton_Click(object sender, EventArgs e)
+        {
+            WifiSettingUi.WifiOn();
+        }
+
+        private void wifiOffButton_Click(object sender, EventArgs e)
+        {
+            WifiSettingUi.WifiOff();
+        }
+
+        private void forgetNetworkButton_Click(object sender, EventArgs e)
+        {
+            WifiSettingUi.ForgetNetwork();
+        }
+
+        private void saveNetworkButton_Click(object sender, EventArgs e)
+        {
+            WifiSettingUi.SaveNetwork();
+        }
+
+        private void refreshWifiPageButton_Click(object sender, EventArgs e)
+        {
+            WifiSettingUi.RefreshUI();
+        }
+
+        private void DevTabHWIDSaveBtn_Click(object sender, EventArgs e)
+        {
+            DeveloperSettingUi.SetHwid();
+        }
+
+        private void DevTabCalibrateLowBtn_Click(object sender, EventArgs e)
+        {
+            DeveloperSettingUi.SetLowCalibration();
+        }
+
+        private void DevTabCalibrateHighBtn_Click(object sender, EventArgs e)
+        {
+            DeveloperSettingUi.SetHighCalibration();
+        }
+
+        private void DevTabEstimatedRefreshBtn_Click(object sender, EventArgs e)
+        {
+            DeveloperSettingUi.RefreshVoltageEstimate();
+        }
+
+        private void SrlFwupBrowseButton_Click(object sender, EventArgs e)
+        {
+            ModuleSrlFwupUi.Browse(ModuleSrlFwupUi.GetBrowseFilterString());
+        }
+
+        private void SrlFwupUpdateFirmwareButton_Click(object sender, EventArgs e)
+        {
+            ModuleSrlFwupUi.Upgrade(this, "ModuleTabPage_1");
+        }
 
         // A serial unit leaves its bootloader by a reboot; then as for a USB module.
         private void SrlFwupReactivateFirmwareButton_Click(object sender, EventArgs e)

@@ -70,7 +70,10 @@ namespace Mx5Cpp
             return p.ToArray();
         }
 
-        private static ushort Id(byte[] profile) { return (ushort)(profile[4] | profile[5] << 8); }
+        private static ushort Id(byte[] profile)
+        {
+            return (ushort)(profile[4] | profile[5] << 8);
+        }
 
         private static byte[] Cat(params object[] parts)
         {
@@ -84,7 +87,12 @@ namespace Mx5Cpp
             return b.ToArray();
         }
 
-        private static byte[] Sub(byte[] a, int from, int len) { byte[] r = new byte[len]; Array.Copy(a, from, r, 0, len); return r; }
+        private static byte[] Sub(byte[] a, int from, int len)
+        {
+            byte[] r = new byte[len];
+            Array.Copy(a, from, r, 0, len);
+            return r;
+        }
 
         // Every valid frame in the data is answered; frames with a wrong checksum are ignored.
         public List<byte[]> Process(byte[] data)
@@ -139,7 +147,11 @@ namespace Mx5Cpp
                             return new[] { Cat(0x85, p[1], p[2]) };
                         }
                     case 0x07: // User: 0 = reset (to the application), 1 = LED (param 1) / beeper (param 0) pattern of 16 bytes
-                        if (p[1] == 0) { Jump(false); Defaults(); }
+                        if (p[1] == 0)
+                        {
+                            Jump(false);
+                            Defaults();
+                        }
                         else if (p[1] != 1 || p[2] > 1 || p.Length != 19) break;
                         return new[] { Cat(0x87, p[1]) };
                     case 0x08: // Admin: 08 00 = erase all profiles, 08 00 00 = info (hardware ID)

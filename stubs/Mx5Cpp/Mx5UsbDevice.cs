@@ -14,8 +14,15 @@ namespace Mx5Cpp
         public string SN { get; set; }
         public byte[] HwId { get; set; }
 
-        public void Add(Mx5UsbHidIf If) { Ifs.Add(If); }
-        public void Add(Mx5UsbVrsIf If) { Ifs.Add(If); }
+        public void Add(Mx5UsbHidIf If)
+        {
+            Ifs.Add(If);
+        }
+
+        public void Add(Mx5UsbVrsIf If)
+        {
+            Ifs.Add(If);
+        }
 
         // The posh is the reader's first HID interface, else its first virtual COM port.
         public Mx5UsbIf GetPosh()

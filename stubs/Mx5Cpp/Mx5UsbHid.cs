@@ -54,7 +54,11 @@ namespace Mx5Cpp
             {
                 string name = dev.GetAttribute("hub");
                 if (name == "") continue;
-                if (!hubs.ContainsKey(name)) { hubs[name] = new Mx5Hub(); list.Add(hubs[name]); }
+                if (!hubs.ContainsKey(name))
+                {
+                    hubs[name] = new Mx5Hub();
+                    list.Add(hubs[name]);
+                }
                 string regId = RegId(dev);
                 hubs[name].RegIds.Add(regId);
                 hubs[name].HubDevices.Add(regId);

@@ -25,12 +25,19 @@ namespace Mx5Cpp
 
     public class Mx5UsbHidIf : Mx5UsbIf
     {
-        public Mx5UsbHidIf() { Type = 0; }
+        public Mx5UsbHidIf()
+        {
+            Type = 0;
+        }
     }
 
     public class Mx5UsbVrsIf : Mx5UsbIf
     {
-        public Mx5UsbVrsIf() { Type = 1; }
+        public Mx5UsbVrsIf()
+        {
+            Type = 1;
+        }
+
         public string PortStr { get; set; }
     }
 }

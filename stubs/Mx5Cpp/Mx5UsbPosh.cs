@@ -13,14 +13,24 @@ namespace Mx5Cpp
         private Mx5UsbIf If;
         private Queue<byte[]> Reports = new Queue<byte[]>();
 
-        public Mx5UsbPosh(Mx5UsbHidIf If) { this.If = If; }
-        public Mx5UsbPosh(Mx5UsbVrsIf If) { this.If = If; }
+        public Mx5UsbPosh(Mx5UsbHidIf If)
+        {
+            this.If = If;
+        }
+
+        public Mx5UsbPosh(Mx5UsbVrsIf If)
+        {
+            this.If = If;
+        }
 
         public int InputReportLength { get { return 65; } }     // incl. report id
         public int FeatureReportLength { get { return 65; } }
         public string SerialNumber { get { return If.SN; } }
         public bool IsOpen { get { return If.IsOpen; } }
-        public Mx5UsbIf getIf() { return If; }
+        public Mx5UsbIf getIf()
+        {
+            return If;
+        }
 
         public bool Open()
         {
@@ -85,15 +95,37 @@ namespace Mx5Cpp
         private static Dictionary<string, Queue<byte[]>> Queues = new Dictionary<string, Queue<byte[]>>();
         private Mx5UsbIf If;
 
-        public Mx5UsbChannel(Mx5UsbHidIf If) { this.If = If; }
-        public Mx5UsbChannel(Mx5UsbVrsIf If) { this.If = If; }
+        public Mx5UsbChannel(Mx5UsbHidIf If)
+        {
+            this.If = If;
+        }
+
+        public Mx5UsbChannel(Mx5UsbVrsIf If)
+        {
+            this.If = If;
+        }
 
         public string SerialNumber { get { return If.SN; } }
-        public bool Open() { return Mx5UsbHid.IsAttached(If.SN); }
+        public bool Open()
+        {
+            return Mx5UsbHid.IsAttached(If.SN);
+        }
+
         public void Close() { }
-        public int Send(byte[] data) { return data.Length; }
-        public int SendOut(byte[] data) { return data.Length; }
-        public byte[] Recv(uint ms) { return Mx5UsbPosh.Wait(Queue(If.IfIdStr), ms); }
+        public int Send(byte[] data)
+        {
+            return data.Length;
+        }
+
+        public int SendOut(byte[] data)
+        {
+            return data.Length;
+        }
+
+        public byte[] Recv(uint ms)
+        {
+            return Mx5UsbPosh.Wait(Queue(If.IfIdStr), ms);
+        }
 
         internal static void Arrive(string path, string data)
         {

@@ -32,7 +32,11 @@ namespace RFIDeas_pcProxAPI
         static pcProxReader Dev { get { return actDev < connected.Count ? connected[actDev] : null; } }
 
         // The readers here are USB readers: usbConnect finds them when the search is for USB (0) or all types (-1).
-        public static void SetDevTypeSrch(short type) { devTypeSrch = type; }
+        public static void SetDevTypeSrch(short type)
+        {
+            devTypeSrch = type;
+        }
+
         static void Load()
         {
             string[] lines = File.Exists(FILE) ? Array.FindAll(File.ReadAllLines(FILE), l => l.Trim().Length > 0) : new string[0];
@@ -57,20 +61,55 @@ namespace RFIDeas_pcProxAPI
             return (short)(connected.Count > 0 ? 1 : 0);
         }
 
-        public static void USBDisconnect() { connected = new List<pcProxReader>(); }
-        public static short GetDevCnt() { return (short)connected.Count; }
+        public static void USBDisconnect()
+        {
+            connected = new List<pcProxReader>();
+        }
+
+        public static short GetDevCnt()
+        {
+            return (short)connected.Count;
+        }
+
         public static short SetActDev(short dev)
         {
             actDev = dev;
             return (short)(Dev != null ? 1 : 0);
         }
-        public static void SetActConfig(byte config) { actConfig = config; }
-        public static short BeepNow(byte count, short longBeep) { return (short)(Dev != null ? 1 : 0); }
-        public static string getPartNumberString() { return Dev != null ? Dev.PartNumber : ""; }
-        public static int GetCardType() { return Dev != null ? Dev.CardType[actConfig] : 0; }
-        public static int GetCardPriority() { return Dev != null ? Dev.Priority[actConfig] : 0; }
-        public static short ReadCfg() { return (short)(Dev != null ? 1 : 0); }
-        public static short getCfgFlags2_bBeepID() { return Dev != null ? Dev.BeepID[actConfig] : (short)0; }
+        public static void SetActConfig(byte config)
+        {
+            actConfig = config;
+        }
+
+        public static short BeepNow(byte count, short longBeep)
+        {
+            return (short)(Dev != null ? 1 : 0);
+        }
+
+        public static string getPartNumberString()
+        {
+            return Dev != null ? Dev.PartNumber : "";
+        }
+
+        public static int GetCardType()
+        {
+            return Dev != null ? Dev.CardType[actConfig] : 0;
+        }
+
+        public static int GetCardPriority()
+        {
+            return Dev != null ? Dev.Priority[actConfig] : 0;
+        }
+
+        public static short ReadCfg()
+        {
+            return (short)(Dev != null ? 1 : 0);
+        }
+
+        public static short getCfgFlags2_bBeepID()
+        {
+            return Dev != null ? Dev.BeepID[actConfig] : (short)0;
+        }
 
         public static short SetCardTypePriority(ushort cardType, ushort priority)
         {
@@ -80,14 +119,24 @@ namespace RFIDeas_pcProxAPI
             return 1;
         }
 
-        public static void setCfgFlags2_bBeepID(short beep) { if (Dev != null) Dev.BeepID[actConfig] = beep; }
-        public static ushort WriteCfg() { return (ushort)(Dev != null ? 1 : 0); }
+        public static void setCfgFlags2_bBeepID(short beep)
+        {
+            if (Dev != null) Dev.BeepID[actConfig] = beep;
+        }
+
+        public static ushort WriteCfg()
+        {
+            return (ushort)(Dev != null ? 1 : 0);
+        }
 
         public static int getActiveID(short maxBytes)
         {
             Load();
             return Dev != null ? Dev.ActiveIDBits : 0;
         }
-        public static byte getActiveID_byte(short index) { return Dev != null && index < Dev.ActiveID.Length ? Dev.ActiveID[index] : (byte)0; }
+        public static byte getActiveID_byte(short index)
+        {
+            return Dev != null && index < Dev.ActiveID.Length ? Dev.ActiveID[index] : (byte)0;
+        }
     }
 }

@@ -44,8 +44,15 @@ namespace DraveDor.Mx5Protocol
         /// <summary>
         /// From the GET_BLUETOOTH_INFO text "myBTName=name*pairedDevice=mac".
         /// </summary>
-        public string getBTName() { return Field(getBTInfo(), "myBTName="); }
-        public string getMACAddress() { return Field(getBTInfo(), "pairedDevice="); }
+        public string getBTName()
+        {
+            return Field(getBTInfo(), "myBTName=");
+        }
+
+        public string getMACAddress()
+        {
+            return Field(getBTInfo(), "pairedDevice=");
+        }
 
         static string Field(string info, string key)
         {
@@ -57,7 +64,10 @@ namespace DraveDor.Mx5Protocol
             return end < 0 ? info.Substring(start) : info.Substring(start, end - start);
         }
 
-        public bool setBTName(string name) { return ChangeBTName(name); }
+        public bool setBTName(string name)
+        {
+            return ChangeBTName(name);
+        }
 
         public new int getBatteryPercentage()
         {
@@ -65,7 +75,10 @@ namespace DraveDor.Mx5Protocol
             return level == null ? 0 : level[0];
         }
 
-        public string getBatteryPercentageStr() { return base.getBatteryPercentage(); }
+        public string getBatteryPercentageStr()
+        {
+            return base.getBatteryPercentage();
+        }
 
         public int getVoltage()
         {
@@ -73,8 +86,19 @@ namespace DraveDor.Mx5Protocol
             return level == null ? 0 : (level[1] << 8) | level[2];
         }
 
-        public void changeHWID(byte[] hwid) { Request(K9BTCMD.SET_HWID, hwid); }
-        public void setCalibrationHigh(int mV) { Request(SET_CALIBRATION_HIGH, new byte[] { (byte)(mV >> 8), (byte)mV }); }
-        public void setCalibrationLow(int mV) { Request(SET_CALIBRATION_LOW, new byte[] { (byte)(mV >> 8), (byte)mV }); }
+        public void changeHWID(byte[] hwid)
+        {
+            Request(K9BTCMD.SET_HWID, hwid);
+        }
+
+        public void setCalibrationHigh(int mV)
+        {
+            Request(SET_CALIBRATION_HIGH, new byte[] { (byte)(mV >> 8), (byte)mV });
+        }
+
+        public void setCalibrationLow(int mV)
+        {
+            Request(SET_CALIBRATION_LOW, new byte[] { (byte)(mV >> 8), (byte)mV });
+        }
     }
 }

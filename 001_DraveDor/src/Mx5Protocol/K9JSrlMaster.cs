@@ -60,8 +60,15 @@ namespace DraveDor.Mx5Protocol
             Request(K9BTCMD.SET_HWID + block[2], Sub(block, 4, 50));
         }
 
-        public override void resetFactoryDef() { Request(K9BTCMD.RESET_FACT_DEF); }
-        public override void reboot() { Request(K9BTCMD.REBOOT); }
+        public override void resetFactoryDef()
+        {
+            Request(K9BTCMD.RESET_FACT_DEF);
+        }
+
+        public override void reboot()
+        {
+            Request(K9BTCMD.REBOOT);
+        }
 
         /// <summary>
         /// PING answers 1 while the main application runs, 0 in the bootloader.
@@ -75,27 +82,88 @@ namespace DraveDor.Mx5Protocol
             }
         }
 
-        public void UtilityLed(bool blink) { Request(blink ? K9BTCMD.UTILITY_LED_BLINK : K9BTCMD.UTILITY_LED_SOLID); }
-        public string getMainVersion() { return Text(K9BTCMD.GET_MAIN_VERS); }
-        public string getBootVersion() { return Text(K9BTCMD.GET_BL_VERS); }
-        public string getBTInfo() { return Text(K9BTCMD.GET_BLUETOOTH_INFO); }
-        public string getWifiInfo() { return Text(K9BTCMD.GET_WIFI_INFO); }
-        public void EnterTestMode() { Request(K9BTCMD.ENTER_TEST_MODE); }
-        public void ExitTestMode() { Request(K9BTCMD.EXIT_TEST_MODE); }
-        public void WifiOn() { Request(K9BTCMD.WIFI_ON); }
-        public void WifiOff() { Request(K9BTCMD.WIFI_OFF); }
-        public void addWifiNetwork(string config) { Request(K9BTCMD.ADD_NETWORK, Encoding.UTF8.GetBytes(config)); }
-        public void clearWifiNetwork() { Request(K9BTCMD.DELETE_NETWORKS); }
-        public void enterPairingMode() { Request(K9BTCMD.ENTER_PAIRING_MODE); }
-        public bool ChangeBTName(string name) { return Request(K9BTCMD.CHANGE_BT_NAME, Encoding.UTF8.GetBytes(name)) != null; }
-        public void startBootload() { Request(K9BTCMD.START_BOOTLOAD); }
+        public void UtilityLed(bool blink)
+        {
+            Request(blink ? K9BTCMD.UTILITY_LED_BLINK : K9BTCMD.UTILITY_LED_SOLID);
+        }
+
+        public string getMainVersion()
+        {
+            return Text(K9BTCMD.GET_MAIN_VERS);
+        }
+
+        public string getBootVersion()
+        {
+            return Text(K9BTCMD.GET_BL_VERS);
+        }
+
+        public string getBTInfo()
+        {
+            return Text(K9BTCMD.GET_BLUETOOTH_INFO);
+        }
+
+        public string getWifiInfo()
+        {
+            return Text(K9BTCMD.GET_WIFI_INFO);
+        }
+
+        public void EnterTestMode()
+        {
+            Request(K9BTCMD.ENTER_TEST_MODE);
+        }
+
+        public void ExitTestMode()
+        {
+            Request(K9BTCMD.EXIT_TEST_MODE);
+        }
+
+        public void WifiOn()
+        {
+            Request(K9BTCMD.WIFI_ON);
+        }
+
+        public void WifiOff()
+        {
+            Request(K9BTCMD.WIFI_OFF);
+        }
+
+        public void addWifiNetwork(string config)
+        {
+            Request(K9BTCMD.ADD_NETWORK, Encoding.UTF8.GetBytes(config));
+        }
+
+        public void clearWifiNetwork()
+        {
+            Request(K9BTCMD.DELETE_NETWORKS);
+        }
+
+        public void enterPairingMode()
+        {
+            Request(K9BTCMD.ENTER_PAIRING_MODE);
+        }
+
+        public bool ChangeBTName(string name)
+        {
+            return Request(K9BTCMD.CHANGE_BT_NAME, Encoding.UTF8.GetBytes(name)) != null;
+        }
+
+        public void startBootload()
+        {
+            Request(K9BTCMD.START_BOOTLOAD);
+        }
 
         /// <summary>
         /// "user;password" of the unit's upload login, or "".
         /// </summary>
-        public string initializeUpgrade() { return Text(K9BTCMD.INIT_UPGRADE); }
+        public string initializeUpgrade()
+        {
+            return Text(K9BTCMD.INIT_UPGRADE);
+        }
 
-        public void UpgradeDevice(byte[] iv) { Request(K9BTCMD.DECRYPT_MAIN, iv); }
+        public void UpgradeDevice(byte[] iv)
+        {
+            Request(K9BTCMD.DECRYPT_MAIN, iv);
+        }
 
         /// <summary>
         /// Polls PING until the unit runs its main application again, for at most ms.
@@ -116,7 +184,10 @@ namespace DraveDor.Mx5Protocol
         /// <summary>
         /// GET_BATTERY_LEVEL answers percent, then the voltage in mV (big endian).
         /// </summary>
-        protected byte[] Battery() { return Request(K9BTCMD.GET_BATTERY_LEVEL); }
+        protected byte[] Battery()
+        {
+            return Request(K9BTCMD.GET_BATTERY_LEVEL);
+        }
 
         public string getBatteryPercentage()
         {

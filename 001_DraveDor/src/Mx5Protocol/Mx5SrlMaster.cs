@@ -39,10 +39,25 @@ namespace DraveDor.Mx5Protocol
         /// (MSR.ISO..SEND_CR), 7 formatting (MSR.OUT_ORDER..GCR). CAM: 15 first sequence,
         /// 15 second sequence, 9 generic. RFID: 8 types/output, 8+8 commands, 8 formatting.
         /// </summary>
-        public byte[] parseGenSettings(int idx, int mode) { return Segment(blocks[0], idx, HWIDLEN + 2, 10, 10); }
-        public byte[] parseMsrSettings(int idx) { return Segment(blocks[1], idx, 0, 1, 7, 7, 7, 7); }
-        public byte[] parseCamSettings(int idx) { return Segment(blocks[2], idx, 15, 15, 9); }
-        public byte[] parseRfidSettings(int idx) { return Segment(blocks[3], idx, 8, 8, 8, 8); }
+        public byte[] parseGenSettings(int idx, int mode)
+        {
+            return Segment(blocks[0], idx, HWIDLEN + 2, 10, 10);
+        }
+
+        public byte[] parseMsrSettings(int idx)
+        {
+            return Segment(blocks[1], idx, 0, 1, 7, 7, 7, 7);
+        }
+
+        public byte[] parseCamSettings(int idx)
+        {
+            return Segment(blocks[2], idx, 15, 15, 9);
+        }
+
+        public byte[] parseRfidSettings(int idx)
+        {
+            return Segment(blocks[3], idx, 8, 8, 8, 8);
+        }
 
         public byte[] parseHwID()
         {
