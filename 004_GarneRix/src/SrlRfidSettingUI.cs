@@ -187,6 +187,7 @@ namespace GarneRix
                 }
                 SrlRfidAlignShiftAdjustmentComboBox.Enabled = false;
                 
+                clearInstructionList();
                 // The stored command count carries on, so later additions are counted on top of
                 // it.
                 cmdAmount = b1[7];
