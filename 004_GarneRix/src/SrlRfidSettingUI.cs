@@ -387,17 +387,16 @@ namespace GarneRix
             /// </summary>
             private void UpdateInstructionList()
             {
-                // Reads every byte of both arrays, not just b1[7] of them, so unused zero bytes
-                // are also added to instructionList.
+                // Reads the first b1[7] bytes of the two arrays, the commands the unit holds.
                 if (b1[7] > 0)
                 {
-                    for (int i = 0; i < commands1.Length; i++)
+                    for (int i = 0; i < commands1.Length && i < b1[7]; i++)
                     {
                         int cmd = profile.getCmd(commands1[i]);
                         int adjust = profile.getCmdAdjust(commands1[i]);
                         addInstruction(cmd, adjust);
                     }
-                    for (int i = 0; i < commands2.Length; i++)
+                    for (int i = 0; i < commands2.Length && i + commands1.Length < b1[7]; i++)
                     {
                         int cmd = profile.getCmd(commands2[i]);
                         int adjust = profile.getCmdAdjust(commands2[i]);
