@@ -387,6 +387,8 @@ namespace GarneRix
                     DeviceTabControl.TabPages.Add(SrlFwupTabPage);
                     return;
                 }
+                // Read from the unit, as Get Current Settings does: the manager keeps the profile of its first opening.
+                client.SERVER.DEVICEMANAGER.refreshSrlProfile();
                 Module.InitSrlUI();
                 DeviceTabControl.TabPages.Add(ModuleTabPage);
                 if (Module.SetupSrlMsrUI(ref SrlMsrSettingUi)) { Module.InitSrlMsrUI(); DeviceTabControl.TabPages.Add(SrlMsrTabPage); }
