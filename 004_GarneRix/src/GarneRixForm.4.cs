@@ -293,6 +293,9 @@ namespace GarneRix
 
         private void TestTabPage1_Enter(object sender, EventArgs e)
         {
+            // Mono also selects this page for a moment (raising Enter) while InitDevice clears the
+            // pages of a unit closed on a later tab: test mode is for the Test tab selected and shown.
+            if (DeviceTabControl.SelectedTab != TestTabPage1 || mainTabControl.SelectedTab != DeviceSettingsTabPage) return;
             // A serial unit's test page is served by SrlTestSettingUi on the same controls.
             if (ModuleSettingUI1.GetClient() != null && ModuleSettingUI1.GetClient().DEVICE_TYPE == 2) { SrlTestSettingUi.UpdateUI(); SrlTestSettingUi.startReading(); }
             else if (TestSettingUi1.IsEnabled) { TestSettingUi1.UpdateUI(); TestSettingUi1.startReading(); }

@@ -195,7 +195,8 @@ namespace DraveDor.Mx5Protocol
         }
 
         /// <summary>
-        /// Bytes that arrive within ms, or null.
+        /// Bytes that arrive within ms, or null. A read that finds nothing waiting (another
+        /// reader of the port, as the Test tab's, took the bytes) counts as a timeout.
         /// </summary>
         protected virtual byte[] Read(int ms)
         {
@@ -207,7 +208,7 @@ namespace DraveDor.Mx5Protocol
                 Array.Resize(ref buf, port.Read(buf, 0, buf.Length));
                 return buf;
             }
-            catch (TimeoutException)
+            catch (Exception e) when (e is TimeoutException || e is System.IO.IOException)
             {
                 return null;
             }
