@@ -236,9 +236,9 @@ namespace GarneRix {
                         for (int i = 0; i <= 5; i++) {                                                                        
                             int Size = t.comPort.BytesToRead;
                             // The buffer is sized to exactly what is waiting. When nothing is
-                            // waiting, Read is asked for zero bytes and Data stays 0.
+                            // waiting, Read is not called (Mono's Read waits for data even for
+                            // zero bytes) and Data stays 0.
                             tmp = new byte[Size];   // to record trailing data for processing.
-                            // Mono's Read waits for data even for zero bytes, so nothing waiting reads nothing.
                             int Data = Size > 0 ? t.comPort.Read(tmp, 0, Size) : 0;
 
 
