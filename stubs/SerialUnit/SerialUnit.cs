@@ -76,11 +76,12 @@ namespace SerialUnit
                     return new byte[] { (byte)(bootload ? 0 : 1) };
                 case 0x03: Bootload(true); return ok;
                 case 0x07: case 0x08: testMode = cmd == 0x07; return ok;
-                case 0x11: // SET_HWID
+                case 0x11: // SET_HWID: four hex digits, the first two bytes of the ID
                     if (d.Length != 4)
                         return null;
-                    d.CopyTo(blocks[0], 0);
-                    ushort crc = Crc(d);
+                    for (int i = 0; i < 2; i++)
+                        blocks[0][i] = Convert.ToByte(Encoding.ASCII.GetString(d, 2 * i, 2), 16);
+                    ushort crc = Crc(Sub(blocks[0], 0, 4));
                     blocks[0][4] = (byte)(crc >> 8);
                     blocks[0][5] = (byte)crc;
                     return ok;
