@@ -69,56 +69,15 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
 
     public SerialTests(SerialUnitFixture f) { m = f.Master; }
 
+    // A channel change rewrites the GEN block with the hwid (SerialJobTests change no channel).
     [Fact]
-    public void SettingsBlocks_SaveAndReadBack_ThenFactoryReset()
+    public void ChannelChange_KeepsTheHwidInTheGenBlock()
     {
         Mx5SRLProfile profile = new Mx5SRLProfile(m);
-        Assert.Equal(HWID, profile.HWID);
-        Assert.Equal(Encoding.ASCII.GetBytes("1C241001"), DraveDorApi.AdmGetHwId(m));
-        byte[][] factory = { profile.GEN_SETTINGS[1], profile.MSR_SETTINGS[2], profile.CAM_SETTINGS[1], profile.RFID_SETTINGS[3] };
-
-        byte[] msr = profile.MSR_SETTINGS.SelectMany(a => a).ToArray();
-        msr[1 + 7 + 3] = 0x2A;                                             // track 2 start sentinel
-        profile.SaveSettings(msr, 2);
-        profile.SaveSettings(Enumerable.Repeat((byte)1, 39).ToArray(), 3);
-        profile.SaveSettings(Enumerable.Range(0, 32).Select(i => (byte)i).ToArray(), 4);
-        profile.changeChannel(2);                                          // GEN block with the hwid and its CRC
-        m.getCurrentSettings();
+        profile.changeChannel(2);
         profile.BindMaster(m);
-        Assert.Equal(0x2A, profile.MSR_SETTINGS[2][3]);
-        Assert.Equal(Enumerable.Repeat((byte)1, 15), profile.CAM_SETTINGS[1]);
-        Assert.Equal(new byte[] { 24, 25, 26, 27, 28, 29, 30, 31 }, profile.RFID_SETTINGS[3]);
         Assert.Equal(2, profile.CHANNEL_NUM);
         Assert.Equal(HWID, profile.HWID);
-
-        profile.Settings2FilePrep();                                       // a settings-file block written back as it is
-        profile.SaveSettings(profile.CURRENT_SETTINGS[1]);
-        m.resetFactoryDef();
-        m.getCurrentSettings();
-        profile.BindMaster(m);
-        Assert.Equal(factory, new[] { profile.GEN_SETTINGS[1], profile.MSR_SETTINGS[2], profile.CAM_SETTINGS[1], profile.RFID_SETTINGS[3] });
-        Assert.Equal(HWID, profile.HWID);
-    }
-
-    [Fact]
-    public void K9JModules_FromTheHardwareIdFields()
-    {
-        Mx5SRLProfile profile = new Mx5SRLProfile(m);
-        Assert.True(new[] { MODS.MSR, MODS.BARCODE, MODS.RFID, MODS.BLUETOOTH }.All(profile.isModuleInstalled));
-    }
-
-    [Fact]
-    public void TestMode_SendsTheCardRead()
-    {
-        m.EnterTestMode();
-        File.WriteAllText("card.txt", ";1234=5678?");
-        System.IO.Ports.SerialPort port = m.MX5COMM.getSerial();
-        port.ReadTimeout = 3000;
-        byte[] card = new byte[11];
-        for (int n = 0; n < card.Length; )
-            n += port.Read(card, n, card.Length - n);
-        m.ExitTestMode();
-        Assert.Equal(";1234=5678?", Encoding.ASCII.GetString(card));
     }
 
     [Fact]
@@ -188,33 +147,6 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
         Assert.True(m.CheckUpgradeFinished(600));
         Assert.False(m.ISBOOTLOAD);
         File.Delete("mainApp.fmd");
-    }
-
-    [Fact]
-    public void HidMaster_HwidCalibrationAndName_OverTheDevicesComPort()
-    {
-        string old = File.Exists(Mx5UsbHid.FILE) ? File.ReadAllText(Mx5UsbHid.FILE) : null;
-        File.WriteAllText(Mx5UsbHid.FILE, "<mx5cppdevices><device vid=\"0980\" pid=\"9201\" blpid=\"9200\" sn=\"K9JHID01\" hwid=\"AB1800G0000000\">"
-            + "<hid ifno=\"0\" /><vrs ifno=\"2\" port=\"COM5\" name=\"K9J\" /></device></mx5cppdevices>");
-        try
-        {
-            K9JHIDMaster hid = new K9JHIDMaster { SN = "K9JHID01" };
-            Assert.True(hid.connect());
-            hid.setCalibrationLow(3700);
-            Assert.Equal(3700, hid.getVoltage());
-            Assert.Equal(hid.getBatteryPercentage() + "%", hid.getBatteryPercentageStr());
-            hid.changeHWID(Encoding.ASCII.GetBytes("1A2B"));
-            Assert.Equal(Encoding.ASCII.GetBytes("31413242"), m.getHWID());
-            hid.changeHWID(HWID);
-            Assert.True(hid.setBTName("Hid K9J"));
-            Assert.Equal("Hid K9J", hid.getBTName());
-            hid.disconnect();
-            Assert.False(hid.CONNECTED);
-        }
-        finally
-        {
-            if (old == null) File.Delete(Mx5UsbHid.FILE); else File.WriteAllText(Mx5UsbHid.FILE, old);
-        }
     }
 
     [Fact]
@@ -317,6 +249,106 @@ public class SerialFileJobTests
             K9JSrlMaster m = SerialUnitFixture.Tie("COM6");
             Assert.Equal(saved, new Mx5SRLProfile(m).MSR_SETTINGS[2][3]);
             DraveDorApi.UntieMaster(m);
+        }
+    }
+}
+
+// Jobs 2 and 3 and the Test and Developer tabs of a K9J unit, through the form's handlers.
+[Collection("devices")]
+public class SerialJobTests
+{
+    static void Tab(GarneRixForm f, string page)
+    {
+        F<TabControl>(f, "DeviceTabControl").SelectedTab = F<TabPage>(f, page);
+        Pump(300);
+    }
+
+    static void Reopen(GarneRixForm f)
+    {
+        Click(f, "DeviceSettingsCloseButton_Click");
+        Scanned(f);
+        foreach (ListViewItem it in F<ListView>(f, "DevicesListView").Items)
+            it.Selected = it.Text == "K9J";
+        Click(f, "MainSelectButton_Click");
+    }
+
+    [Fact]
+    public void SettingsSavedOnEachTab_ReadOnReopen_ThenFactoryReset()
+    {
+        using (K9JForm k9j = new K9JForm("COM9", "k9j9"))
+        {
+            GarneRixForm f = k9j.Form;
+            Click(f, "MainSelectButton_Click");
+            ListBox list = F<ListBox>(f, "SrlRfidInstructionListListBox");
+            string[] cmds = { "Left Shift 1 Bit(s)", "Reverse By Byte" };
+            string[] pages = { "SrlMsrTabPage", "SrlBarcodeTabPage", "ModuleTabPage_1" }, boxes = { "SrlMsrT2SsCheckBox", "SrlBarcodeSendCRCheckBox", "SoundOnCheckBox_1" };
+            Func<string> checks = () => string.Concat(boxes.Select(c => F<CheckBox>(f, c).Checked ? 1 : 0));
+            Tab(f, "SrlRfidTabPage");
+            for (int i = 0; i < 2; i++)
+            {
+                F<ComboBox>(f, "SrlRfidAvailableCommandsComboBox").SelectedIndex = 2 - 2 * i;
+                Click(f, "SrlRfidAddToListButton_Click");
+                Click(f, "btnSaveNewSettings_Click");
+                Assert.Equal(cmds.Take(i + 1), list.Items.Cast<string>());
+            }
+            for (int i = 0; i < 3; i++)     // the module tab last: its save reads nothing back
+            {
+                Tab(f, pages[i]);
+                F<CheckBox>(f, boxes[i]).Checked = false;
+                Click(f, "btnSaveNewSettings_Click");
+            }
+
+            Reopen(f);
+            Assert.Equal("000", checks());
+            Assert.Equal(cmds, list.Items.Cast<string>());
+            Answer("Yes");
+            Click(f, "btnResetToDefaults_Click");
+            Assert.Equal("111", checks());
+            Assert.Empty(list.Items);
+            Assert.StartsWith("Hardware ID: 1C241001", F<Label>(f, "ModuleInformation2Label_1").Text);
+        }
+    }
+
+    [Fact]
+    public void TestTab_ShowsTheCardRead_AndIsLeft()
+    {
+        using (K9JForm k9j = new K9JForm("COM10", "k9j10"))
+        {
+            GarneRixForm f = k9j.Form;
+            Click(f, "MainSelectButton_Click");
+            Tab(f, "TestTabPage1");
+            File.WriteAllText("k9j10/card.txt", ";1234=5678?");
+            ListBox data = F<ListBox>(f, "test1_c1Data");
+            for (int i = 0; i < 50 && data.Items.Count == 0; i++) Pump(100);
+            Assert.Contains(data.Items.Cast<string>(), l => l.Contains(";1234=5678?"));
+            Tab(f, "BluetoothTabPage");
+            Reopen(f);                      // closed on a tab after the Test tab
+            File.WriteAllText("k9j10/card.txt", ";1234=5678?");
+            Click(f, "btnGetCurrentSettings_Click");
+            Assert.True(File.Exists("k9j10/card.txt"));     // not in test mode
+        }
+    }
+
+    [Fact]
+    public void DeveloperTab_BatteryCalibrationAndHwid()
+    {
+        using (K9JForm k9j = new K9JForm("COM9", "k9j9"))
+        {
+            GarneRixForm f = k9j.Form;
+            Click(f, "MainSelectButton_Click");
+            Tab(f, "DeveloperTabPage");
+            foreach (string c in new[] { "Low 3700 44", "High 4000 77" })
+            {
+                F<TextBox>(f, "DevTabBatteryVoltageInput").Text = c.Split(' ')[1];
+                Click(f, "DevTabCalibrate" + c.Split(' ')[0] + "Btn_Click");
+                Click(f, "DevTabEstimatedRefreshBtn_Click");
+                Assert.Equal(c.Split(' ')[1] + " mV   " + c.Split(' ')[2] + "%", F<Label>(f, "DevTabEstimatedVoltageLabel").Text);
+            }
+
+            F<TextBox>(f, "DevTabHWIDInput").Text = "1d24";
+            Click(f, "DevTabHWIDSaveBtn_Click");
+            Click(f, "btnGetCurrentSettings_Click");
+            Assert.StartsWith("Hardware ID: 1D241001", F<Label>(f, "ModuleInformation2Label_1").Text);
         }
     }
 }
