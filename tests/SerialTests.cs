@@ -93,7 +93,17 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
             K9JSrlMaster k9j = SerialUnitFixture.Tie("COM7");
             Func<byte[], string> answer = reply =>
             {
-                new Thread(() => { try { dev.Read(new byte[16], 0, 16); dev.Write(reply, 0, reply.Length); } catch (Exception) { } }).Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        dev.Read(new byte[16], 0, 16);
+                        dev.Write(reply, 0, reply.Length);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }).Start();
                 return k9j.getBootVersion();
             };
             Assert.Equal("1.0", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E, 0x30, 0xE1, 0x2F })); // crc16("1.0") = E12F
@@ -225,7 +235,11 @@ public class SerialTabJobTests
         using (Dialogs(null))
         {
             GarneRixForm f = Open(k9j);
-            Action<string> click = h => { Click(f, h + "Button_Click"); Pump(1000); }; // waits out its progress bar
+            Action<string> click = h =>
+            {
+                Click(f, h + "Button_Click");
+                Pump(1000);                 // waits out its progress bar
+            };
             File.WriteAllText("AccessPoints.txt", "Lab;secret");
             click("refreshWifiPage");
             click("wifiOn");

@@ -297,8 +297,16 @@ namespace GarneRix
             // pages of a unit closed on a later tab: test mode is for the Test tab selected and shown.
             if (DeviceTabControl.SelectedTab != TestTabPage1 || mainTabControl.SelectedTab != DeviceSettingsTabPage) return;
             // A serial unit's test page is served by SrlTestSettingUi on the same controls.
-            if (ModuleSettingUI1.GetClient() != null && ModuleSettingUI1.GetClient().DEVICE_TYPE == 2) { SrlTestSettingUi.UpdateUI(); SrlTestSettingUi.startReading(); }
-            else if (TestSettingUi1.IsEnabled) { TestSettingUi1.UpdateUI(); TestSettingUi1.startReading(); }
+            if (ModuleSettingUI1.GetClient() != null && ModuleSettingUI1.GetClient().DEVICE_TYPE == 2)
+            {
+                SrlTestSettingUi.UpdateUI();
+                SrlTestSettingUi.startReading();
+            }
+            else if (TestSettingUi1.IsEnabled)
+            {
+                TestSettingUi1.UpdateUI();
+                TestSettingUi1.startReading();
+            }
         }
 
         private void TestTabPage1_Leave(object sender, EventArgs e)
@@ -309,7 +317,11 @@ namespace GarneRix
 
         private void TestTabPage2_Enter(object sender, EventArgs e)
         {
-            if (TestSettingUi2.IsEnabled) { TestSettingUi2.UpdateUI(); TestSettingUi2.startReading(); }
+            if (TestSettingUi2.IsEnabled)
+            {
+                TestSettingUi2.UpdateUI();
+                TestSettingUi2.startReading();
+            }
         }
 
         private void TestTabPage2_Leave(object sender, EventArgs e)

@@ -370,10 +370,26 @@ namespace GarneRix
                 client.SERVER.DEVICEMANAGER.refreshSrlProfile();
                 Module.InitSrlUI();
                 DeviceTabControl.TabPages.Add(ModuleTabPage);
-                if (Module.SetupSrlMsrUI(ref SrlMsrSettingUi)) { Module.InitSrlMsrUI(); DeviceTabControl.TabPages.Add(SrlMsrTabPage); }
-                if (Module.SetupSrlBarcodeUI(ref SrlBarcodeSettingUi)) { Module.InitSrlBarcodeUI(); DeviceTabControl.TabPages.Add(SrlBarcodeTabPage); }
-                if (Module.SetupSrlRfidUI(ref SrlRfidSettingUi)) { Module.InitSrlRfidUI(); DeviceTabControl.TabPages.Add(SrlRfidTabPage); }
-                if (Module.SetupSrlTestUI(ref SrlTestSettingUi)) { Module.InitSrlTestUI(); DeviceTabControl.TabPages.Add(TestTabPage); }
+                if (Module.SetupSrlMsrUI(ref SrlMsrSettingUi))
+                {
+                    Module.InitSrlMsrUI();
+                    DeviceTabControl.TabPages.Add(SrlMsrTabPage);
+                }
+                if (Module.SetupSrlBarcodeUI(ref SrlBarcodeSettingUi))
+                {
+                    Module.InitSrlBarcodeUI();
+                    DeviceTabControl.TabPages.Add(SrlBarcodeTabPage);
+                }
+                if (Module.SetupSrlRfidUI(ref SrlRfidSettingUi))
+                {
+                    Module.InitSrlRfidUI();
+                    DeviceTabControl.TabPages.Add(SrlRfidTabPage);
+                }
+                if (Module.SetupSrlTestUI(ref SrlTestSettingUi))
+                {
+                    Module.InitSrlTestUI();
+                    DeviceTabControl.TabPages.Add(TestTabPage);
+                }
                 if (Module.SetupBluetoothUI(ref BluetoothSettingUi))
                 {
                     BluetoothSettingUi.TYPE = BluetoothSettingUI.TYPES.SRL;
@@ -398,13 +414,45 @@ namespace GarneRix
             }
             Module.InitUI();
             DeviceTabControl.TabPages.Add(ModuleTabPage);
-            if (Module.SetupMsrUI(ref MsrSettingUi)) { Module.InitMsrUI(); DeviceTabControl.TabPages.Add(MsrTabPage); }
-            if (Module.SetupBarcodeUI(ref BarcodeSettingUi)) { Module.InitBarcodeUI(); DeviceTabControl.TabPages.Add(BarcodeTabPage); } else { Module.UpdateUI_General2(); }
-            if (Module.SetupRfidUI(ref RfidSettingUi)) { Module.InitRfidUI(); DeviceTabControl.TabPages.Add(RfidTabPage); }
-            if (Module.SetupRfidRwUI(ref RfidRWSettingUi)) { Module.InitRfidRwUI(); DeviceTabControl.TabPages.Add(RfidRWTabPage); }
-            if (Module.SetupEmUI(ref EmSettingUi)) { Module.InitEmUI(); DeviceTabControl.TabPages.Add(EmTabPage); }
-            if (Module.SetupScUI(ref ScSettingUi)) { Module.InitScUI(); DeviceTabControl.TabPages.Add(SmartCardTabPage); }
-            if (Module.SetupTestUI(ref TestSettingUi)) { Module.InitTestUI(); DeviceTabControl.TabPages.Add(TestTabPage); }
+            if (Module.SetupMsrUI(ref MsrSettingUi))
+            {
+                Module.InitMsrUI();
+                DeviceTabControl.TabPages.Add(MsrTabPage);
+            }
+            if (Module.SetupBarcodeUI(ref BarcodeSettingUi))
+            {
+                Module.InitBarcodeUI();
+                DeviceTabControl.TabPages.Add(BarcodeTabPage);
+            }
+            else
+            {
+                Module.UpdateUI_General2();
+            }
+            if (Module.SetupRfidUI(ref RfidSettingUi))
+            {
+                Module.InitRfidUI();
+                DeviceTabControl.TabPages.Add(RfidTabPage);
+            }
+            if (Module.SetupRfidRwUI(ref RfidRWSettingUi))
+            {
+                Module.InitRfidRwUI();
+                DeviceTabControl.TabPages.Add(RfidRWTabPage);
+            }
+            if (Module.SetupEmUI(ref EmSettingUi))
+            {
+                Module.InitEmUI();
+                DeviceTabControl.TabPages.Add(EmTabPage);
+            }
+            if (Module.SetupScUI(ref ScSettingUi))
+            {
+                Module.InitScUI();
+                DeviceTabControl.TabPages.Add(SmartCardTabPage);
+            }
+            if (Module.SetupTestUI(ref TestSettingUi))
+            {
+                Module.InitTestUI();
+                DeviceTabControl.TabPages.Add(TestTabPage);
+            }
             if (Module.SetupBluetoothUIHID(ref BluetoothSettingUi))
             {
                 BluetoothSettingUi.TYPE = BluetoothSettingUI.TYPES.HID;
