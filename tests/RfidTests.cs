@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using DraveDor;
@@ -9,43 +10,54 @@ using DraveDor.GlobalSerialPorts;
 using DraveDor.Mx5Xml.Mx5XmlConfigurations;
 using GarneRix;
 using Xunit;
+using static GarneRixJobsTests;
 
-// M2RW reader (stubs/M2RWReader on a socat pty pair ./COM8 <-> ./COM8.dev, needs LD_PRELOAD as in
-// SerialTests) and the RFID-Dual tab on the pcProx stand-in.
+// The RFID R/W tab with the M2RW reader (stubs/M2RWReader on a socat pty pair ./COM6 <-> ./COM6.dev,
+// needs LD_PRELOAD as in SerialTests) and the RFID-Dual tab on the pcProx stand-in.
+[Collection("devices")]
 public class RfidTests
 {
+    // The reader with the RFID R/W module (commented out in Mx5CppDevices.xml): its tab saves and gets.
     [Fact]
-    public void M2RW_SettingsSavedAndReadBack()
+    public void M2RW_TabSavesAndGetsSettings()
     {
-        Process socat = SerialUnitFixture.Pty("COM8");
+        string[] coms = { "COM8", "COM9", "COM6" };
+        Process[] ptys = Array.ConvertAll(coms, SerialUnitFixture.Pty);
+        FileStream dev = SerialUnitFixture.DeviceEnd("COM6");
+        new Thread(() => { try { new M2RWReader.Reader().Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
+        string xml = File.ReadAllText("../../../../004_GarneRix/data/Mx5CppDevices.xml");
+        File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices>" + Regex.Match(xml, "<device[^>]*SIM0301.*?</device>", RegexOptions.Singleline).Value + "</mx5cppdevices>");
+        Thread.Sleep(1000);
+        GarneRixForm f = new GarneRixForm(new Mx5XmlConfig());
         try
         {
-            FileStream dev = SerialUnitFixture.DeviceEnd("COM8");
-            new Thread(() => { try { new M2RWReader.Reader().Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
-            M2RWController m = new M2RWController();
-            Assert.True(m.openPort("COM8"));
-            m.getReadableSettings();
-            Assert.True(m.RFIDAutoRead && m.UIDAutoRead && !m.EMOn);
-            Assert.Equal("FFFFFFFFFFFF", m.readPass);
-
-            m.MemoryAutoRead = m.EMOn = true;
-            m.supportedCardType = 2;
-            m.readPass = "A1B2C3D4E5F6";
-            m.startAddress = "0010";
-            m.readLength = "0004";
-            Assert.Equal(1, m.checkAddressAndBlksToRead());
-            Assert.Equal(0, m.setSettings());
-
-            m = new M2RWController();
-            m.openPort("COM8");
-            m.getReadableSettings();
-            Assert.True(m.MemoryAutoRead && !m.UIDAutoRead && m.EMOn && m.RFIDAutoRead);
-            Assert.Equal(new object[] { 2, "A1B2C3D4E5F6", "0010", "0004" }, new object[] { m.supportedCardType, m.readPass, m.startAddress, m.readLength });
+            f.Show();
+            Scanned(f);
+            Click(f, "MainSelectButton_Click");
+            F<TabControl>(f, "DeviceTabControl").SelectedTab = F<TabPage>(f, "RfidRWTabPage");
+            Pump(3000);
+            Assert.Equal("FFFFFFFFFFFF", F<TextBox>(f, "RfidReadingPassTextBox").Text);
+            F<CheckBox>(f, "RfidEMCheckBox").Checked = F<RadioButton>(f, "RfidMemoryAutoReadRadioButton").Checked = F<RadioButton>(f, "RfidIso15693RadioButton").Checked = true;
+            F<TextBox>(f, "RfidReadingPassTextBox").Text = "A1B2C3D4E5F6";
+            F<TextBox>(f, "RfidStartAddressTextBox").Text = "0010";
+            F<TextBox>(f, "RfidBlksToReadTextBox").Text = "0004";
+            Click(f, "btnSaveNewSettings_Click");
+            Pump(3000);
+            F<CheckBox>(f, "RfidEMCheckBox").Checked = false;
+            Click(f, "btnGetCurrentSettings_Click");
+            Pump(3000);
+            Assert.True(F<CheckBox>(f, "RfidEMCheckBox").Checked && F<RadioButton>(f, "RfidMemoryAutoReadRadioButton").Checked && F<RadioButton>(f, "RfidIso15693RadioButton").Checked);
+            Assert.Equal("A1B2C3D4E5F6 0010 0004", F<TextBox>(f, "RfidReadingPassTextBox").Text + " " + F<TextBox>(f, "RfidStartAddressTextBox").Text + " " + F<TextBox>(f, "RfidBlksToReadTextBox").Text);
         }
         finally
         {
-            GlobalSerialPort.CloseExistingPort("COM8");
-            socat.Kill();
+            f.Dispose();
+            dev.Dispose();
+            for (int i = 0; i < 3; i++)
+            {
+                GlobalSerialPort.CloseExistingPort(coms[i]);
+                ptys[i].Kill();
+            }
         }
     }
 
