@@ -61,6 +61,13 @@ public class GarneRixFileJobsTests
         Pump(500);
     }
 
+    // Presses a button of the form; what it hands on to the message loop runs too.
+    static void Press(GarneRixForm f, string button)
+    {
+        F<Button>(f, button).PerformClick();
+        Pump(1000);
+    }
+
     static byte[] Fmd(byte[] fw, byte series)
     {
         byte[] fmd = Mx5ManagerTests.Fmd(fw, 0x08006000, Mx5CRC32.CRC32(fw));
@@ -133,13 +140,19 @@ public class GarneRixFileJobsTests
         Click(f, "MainSettingsFileButton_Click");
         Assert.Same(F<TabPage>(f, "SettingsFileTabPage"), F<TabControl>(f, "mainTabControl").SelectedTab);
         Assert.Equal("Device Hardware ID: 1800", F<Label>(f, "SaveDeviceHWIDLabel").Text);
-        // Save File and Read File of the open reader's page take the settings-file page's route.
+        // Save File and Read File of the open reader's page take the settings-file page's route;
+        // from a tab but Module 1/2 they go back to Device Settings, with no file.
         F<TabControl>(f, "mainTabControl").SelectedTab = F<TabPage>(f, "DeviceSettingsTabPage");
-        F<TextBox>(f, "SaveUserCommentsTextBox").Text = "front desk";
         string smd = Path.GetFullPath("SMD1.smd");
         File.Delete(smd);
+        F<TabControl>(f, "DeviceTabControl").SelectedTab = F<TabPage>(f, "BarcodeTabPage");
+        using (Dialogs(smd)) Press(f, "btnSaveFile");
+        Assert.False(File.Exists(smd));
+        Assert.True(F<TabPage>(f, "DeviceSettingsTabPage").Visible && !F<TabPage>(f, "SettingsFileTabPage").Visible);
+        F<TabControl>(f, "DeviceTabControl").SelectedTab = F<TabPage>(f, "ModuleTabPage_1");
+        F<TextBox>(f, "SaveUserCommentsTextBox").Text = "front desk";
         List<string> said = new List<string>();
-        using (Dialogs(smd, said)) F<Button>(f, "btnSaveFile").PerformClick();
+        using (Dialogs(smd, said)) Press(f, "btnSaveFile");
         Assert.Contains("Settings successfully saved.", said);
 
         // The reader's MSR start sentinel is changed; writing the file puts the saved one back.
@@ -147,7 +160,7 @@ public class GarneRixFileJobsTests
         ((Mx5SettingMsrSs)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(0x5221))).SS = ';';
         Assert.True(client.SaveAppSettings());
         F<TabControl>(f, "mainTabControl").SelectedTab = F<TabPage>(f, "DeviceSettingsTabPage");
-        using (Dialogs(smd)) F<Button>(f, "btnReadFile").PerformClick();
+        using (Dialogs(smd)) Press(f, "btnReadFile");
         Assert.Equal("front desk", F<TextBox>(f, "ReadSettingsDescriptionTextBox").Text);
         Assert.True(F<Button>(f, "FlashSettingsFileBtn").Enabled);
         using (Dialogs(null)) Click(f, "FlashSettingsFileBtn_Click");
@@ -174,6 +187,17 @@ public class GarneRixFileJobsTests
         Assert.Equal("Device Hardware ID: 1800", F<Label>(f, "QuicksetDeviceHWIDLabel").Text);
         Assert.Equal("Channel Number: 9201", F<Label>(f, "QuicksetDeviceChannelNumLabel").Text);
         Click(f, "QuicksetExitButton_Click");
+        // A Barcode edit after the Quickset visit reaches the reader; reopened, the Barcode tab
+        // shows it and the Quick Settings button, which opens the Quickset page.
+        F<TabControl>(f, "DeviceTabControl").SelectedTab = F<TabPage>(f, "BarcodeTabPage");
+        F<CheckBox>(f, "BarcodePrefixCheckBox").Checked = true;
+        Assert.True(F<Button>(f, "btnSaveDeviceSettings").Enabled);
+        Click(f, "btnSaveNewSettings_Click");
+        Click(f, "DeviceSettingsCloseButton_Click");
+        Scanned(f);
+        Click(f, "MainSelectButton_Click");
+        F<TabControl>(f, "DeviceTabControl").SelectedTab = F<TabPage>(f, "BarcodeTabPage");
+        Assert.True(F<CheckBox>(f, "BarcodePrefixCheckBox").Checked);
         F<Button>(f, "btnQuickSettings").PerformClick();
         Assert.Same(F<TabPage>(f, "QuicksetBarcodeTabPage"), F<TabControl>(f, "mainTabControl").SelectedTab);
         f.Close();

@@ -375,6 +375,19 @@ namespace GarneRix
             BrowseSettingsFile(2);
         }
 
+        // Save File and Read File of the device page open the settings-file page's dialog once that
+        // page is shown: FileSetDeviceDetails sends any tab but Module 1/2 back to Device Settings.
+        private void DeviceFileButton_Click(object sender, EventArgs e)
+        {
+            BeginInvoke(new Action(() =>
+            {
+                if (mainTabControl.SelectedTab == SettingsFileTabPage)
+                {
+                    BrowseSettingsFile(sender == btnSaveFile ? 1 : 2);
+                }
+            }));
+        }
+
         private void FlashSettingsFileBtn_Click(object sender, EventArgs e)
         {
             // The check compares the label texts. It relies on both labels using the same "BOS

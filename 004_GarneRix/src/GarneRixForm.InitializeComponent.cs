@@ -3192,13 +3192,13 @@ namespace GarneRix
             this.btnReadFile.Size = new System.Drawing.Size(86, 28);
             this.btnReadFile.Text = "Read File";
             this.btnReadFile.Click += new System.EventHandler(this.MainSettingsFileButton_Click);
-            this.btnReadFile.Click += new System.EventHandler(this.BrowseReadSettingsFileBtn_Click);
+            this.btnReadFile.Click += new System.EventHandler(this.DeviceFileButton_Click);
             this.btnSaveFile.Location = new System.Drawing.Point(843, 14);
             this.btnSaveFile.Name = "btnSaveFile";
             this.btnSaveFile.Size = new System.Drawing.Size(86, 28);
             this.btnSaveFile.Text = "Save File";
             this.btnSaveFile.Click += new System.EventHandler(this.MainSettingsFileButton_Click);
-            this.btnSaveFile.Click += new System.EventHandler(this.BrowseSaveSettingFileBtn_Click);
+            this.btnSaveFile.Click += new System.EventHandler(this.DeviceFileButton_Click);
             this.btnReboot.Location = new System.Drawing.Point(8, 46);
             this.btnReboot.Name = "btnReboot";
             this.btnReboot.Size = new System.Drawing.Size(80, 28);

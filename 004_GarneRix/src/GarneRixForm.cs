@@ -400,7 +400,9 @@ namespace GarneRix
             }
             else
             {
-                mainTabControl.SelectedTab = DeviceSettingsTabPage;
+                // Selected once this Enter handler has returned: Mono shows the page being entered
+                // after the handler, over any page selected in it.
+                BeginInvoke(new Action(() => mainTabControl.SelectedTab = DeviceSettingsTabPage));
                 return;
             }
             if (client != null)
@@ -512,16 +514,17 @@ namespace GarneRix
             foreach (CydaNexDevice CliDevice in SelectedCliUnit.CLIDEVICES)
             {
                 CydaNexClient client = CliUi.GetClient(CliDevice);
-                // App settings are fetched again first, so the function list reflects the device
-                // as it is now. Only devices with function 3 fill in the quick-setup labels. With
-                // two such devices, the last one wins.
-                client.RetrieveAppSettings();
-                Mx5SettingFn settingFn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(0x4200, 0));
+                // App settings are read again first, so the function list reflects the device
+                // as it is now; the client keeps the settings that the open setting pages edit.
+                // Only devices with function 3 fill in the quick-setup labels. With two such
+                // devices, the last one wins.
+                List<Mx5Setting> appSettings = Mx5SettingFactory.File2Settings(client.RetrieveAppFile());
+                Mx5SettingFn settingFn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(0x4200, 0));
                 if (settingFn != null && settingFn.GetFn(3) != null)
                 {
                     Mx5SettingHwId settingHwId = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(client.SYSSETTINGS, new Mx5SettingKey(0x1001, 0));
-                    Mx5SettingVidPid settingVidPid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(0x4100, 0));
-                    Mx5SettingAppId settingAppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
+                    Mx5SettingVidPid settingVidPid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(0x4100, 0));
+                    Mx5SettingAppId settingAppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(0x4000, 0));
 
                     if (settingHwId == null)
                     {

@@ -3,7 +3,7 @@
 // readers are listed in Mx5CppDevices.xml in the current folder, re-read at each enumeration, so
 // editing the file attaches/detaches readers:
 // <mx5cppdevices>
-//   <device vid="0980" pid="9201" blpid="9200" sn="SIM0001" hwid="MX1800G0000000" hub="HUB1" [bl3id="01000000"]>
+//   <device vid="0980" pid="9201" blpid="9200" sn="SIM0001" hwid="MX1800GGGGXXXX" hub="HUB1" [bl3id="01000000"]>
 //     <hid ifno="0" />                                   first hid = the BL3 'posh' interface
 //     <hid ifno="1" channel="12" data="02 41 42 03" />   channel: port number for GetChannel; data: a report the reader sends
 //     <vrs ifno="2" port="COM5" name="Virtual COM Port" [channel="1"] />
