@@ -359,6 +359,7 @@ public class SerialJobTests
             GarneRixForm f = k9j.Form;
             Click(f, "MainSelectButton_Click");
             Tab(f, "DeveloperTabPage");
+            Assert.DoesNotContain(F<TabPage>(f, "DebugTabPage"), F<TabControl>(f, "DeviceTabControl").TabPages.Cast<TabPage>());
             foreach (string c in new[] { "Low 3700 44", "High 4000 77" })
             {
                 F<TextBox>(f, "DevTabBatteryVoltageInput").Text = c.Split(' ')[1];

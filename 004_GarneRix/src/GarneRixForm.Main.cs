@@ -346,7 +346,11 @@ namespace GarneRix
             {
                 InitModule(CliUi.GetClient(SelectedCliUnit.CLIDEVICES[1]), ModuleSettingUI2, ModuleFwupUI2, ModuleTabPage_2, FwupTabPage_2, ref TestSettingUi2, TestTabPage2);
             }
-            DeviceTabControl.TabPages.Add(DebugTabPage);
+            // The Debug page dumps the BL3 profiles, which a serial unit does not have.
+            if (CliUi.GetClient(SelectedCliUnit.CLIDEVICES[0])?.DEVICE_TYPE != 2)
+            {
+                DeviceTabControl.TabPages.Add(DebugTabPage);
+            }
             LastModuleSelected = ModuleSettingUI1;
             btnSaveDeviceSettings.Enabled = false;
             mainTabControl.SelectedTab = DeviceSettingsTabPage;
