@@ -219,6 +219,7 @@ public class SerialTabJobTests
         using (Dialogs(null))
         {
             GarneRixForm f = Open(k9j);
+            Assert.Equal("K9J-Unit", F<Label>(f, "myBTDeviceNameLabel").Text);     // read at open
             Click(f, "pairingModeButton_Click");
             Click(Open(k9j), "btnGetCurrentSettings_Click");
             Assert.False(F<Button>(f, "pairingModeButton").Enabled);

@@ -398,6 +398,7 @@ namespace GarneRix
                 {
                     BluetoothSettingUi.TYPE = BluetoothSettingUI.TYPES.SRL;
                     BluetoothSettingUi.UpdateClient(client);
+                    BluetoothSettingUi.UpdateUI();
                     DeviceTabControl.TabPages.Add(BluetoothTabPage);
                     DeveloperSettingUi.UpdateClient(client);
                     DeviceTabControl.TabPages.Add(DeveloperTabPage);
@@ -406,6 +407,7 @@ namespace GarneRix
                 if (XmlConfig.GetConfigSeries(client.DEVICE.HWID).HasModuleType(Mx5XmlConfigSeries.MODULE_TYPE.WIFI))
                 {
                     WifiSettingUi.UpdateClient(client);
+                    WifiSettingUi.UpdateUI();
                     DeviceTabControl.TabPages.Add(WifiTabPage);
                 }
                 return;
