@@ -232,7 +232,7 @@ public class SerialTabJobTests
     [Fact]
     public void WifiTab_RefreshOnAddForgetOff()
     {
-        using (K9JForm k9j = new K9JForm("COM12", "k9j"))
+        using (K9JForm k9j = new K9JForm("COM12", "."))     // the unit sees the access points the PC sees
         using (Dialogs(null))
         {
             GarneRixForm f = Open(k9j);
@@ -244,9 +244,13 @@ public class SerialTabJobTests
             File.WriteAllText("AccessPoints.txt", "Lab;secret");
             click("refreshWifiPage");
             click("wifiOn");
-            F<ComboBox>(f, "ssidComboBox").SelectedItem = "Lab";
-            click("saveNetwork");
-            Assert.Equal("CONNECTED", F<Label>(f, "networkStatusLabel").Text);
+            foreach (string psk in new[] { "wrongpw", "secret" })
+            {
+                F<ComboBox>(f, "ssidComboBox").SelectedItem = "Lab";
+                F<TextBox>(f, "pskTextBox").Text = psk;
+                click("saveNetwork");
+                Assert.Equal(psk == "secret" ? "CONNECTED" : "DISCONNECTED", F<Label>(f, "networkStatusLabel").Text);
+            }
             click("forgetNetwork");
             click("wifiOff");
             Assert.Equal("NONE", F<Label>(f, "networkNameLabel").Text);

@@ -106,13 +106,14 @@ namespace SerialUnit
                 case 0x23: case 0x24: wifi = cmd == 0x23; return ok;
                 case 0x25: return Encoding.UTF8.GetBytes(login);
                 case 0x26: iv = d; upgrading = true; return ok;
-                case 0x28: // ADD_NETWORK: wpa_supplicant text with ssid="name"
+                case 0x28: // ADD_NETWORK: wpa_supplicant text with ssid="name" and psk="password", kept as "name;password"
                     string conf = Encoding.UTF8.GetString(d);
-                    int s = conf.IndexOf("ssid=\"");
-                    if (s < 0)
+                    int s = conf.IndexOf("ssid=\""), p = conf.IndexOf("psk=\"");
+                    if (s < 0 || p < 0)
                         return null;
                     s += 6;
-                    networks.Add(conf.Substring(s, conf.IndexOf('"', s) - s));
+                    p += 5;
+                    networks.Add(conf.Substring(s, conf.IndexOf('"', s) - s) + ";" + conf.Substring(p, conf.IndexOf('"', p) - p));
                     return ok;
                 case 0x29: networks.Clear(); return ok;
                 case 0x2A: paired = "Not Paired"; return ok;
@@ -133,9 +134,11 @@ namespace SerialUnit
                     int mv = Millivolts();
                     int pct = Math.Max(0, Math.Min(100, (mv - 3300) * 100 / 900));
                     return new byte[] { (byte)pct, (byte)(mv >> 8), (byte)mv };
-                case 0x3B: // the bootloader is an access point; in the main application an IP needs Wi-Fi and a network
-                    string ip = bootload || (wifi && networks.Count > 0) ? "127.0.0.1" : "";
-                    return Encoding.UTF8.GetBytes("WIFI=" + (wifi ? "ON" : "OFF") + "*IP=" + ip + "*ssid=" + (networks.Count > 0 ? networks[networks.Count - 1] : ""));
+                case 0x3B: // the bootloader is an access point; in the main application an IP needs Wi-Fi and
+                    // a network whose name and password match an access point in range (a line of AccessPoints.txt)
+                    string net = networks.Count > 0 ? networks[networks.Count - 1] : "";
+                    string ip = bootload || (wifi && net != "" && File.Exists(apFile) && File.ReadAllLines(apFile).Contains(net)) ? "127.0.0.1" : "";
+                    return Encoding.UTF8.GetBytes("WIFI=" + (wifi ? "ON" : "OFF") + "*IP=" + ip + "*ssid=" + net.Split(';')[0]);
                 case 0x3C: return Encoding.UTF8.GetBytes(bootVersion);
                 case 0x3D: return Sub(blocks[0], 0, 4);
                 case 0x3E: return Encoding.UTF8.GetBytes(mainVersion);   // the installed main application, asked in the bootloader too
