@@ -22,9 +22,9 @@ namespace SerialUnit
         int[] calLow, calHigh; // { raw mV, reference mV }
 
         /// <summary>Upgrades are expected as mainApp.fmd in uploadDir; in test mode the unit sends
-        /// the bytes of card.txt there (a card it reads) and removes the file. Its bootloader's
-        /// access point "Mx5-AP" is listed with its password in AccessPoints.txt there (the PC's
-        /// Wi-Fi stand-in reads it).</summary>
+        /// the bytes of card.txt there (a card it reads) and removes the file. AccessPoints.txt there
+        /// lists the access points in range (the PC's Wi-Fi stand-in reads it); while its bootloader
+        /// runs, the unit's own "Mx5-AP" line with its password heads the file.</summary>
         public Unit(byte[] hwid, string uploadDir)
         {
             blocks[0] = new byte[48];
@@ -149,10 +149,11 @@ namespace SerialUnit
         bool Bootload(bool on)
         {
             bootload = on;
-            if (on)
-                File.WriteAllText(apFile, "Mx5-AP;" + apPassword + "\n");
-            else
-                File.Delete(apFile);
+            string line = "Mx5-AP;" + apPassword + "\n", text = File.Exists(apFile) ? File.ReadAllText(apFile) : "";
+            if (on && !text.StartsWith(line))
+                File.WriteAllText(apFile, line + text);
+            else if (!on && text.StartsWith(line))
+                File.WriteAllText(apFile, text.Substring(line.Length));
             return on;
         }
 
