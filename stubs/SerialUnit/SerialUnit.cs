@@ -3,6 +3,7 @@
 // utility frames (40 40 40 cmd len payload crc16) from the state it keeps.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -86,11 +87,11 @@ namespace SerialUnit
                     return new byte[] { (byte)(bootload ? 0 : 1) };
                 case 0x03: Bootload(true); return ok;
                 case 0x07: case 0x08: testMode = cmd == 0x07; return ok;
-                case 0x11: // SET_HWID: four hex digits, the first two bytes of the ID
-                    if (d.Length != 4)
+                case 0x11: // SET_HWID: four hex digits, the first two bytes of the ID; anything else is refused (no reply)
+                    if (d.Length != 4 || !ushort.TryParse(Encoding.ASCII.GetString(d), NumberStyles.AllowHexSpecifier, null, out ushort id))
                         return null;
-                    for (int i = 0; i < 2; i++)
-                        blocks[0][i] = Convert.ToByte(Encoding.ASCII.GetString(d, 2 * i, 2), 16);
+                    blocks[0][0] = (byte)(id >> 8);
+                    blocks[0][1] = (byte)id;
                     ushort crc = Crc(Sub(blocks[0], 0, 4));
                     blocks[0][4] = (byte)(crc >> 8);
                     blocks[0][5] = (byte)crc;
