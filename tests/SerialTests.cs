@@ -219,6 +219,7 @@ public class SerialTabJobTests
         using (Dialogs(null))
         {
             GarneRixForm f = Open(k9j);
+            Assert.Equal("K9J-Unit", F<Label>(f, "myBTDeviceNameLabel").Text);     // read at open
             Click(f, "pairingModeButton_Click");
             Click(Open(k9j), "btnGetCurrentSettings_Click");
             Assert.False(F<Button>(f, "pairingModeButton").Enabled);
@@ -231,7 +232,7 @@ public class SerialTabJobTests
     [Fact]
     public void WifiTab_RefreshOnAddForgetOff()
     {
-        using (K9JForm k9j = new K9JForm("COM12", "k9j"))
+        using (K9JForm k9j = new K9JForm("COM12", "."))     // the unit sees the access points the PC sees
         using (Dialogs(null))
         {
             GarneRixForm f = Open(k9j);
@@ -243,9 +244,13 @@ public class SerialTabJobTests
             File.WriteAllText("AccessPoints.txt", "Lab;secret");
             click("refreshWifiPage");
             click("wifiOn");
-            F<ComboBox>(f, "ssidComboBox").SelectedItem = "Lab";
-            click("saveNetwork");
-            Assert.Equal("CONNECTED", F<Label>(f, "networkStatusLabel").Text);
+            foreach (string psk in new[] { "wrongpw", "secret" })
+            {
+                F<ComboBox>(f, "ssidComboBox").SelectedItem = "Lab";
+                F<TextBox>(f, "pskTextBox").Text = psk;
+                click("saveNetwork");
+                Assert.Equal(psk == "secret" ? "CONNECTED" : "DISCONNECTED", F<Label>(f, "networkStatusLabel").Text);
+            }
             click("forgetNetwork");
             click("wifiOff");
             Assert.Equal("NONE", F<Label>(f, "networkNameLabel").Text);
@@ -359,6 +364,7 @@ public class SerialJobTests
             GarneRixForm f = k9j.Form;
             Click(f, "MainSelectButton_Click");
             Tab(f, "DeveloperTabPage");
+            Assert.DoesNotContain(F<TabPage>(f, "DebugTabPage"), F<TabControl>(f, "DeviceTabControl").TabPages.Cast<TabPage>());
             foreach (string c in new[] { "Low 3700 44", "High 4000 77" })
             {
                 F<TextBox>(f, "DevTabBatteryVoltageInput").Text = c.Split(' ')[1];

@@ -346,7 +346,11 @@ namespace GarneRix
             {
                 InitModule(CliUi.GetClient(SelectedCliUnit.CLIDEVICES[1]), ModuleSettingUI2, ModuleFwupUI2, ModuleTabPage_2, FwupTabPage_2, ref TestSettingUi2, TestTabPage2);
             }
-            DeviceTabControl.TabPages.Add(DebugTabPage);
+            // The Debug page dumps the BL3 profiles, which a serial unit does not have.
+            if (CliUi.GetClient(SelectedCliUnit.CLIDEVICES[0])?.DEVICE_TYPE != 2)
+            {
+                DeviceTabControl.TabPages.Add(DebugTabPage);
+            }
             LastModuleSelected = ModuleSettingUI1;
             btnSaveDeviceSettings.Enabled = false;
             mainTabControl.SelectedTab = DeviceSettingsTabPage;
@@ -394,6 +398,7 @@ namespace GarneRix
                 {
                     BluetoothSettingUi.TYPE = BluetoothSettingUI.TYPES.SRL;
                     BluetoothSettingUi.UpdateClient(client);
+                    BluetoothSettingUi.UpdateUI();
                     DeviceTabControl.TabPages.Add(BluetoothTabPage);
                     DeveloperSettingUi.UpdateClient(client);
                     DeviceTabControl.TabPages.Add(DeveloperTabPage);
@@ -402,6 +407,7 @@ namespace GarneRix
                 if (XmlConfig.GetConfigSeries(client.DEVICE.HWID).HasModuleType(Mx5XmlConfigSeries.MODULE_TYPE.WIFI))
                 {
                     WifiSettingUi.UpdateClient(client);
+                    WifiSettingUi.UpdateUI();
                     DeviceTabControl.TabPages.Add(WifiTabPage);
                 }
                 return;

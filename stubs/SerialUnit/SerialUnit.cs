@@ -3,6 +3,7 @@
 // utility frames (40 40 40 cmd len payload crc16) from the state it keeps.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -22,9 +23,9 @@ namespace SerialUnit
         int[] calLow, calHigh; // { raw mV, reference mV }
 
         /// <summary>Upgrades are expected as mainApp.fmd in uploadDir; in test mode the unit sends
-        /// the bytes of card.txt there (a card it reads) and removes the file. Its bootloader's
-        /// access point "Mx5-AP" is listed with its password in AccessPoints.txt there (the PC's
-        /// Wi-Fi stand-in reads it).</summary>
+        /// the bytes of card.txt there (a card it reads) and removes the file. AccessPoints.txt there
+        /// lists the access points in range (the PC's Wi-Fi stand-in reads it); while its bootloader
+        /// runs, the unit's own "Mx5-AP" line with its password heads the file.</summary>
         public Unit(byte[] hwid, string uploadDir)
         {
             blocks[0] = new byte[48];
@@ -86,11 +87,11 @@ namespace SerialUnit
                     return new byte[] { (byte)(bootload ? 0 : 1) };
                 case 0x03: Bootload(true); return ok;
                 case 0x07: case 0x08: testMode = cmd == 0x07; return ok;
-                case 0x11: // SET_HWID: four hex digits, the first two bytes of the ID
-                    if (d.Length != 4)
+                case 0x11: // SET_HWID: four hex digits, the first two bytes of the ID; anything else is refused (no reply)
+                    if (d.Length != 4 || !ushort.TryParse(Encoding.ASCII.GetString(d), NumberStyles.AllowHexSpecifier, null, out ushort id))
                         return null;
-                    for (int i = 0; i < 2; i++)
-                        blocks[0][i] = Convert.ToByte(Encoding.ASCII.GetString(d, 2 * i, 2), 16);
+                    blocks[0][0] = (byte)(id >> 8);
+                    blocks[0][1] = (byte)id;
                     ushort crc = Crc(Sub(blocks[0], 0, 4));
                     blocks[0][4] = (byte)(crc >> 8);
                     blocks[0][5] = (byte)crc;
@@ -106,13 +107,14 @@ namespace SerialUnit
                 case 0x23: case 0x24: wifi = cmd == 0x23; return ok;
                 case 0x25: return Encoding.UTF8.GetBytes(login);
                 case 0x26: iv = d; upgrading = true; return ok;
-                case 0x28: // ADD_NETWORK: wpa_supplicant text with ssid="name"
+                case 0x28: // ADD_NETWORK: wpa_supplicant text with ssid="name" and psk="password", kept as "name;password"
                     string conf = Encoding.UTF8.GetString(d);
-                    int s = conf.IndexOf("ssid=\"");
-                    if (s < 0)
+                    int s = conf.IndexOf("ssid=\""), p = conf.IndexOf("psk=\"");
+                    if (s < 0 || p < 0)
                         return null;
                     s += 6;
-                    networks.Add(conf.Substring(s, conf.IndexOf('"', s) - s));
+                    p += 5;
+                    networks.Add(conf.Substring(s, conf.IndexOf('"', s) - s) + ";" + conf.Substring(p, conf.IndexOf('"', p) - p));
                     return ok;
                 case 0x29: networks.Clear(); return ok;
                 case 0x2A: paired = "Not Paired"; return ok;
@@ -133,9 +135,11 @@ namespace SerialUnit
                     int mv = Millivolts();
                     int pct = Math.Max(0, Math.Min(100, (mv - 3300) * 100 / 900));
                     return new byte[] { (byte)pct, (byte)(mv >> 8), (byte)mv };
-                case 0x3B: // the bootloader is an access point; in the main application an IP needs Wi-Fi and a network
-                    string ip = bootload || (wifi && networks.Count > 0) ? "127.0.0.1" : "";
-                    return Encoding.UTF8.GetBytes("WIFI=" + (wifi ? "ON" : "OFF") + "*IP=" + ip + "*ssid=" + (networks.Count > 0 ? networks[networks.Count - 1] : ""));
+                case 0x3B: // the bootloader is an access point; in the main application an IP needs Wi-Fi and
+                    // a network whose name and password match an access point in range (a line of AccessPoints.txt)
+                    string net = networks.Count > 0 ? networks[networks.Count - 1] : "";
+                    string ip = bootload || (wifi && net != "" && File.Exists(apFile) && File.ReadAllLines(apFile).Contains(net)) ? "127.0.0.1" : "";
+                    return Encoding.UTF8.GetBytes("WIFI=" + (wifi ? "ON" : "OFF") + "*IP=" + ip + "*ssid=" + net.Split(';')[0]);
                 case 0x3C: return Encoding.UTF8.GetBytes(bootVersion);
                 case 0x3D: return Sub(blocks[0], 0, 4);
                 case 0x3E: return Encoding.UTF8.GetBytes(mainVersion);   // the installed main application, asked in the bootloader too
@@ -146,10 +150,11 @@ namespace SerialUnit
         bool Bootload(bool on)
         {
             bootload = on;
-            if (on)
-                File.WriteAllText(apFile, "Mx5-AP;" + apPassword + "\n");
-            else
-                File.Delete(apFile);
+            string line = "Mx5-AP;" + apPassword + "\n", text = File.Exists(apFile) ? File.ReadAllText(apFile) : "";
+            if (on && !text.StartsWith(line))
+                File.WriteAllText(apFile, line + text);
+            else if (!on && text.StartsWith(line))
+                File.WriteAllText(apFile, text.Substring(line.Length));
             return on;
         }
 
