@@ -165,6 +165,8 @@ public class GarneRixFileJobsTests
         Assert.True(F<Button>(f, "FlashSettingsFileBtn").Enabled);
         using (Dialogs(null)) Click(f, "FlashSettingsFileBtn_Click");
         Rescan(f);
+        // The write is done: a comment can be typed and a file opened again.
+        Assert.True(F<TextBox>(f, "SaveUserCommentsTextBox").Enabled && F<Button>(f, "BrowseReadSettingsFileBtn").Enabled);
         CydaNexUI ui = F<CydaNexUI>(f, "CliUi");
         CydaNexDevice dev = ui.GetUnitList()[0].CLIDEVICES[0];
         Assert.Equal((byte)'%', ui.OpenClient(dev).SERVER.DEVICEMANAGER.GetAppProfile(0x5221).GetBytes().Last());

@@ -231,8 +231,9 @@ namespace GarneRix
 
         private void SettingsFileTabPage_Enter(object sender, EventArgs e)
         {
-            // Both file groups are re-enabled on entry because disableFileTabControls leaves them
-            // off after a flash.
+            // Both file groups are re-enabled on entry. The controls inside them that
+            // disableFileTabControls turns off for a flash come back through enableFileTabControls
+            // once the write is done.
             SettingsSaveFileGroupBox.Enabled = true;
             SettingsReadFileGroupBox.Enabled = true;
 
@@ -439,6 +440,7 @@ namespace GarneRix
                     SaveUserCommentsTextBox.Text = string.Empty;
                     FileSavePathTextBox.Text = String.Empty;
                     clearFileTabDetails();
+                    enableFileTabControls();
                     
                     // After the write the device reboots, so the open connection is dropped and
                     // the selector is rebuilt from scratch.
