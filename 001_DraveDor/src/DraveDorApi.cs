@@ -525,7 +525,7 @@ namespace DraveDor
                     Mx5BL3Profile profile = GetSysProfile(Master, Profile.ID);
 
                     // compare the written profile to confirm
-                    if (Profile.GetBytes().SequenceEqual<byte>(profile.GetBytes()))
+                    if (profile != null && Profile.GetBytes().SequenceEqual<byte>(profile.GetBytes()))
                     {
                         return true;
                     }
@@ -549,6 +549,10 @@ namespace DraveDor
                     byte[] profile_up = Profile.GetBytes();
 
                     Mx5BL3Profile Profile_dn = GetAppProfile(Master, Profile.ID);
+                    if (Profile_dn == null)
+                    {
+                        return false;
+                    }
                     byte[] profile_dn = Profile_dn.GetBytes();
 
                     if (profile_up.SequenceEqual<byte>(profile_dn))
