@@ -89,6 +89,8 @@ namespace DraveDor
 		public void getReadableSettings()
 		{
 			SETTINGS currSettings = sysGetSettings();
+			if (currSettings == null)
+				return;
 			// The device flags are ASCII digits, so a flag counts as set only when it equals '1'.
 			magCardAutoRead = (currSettings.bMagCardAutoRead == '1') ? true : false;
 			EMOn = (currSettings.bEMOn == '1') ? true : false;
@@ -224,7 +226,7 @@ namespace DraveDor
 			}
 			else
 			{
-				// Returns null on a bad reply, so getReadableSettings throws on its field access.
+				// Returns null on a bad reply, so getReadableSettings keeps its current values.
 				return null;
 			}
 		}
@@ -268,7 +270,7 @@ namespace DraveDor
 			else
 			{
 				// Returns error code
-				return buffer[8];
+				return buffer[8] != ERR_SUCCESS ? buffer[8] : unchecked((byte)~ERR_SUCCESS);
 			}
 		}
 
