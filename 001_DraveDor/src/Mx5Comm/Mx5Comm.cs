@@ -82,6 +82,7 @@ namespace DraveDor.Mx5Comm
 
             // A thread created this way is a foreground thread, so the process keeps running until
             // Stop ends the loop.
+            stopFlag = false;
             thread = new Thread(TxRx);
             thread.Start();
         }
@@ -107,7 +108,6 @@ namespace DraveDor.Mx5Comm
         /// </summary>
         public void TxRx()
         {
-            stopFlag = false;
             while(!stopFlag)
             {
                 Boolean transferred = false;
@@ -281,8 +281,10 @@ namespace DraveDor.Mx5Comm
         {
             // Discards anything still queued to send and any unread received bytes, so the reply
             // is not mixed with earlier traffic.
+            mut.WaitOne();
             txTail = txHead;
             rxHead = rxTail;
+            mut.ReleaseMutex();
             if (Send(req) == 0)
             {
                 return false;
@@ -505,6 +507,7 @@ namespace DraveDor.Mx5Comm
         }
         public override int Close()
         {
+            serialPort.Close();
             return 0;
         }
         #region VARIABLE
