@@ -151,7 +151,8 @@ namespace DraveDor.Mx5Profile
 			// The list is cleared before parsing, so a file that fails to open or parse leaves it
 			// empty or partly filled.
 			profiles.Clear();
-			XmlReader reader = XmlReader.Create(filename_rd);
+			using(XmlReader reader = XmlReader.Create(filename_rd))
+			{
 			while(reader.Read())
 			{
 				if(reader.NodeType == XmlNodeType.Element &&
@@ -179,6 +180,7 @@ namespace DraveDor.Mx5Profile
 				}
 			}
 			reader.Close();
+			}
 		}
 
 		/// <summary>
@@ -238,12 +240,12 @@ namespace DraveDor.Mx5Profile
 						else if(reader.NodeType == XmlNodeType.Element &&
 							reader.Name == "Name")
 						{
-							name = reader.Value;
+							name = reader.ReadString();
 						}
 						else if(reader.NodeType == XmlNodeType.Element &&
 							reader.Name == "Text")
 						{
-							text = reader.Value;
+							text = reader.ReadString();
 						}
 					}
 				}
@@ -987,6 +989,7 @@ namespace DraveDor.Mx5Comm
 			rxBuf = new byte[RX_BUF_SIZE];
 			rxHead = 0;
 			rxTail = 0;
+			stopFlag = false;
 			thread = new Thread(new ThreadStart(TxRx));
 			thread.Start();
 		}
@@ -1011,7 +1014,6 @@ namespace DraveDor.Mx5Comm
 		/// </summary>
 		public void TxRx()
 		{
-			stopFlag = false;
 			while(!stopFlag)
 			{
 				bool sleepFlag = false;
@@ -1175,14 +1177,16 @@ namespace DraveDor.Mx5Comm
 		}
 
 		/// <summary>
-		/// Flushes both rings by moving heads to tails without taking the mutex, then queues req;
+		/// Flushes both rings by moving heads to tails under the mutex, then queues req;
 		/// Send returning 0 (null or no room) fails at once. rx2receive of 0 returns true without
 		/// waiting; a negative value waits for the full timeout, collecting all bytes.
 		/// </summary>
 		public bool ReqResp(byte[] req, ref byte[] resp, int rx2receive, ref int rx_received, int timeout)
 		{
+			mut.WaitOne();
 			txTail = txHead;
 			rxHead = rxTail;
+			mut.ReleaseMutex();
 
 			if (Send(req) == 0)
 				return false;
