@@ -109,6 +109,10 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
             Assert.Equal("1.0", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E, 0x30, 0xE1, 0x2F })); // crc16("1.0") = E12F
             Assert.Equal("", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E, 0x30, 0xE1, 0x2E }));
             Assert.Equal("", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E }));
+            // A unit that answers nothing gives a profile with no blocks, also when bound again.
+            Mx5SRLProfile silent = new Mx5SRLProfile(k9j);
+            silent.BindMaster(k9j);
+            Assert.Null(silent.HWID);
             k9j.MX5COMM.Stop();
             GlobalSerialPort.CloseExistingPort("COM7");
             dev.Dispose();

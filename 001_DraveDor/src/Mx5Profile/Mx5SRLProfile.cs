@@ -136,7 +136,10 @@ namespace DraveDor.Mx5Profile
             this.master = master;
             clearProfile();
             retrieveSettings();
-            initProfile();
+            if (master.GENBLOCK != null || master.CAMBLOCK != null || master.MSRBLOCK != null || master.RFIDBLOCK != null)
+                initProfile();
+            else
+                Console.WriteLine("No blocks found");
         }
 
         void initChannelPid()
@@ -373,6 +376,11 @@ namespace DraveDor.Mx5Profile
             int camInstalled = 0;
             int[] temp;
 
+            if (hwId == null)
+            {
+                return null;
+            }
+
             if (master is K9JSrlMaster)
             {
                 int[] mods = new int[System.Enum.GetValues(typeof(MODS)).Length];
@@ -462,6 +470,10 @@ namespace DraveDor.Mx5Profile
         {
             int[] temp = new int[4];
             byte[] comInterface = genSettings.ElementAt(1);
+            if (comInterface == null)
+            {
+                return null;
+            }
 
             temp[0] = comInterface[2];
             temp[1] = comInterface[4];
