@@ -179,8 +179,8 @@ namespace DraveDor.Mx5Protocol
         public byte[] GetPacket()
         {
             if (!VALID) { return null; }
-            // The payload length comes from the array length, not from the size byte.
-            byte[] pkt = new byte[frame.Length - 4];                // [data]
+            // The payload length comes from the size byte, capped by the array length.
+            byte[] pkt = new byte[Math.Min(frame[2], frame.Length - 4)];    // [data]
             Array.Copy(frame, 3, pkt, 0, pkt.Length);
             return pkt;
         }
