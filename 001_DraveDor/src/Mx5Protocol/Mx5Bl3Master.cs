@@ -396,6 +396,8 @@ namespace DraveDor.Mx5Protocol
 				}
 				else
 				{
+					if ((resp.Length < 5) || (resp[0] != (byte)CMD.ReadProfile_Ans))
+						return false;
 					num = (ushort)(resp[3] | resp[4] << 8);
 				}
 				return true;
@@ -405,7 +407,7 @@ namespace DraveDor.Mx5Protocol
 		}
 		
 		/// <summary>
-		/// This always returns null; the parsed profile is discarded.
+		/// Returns the parsed profile, or null when the session call or reply fails.
 		/// </summary>
 		public Mx5BL3Profile ReadProfile(Mx5TripleDES tdes, ushort id)
 		{
@@ -440,7 +442,7 @@ namespace DraveDor.Mx5Protocol
 
 				Array.Copy(res, 7, read_data, 0, read_data.Length);
 
-				new Mx5BL3Profile(read_data, 0);
+				return new Mx5BL3Profile(read_data, 0);
 			}
 			return null;
 		}
