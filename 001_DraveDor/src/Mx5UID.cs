@@ -63,7 +63,7 @@ namespace DraveDor
         {
             id = ((ver & MX5ID_MASK_VER) << MX5ID_SHIFT_VER ) |
                  ((oem & MX5ID_MASK_OEM) << MX5ID_SHIFT_OEM ) |
-                 ((hwid & MX5ID_MASK_MDL) << MX5ID_SHIFT_MDL) |
+                 ((hwid & MX5ID_MASK_HWID) << MX5ID_SHIFT_HWID) |
                  ((m & MX5ID_MASK_M) << Mx5UID.MX5ID_SHIFT_M) |
                  ((n & MX5ID_MASK_N) << MX5ID_SHIFT_N) |
                  (r & MX5ID_MASK_R);
