@@ -45,7 +45,7 @@ namespace DraveDor {
         public Mx5UID ( uint ver, uint oem, uint hwid, uint m, uint n, uint r ) {
             id = ( ver & MX5ID_MASK_VER ) << MX5ID_SHIFT_VER |
                  ( oem & MX5ID_MASK_OEM ) << MX5ID_SHIFT_OEM |
-                 ( hwid & MX5ID_MASK_MDL ) << MX5ID_SHIFT_MDL |
+                 ( hwid & MX5ID_MASK_HWID ) << MX5ID_SHIFT_HWID |
                  ( m & MX5ID_MASK_M ) << MX5ID_SHIFT_M |
                  ( n & MX5ID_MASK_N ) << MX5ID_SHIFT_N |
                  ( r & MX5ID_MASK_R ) << MX5ID_SHIFT_R;
