@@ -41,6 +41,10 @@ public class DraveDorTests
         // Three interfaces each, grouped into one device per reader, with the PID read from the interface path.
         Attach("LIST1", "LIST2");
         Assert.Equal(new[] { 0x9201, 0x9201 }, DraveDorApi.GetDevices().Select(d => d.Pid));
+        // A K9J unit on its own, with only a virtual COM interface, is listed too.
+        File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices><device vid=\"0980\" pid=\"9050\" blpid=\"9050\" sn=\"K9JALONE\" hwid=\"1C241001\">"
+            + "<vrs ifno=\"0\" port=\"COM5\" name=\"Virtual COM Port\" /></device></mx5cppdevices>");
+        Assert.Equal(new[] { 0x9050 }, DraveDorApi.GetDevices().Select(d => d.Pid));
         Attach();
         Assert.Null(DraveDorApi.GetDevices());
     }

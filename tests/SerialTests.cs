@@ -125,8 +125,7 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
 }
 
 // A K9J unit (stubs/SerialUnit) on a socat pty pair ./port <-> ./port.dev with its upload folder,
-// listed beside a HID reader (Mx5Usb lists virtual COM interfaces only next to HID ones), and the
-// form with the unit selected on the device list.
+// listed beside a HID reader, and the form with the unit selected on the device list.
 internal sealed class K9JForm : IDisposable
 {
     public readonly GarneRixForm Form;

@@ -75,7 +75,11 @@ namespace DraveDor {
             if( Devices != null ) {
                 Mx5Cpp.Mx5UsbDevice Device = GetDevice( RegId );
                 if( Device != null ) {
-                    Mx5Cpp.Mx5UsbHidIf HidIf = (Mx5Cpp.Mx5UsbHidIf) Device.GetPosh( );
+                    Mx5Cpp.Mx5UsbIf PoshIf = Device.GetPosh( );
+                    if( PoshIf != null && PoshIf.Type == 1 ) {
+                        return ( (Mx5Cpp.Mx5UsbVrsIf) PoshIf ).IfIdStr;
+                    }
+                    Mx5Cpp.Mx5UsbHidIf HidIf = (Mx5Cpp.Mx5UsbHidIf) PoshIf;
                     if( HidIf != null ) {
                         return HidIf.IfIdStr;
                     }
@@ -144,6 +148,10 @@ namespace DraveDor {
                     If.IfNo = GetIfNum( If.IfIdStr );
                     AddIf( If );
                 }
+            }
+
+            if( Devices == null ) {
+                Devices = new List<Mx5Cpp.Mx5UsbDevice>( );
             }
 
             if( Devices != null ) {
