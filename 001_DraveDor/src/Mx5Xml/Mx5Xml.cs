@@ -51,7 +51,7 @@ namespace DraveDor.Mx5Xml
                 XmlDocument outDoc = new XmlDocument();
 
                 //load the file
-                outDoc.Load(reader);
+                try { outDoc.Load(reader); } finally { reader.Close(); }
 
                 //validate the doc
                 ValidationEventHandler eventHandler = new ValidationEventHandler(ValidationEventHandler);
@@ -110,7 +110,8 @@ namespace DraveDor.Mx5Xml
 
             try
             {
-                XmlReader reader = XmlReader.Create(Filename);
+                using (XmlReader reader = XmlReader.Create(Filename))
+                {
 
                 // Holds the last ID element seen outside a Device. Every later Device takes this
                 // value until another ID appears, and devices before the first ID get an empty
@@ -159,7 +160,7 @@ namespace DraveDor.Mx5Xml
                         if (tDevice != null) { Devices.Add(tDevice); }
                     }
                 }
-                reader.Close();
+                }
             }
             catch (Exception ex) { Err = ex; }
         }
