@@ -138,9 +138,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         private List<Mx5XmlConfigDeviceVidPid> Load_NonMx5DevicesVidPids(string NodeName)
         {
             List<Mx5XmlConfigDeviceVidPid> retval = new List<Mx5XmlConfigDeviceVidPid>();
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == NodeName)
@@ -154,9 +155,11 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                                 dev.VID = tmp[0];
                                 dev.PID = tmp[1];
                                 retval.Add(dev);
-                                // This break leaves the inner loop after the first vidpid, and the
-                                // outer loop then goes on reading. So further vidpid entries in
-                                // the same section are still picked up, one per pass.
+                            }
+                            // This break leaves the inner loop at the end of the section, so every
+                            // vidpid entry in the section is picked up first.
+                            if (MyReader.NodeType == XmlNodeType.EndElement && MyReader.Name == NodeName)
+                            {
                                 break;
                             }
                         }
@@ -173,6 +176,13 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+            }
+            finally
+            {
+                if (MyReader != null)
+                {
+                    MyReader.Close();
+                }
             }
             return retval;
         
@@ -267,6 +277,14 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             {
                 hw_string = BitConverter.ToString(hwid).Replace("-", string.Empty);
             }
+            else if (hwid.Length == 8)
+            {
+                hw_string = System.Text.Encoding.Default.GetString(hwid, 0, 8);
+            }
+            else if (hwid.Length >= 6)
+            {
+                hw_string = System.Text.Encoding.Default.GetString(hwid, 2, 4);
+            }
             else
             {
                 // An array shorter than 4 bytes throws ArgumentException here, because only null
@@ -307,9 +325,13 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             {
                 hw_string = BitConverter.ToString(hwid).Replace("-", string.Empty);
             }
+            else if (hwid.Length == 8)
+            {
+                hw_string = System.Text.Encoding.Default.GetString(hwid, 0, 8);
+            }
             else 
             {
-                // Every length other than 3 is read at offset 2, so the array needs at least 6
+                // Every length other than 3 and 8 is read at offset 2, so the array needs at least 6
                 // bytes or GetString throws.
                 hw_string = System.Text.Encoding.Default.GetString(hwid, 2, 4);
             }
@@ -526,7 +548,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                         string[] oldhwids = data.OLD_HWID.Split(',');
                         if (oldhwids != null)
                         {
-                            foreach (Mx5XmlConfigSeries series in Serieses)
+                            foreach (Mx5XmlConfigSeries series in Serieses ?? new List<Mx5XmlConfigSeries>())
                             {
                                 if (String.Compare(series.ID, oldhwids[0]) == 0)
                                 {
@@ -538,14 +560,14 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                 }
                 // These loops sit inside the PidDefs null check, so if piddefinitions is missing
                 // the BL2, VRS and non-MX5 lookups are also skipped.
-                foreach (Mx5XmlConfigBL2HwPid data in BL2HwPids)
+                foreach (Mx5XmlConfigBL2HwPid data in BL2HwPids ?? new List<Mx5XmlConfigBL2HwPid>())
                 {
                     if (String.Compare("0980" + data.PID, VidPid) == 0)
                     {
                         return data.HWDESC;
                     }
                 }
-                foreach (Mx5XmlConfigBL3VRSHwPid data in BL3VrsHwPids)
+                foreach (Mx5XmlConfigBL3VRSHwPid data in BL3VrsHwPids ?? new List<Mx5XmlConfigBL3VRSHwPid>())
                 {
                     if (String.Compare("0980" + data.PID, VidPid) == 0)
                     {
@@ -675,7 +697,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
 
             BL2Pid = pidval.ToString("X4");
 
-            foreach (Mx5XmlConfigPidDef data in PidDefs)
+            foreach (Mx5XmlConfigPidDef data in PidDefs ?? new List<Mx5XmlConfigPidDef>())
             {
                 if (String.Compare(data.PID, BL2Pid) == 0)
                 {
@@ -689,7 +711,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                     oldhwids = data.OLD_HWID.Split(',');
                     if (oldhwids != null)
                     {
-                        foreach (Mx5XmlConfigSeries series in Serieses)
+                        foreach (Mx5XmlConfigSeries series in Serieses ?? new List<Mx5XmlConfigSeries>())
                         {
                             if (String.Compare(oldhwids[0], series.ID) == 0)
                             {
@@ -702,14 +724,14 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                     break;
                 }
             }
-            foreach (Mx5XmlConfigBL2HwPid data in BL2HwPids)
+            foreach (Mx5XmlConfigBL2HwPid data in BL2HwPids ?? new List<Mx5XmlConfigBL2HwPid>())
             {
                 if (String.Compare(data.PID, BL2Pid) == 0)
                 {
                     return "images\\" + data.IMAGE;
                 }
             }
-            foreach (Mx5XmlConfigBL3VRSHwPid data in BL3VrsHwPids)
+            foreach (Mx5XmlConfigBL3VRSHwPid data in BL3VrsHwPids ?? new List<Mx5XmlConfigBL3VRSHwPid>())
             {
                 if (String.Compare(data.PID, BL2Pid) == 0)
                 {
@@ -776,9 +798,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                     }
                 }
 
-                // Without a matching series this returns the bare four-character ID, not an image
-                // path.
-                return HwId;
+                return @"IMAGES\TALTARIA.PNG";
             }
         }
 
@@ -790,7 +810,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             string[] OldHWIDs;
 
-            foreach (Mx5XmlConfigPidDef D in PidDefs)
+            foreach (Mx5XmlConfigPidDef D in PidDefs ?? new List<Mx5XmlConfigPidDef>())
             {
                 if (string.Compare(D.PID, (Pid & 0xFFFF).ToString("X4")) == 0)
                 {
@@ -802,7 +822,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                         OldHWIDs = D.OLD_HWID.Split(',');
                         if (OldHWIDs != null)
                         {
-                            foreach (Mx5XmlConfigSeries S in Serieses)
+                            foreach (Mx5XmlConfigSeries S in Serieses ?? new List<Mx5XmlConfigSeries>())
                             {
                                 if (string.Compare(OldHWIDs[0], S.ID) == 0)
                                 {
@@ -852,15 +872,14 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                     }
                 }
 
-                // No group matched, so the joined "ID1-ID2" key is returned instead of a path.
-                return HwIds;
+                return @"IMAGES\TALTARIA.PNG";
             }
         }
         //-----
         public string GetChannelName(uint pid)
         {
             string pidval = (pid & 0x0000FFFF).ToString("X4");
-            foreach (Mx5XmlConfigPidDef def in PidDefs)
+            foreach (Mx5XmlConfigPidDef def in PidDefs ?? new List<Mx5XmlConfigPidDef>())
             {
                 if (String.Compare(pidval, def.PID) == 0)
                 {
@@ -1051,11 +1070,11 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
 
             string pidval = (VidPid & 0x0000FFFF).ToString("X4");
 
-            foreach (Mx5XmlConfigPidDef def in PidDefs)
+            foreach (Mx5XmlConfigPidDef def in PidDefs ?? new List<Mx5XmlConfigPidDef>())
             {
                 if (String.Compare(def.PID, pidval) == 0 && String.Compare(def.OLD_VERSION, "Y") == 0)
                 {
-                    string[] pidlist = def.MATCHING_PIDS.Split(',');
+                    string[] pidlist = (def.MATCHING_PIDS == null) ? null : def.MATCHING_PIDS.Split(',');
                     if (pidlist != null)
                     {
                         PidExtList = new List<uint>();
@@ -1210,9 +1229,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         /// </summary>
         private void Load_UtilityVersion()
         {
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "settings")
@@ -1236,6 +1256,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1246,9 +1267,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             BL3VrsHwPids = null;
             Mx5XmlConfigBL3VRSHwPid tmp_pid = null;
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "bl3vrsdefinitions")
@@ -1295,6 +1317,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1304,9 +1327,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         private void Load_BL3HwPids()
         {
             BL3HwPids = new List<string>();
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "bl3definitions")
@@ -1329,6 +1353,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1338,9 +1363,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             BL2HwPids = null;
             Mx5XmlConfigBL2HwPid tmp_pid = null;
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "bl2definitions")
@@ -1388,6 +1414,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1398,9 +1425,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             Serieses = null;
             Mx5XmlConfigSeries tmp_series = null;
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "seriesdefinitions")
@@ -1478,6 +1506,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1493,9 +1522,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             string USBPID;
             string description;
             Mx5XmlConfigHardware tmp_hw = null;
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "hardware")
@@ -1558,6 +1588,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1569,9 +1600,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             PidDefs = null;
             Mx5XmlConfigPidDef tmp_pid = null;
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
 
@@ -1673,6 +1705,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1684,9 +1717,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             Groups = new List<Mx5XmlConfigGroup>();
             Mx5XmlConfigGroup tmp_group = null;
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "groupings")
@@ -1735,6 +1769,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1747,9 +1782,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             DeviceChannelControls = null;
             Mx5XmlConfigDeviceChannelControl dev = null;
 
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "devicechannelcontrol")
@@ -1799,6 +1835,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
         /// <summary>
@@ -1810,9 +1847,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             ChannelAttributes = null;
             Mx5XmlConfigChannelAttribute cat = null;
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "channelattributes")
@@ -1859,6 +1897,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         
         }
@@ -1870,9 +1909,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             OutputControlDescriptions = null;
             Mx5XmlConfigOutputControlDescription ocd = null;
+            XmlReader MyReader = null;
             try
             {
-                XmlReader MyReader = XmlReader.Create(Filename);
+                MyReader = XmlReader.Create(Filename);
                 while (MyReader.Read())
                 {
                     if (MyReader.NodeType == XmlNodeType.Element && MyReader.Name == "outputcontroldescriptions")
@@ -1931,6 +1971,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (System.Exception ex)
             {
                 Error = -1;
+                if (MyReader != null) MyReader.Close();
             }
         }
     }
