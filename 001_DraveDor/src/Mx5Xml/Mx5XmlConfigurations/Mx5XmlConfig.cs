@@ -179,7 +179,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         /// </summary>
         public string GetDeviceName(byte[] hwid1, byte[] hwid2)
         {
-            if (hwid1 == null || hwid2 == null)
+            if (hwid1 == null || hwid2 == null || hwid1.Length < 6 || hwid2.Length < 6)
             {
                 return string.Empty;
             }
@@ -229,7 +229,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                             // oldhwid may list several series IDs separated by commas, but only
                             // the first is looked up; for example "ABCD,EFGH" uses "ABCD".
                             OldHWIDs = pd.OLD_HWID.Split(',');
-                            if (OldHWIDs != null)
+                            if (OldHWIDs != null && Serieses != null)
                             {
                                 foreach (Mx5XmlConfigSeries S in Serieses)
                                 {
@@ -284,9 +284,8 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                     }
                 }
 
-                // Without a matching series this returns the bare four-character ID, not an image
-                // path.
-                return HwId;
+                // Without a matching series this returns the default preview path.
+                return @"IMAGES\TALTARIA.PNG";
             }
         }
 
@@ -330,7 +329,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             string[] OldHWIDs;
 
-            foreach (Mx5XmlConfigPidDef D in PidDefs)
+            foreach (Mx5XmlConfigPidDef D in PidDefs ?? new List<Mx5XmlConfigPidDef>())
             {
                 if (string.Compare(D.PID, (Pid & 0xFFFF).ToString("X4")) == 0)
                 {
@@ -340,7 +339,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                     if (string.Compare(D.OLD_VERSION, "Y") == 0)
                     {//old
                         OldHWIDs = D.OLD_HWID.Split(',');
-                        if (OldHWIDs != null)
+                        if (OldHWIDs != null && Serieses != null)
                         {
                             foreach (Mx5XmlConfigSeries S in Serieses)
                             {
@@ -429,8 +428,8 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                     }
                 }
 
-                // No group matched, so the joined "ID1-ID2" key is returned instead of a path.
-                return HwIds;
+                // No group matched, so the default preview path is returned.
+                return @"IMAGES\TALTARIA.PNG";
             }
         }
 
@@ -477,7 +476,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         public string GetChannelName(uint pid)
         {
             string Pid = (pid & 0xffffu).ToString("X4");
-            foreach (Mx5XmlConfigPidDef D in PidDefs)
+            foreach (Mx5XmlConfigPidDef D in PidDefs ?? new List<Mx5XmlConfigPidDef>())
             {
                 if (string.Compare(Pid, D.PID) == 0)
                 {
@@ -698,13 +697,13 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             string Pid = (VidPid & 0xffff).ToString("X4");
             string[] MatchingPIDs;
             string New;
-            foreach (Mx5XmlConfigPidDef pd in PidDefs)
+            foreach (Mx5XmlConfigPidDef pd in PidDefs ?? new List<Mx5XmlConfigPidDef>())
             {
                 if (string.Compare(pd.PID, Pid) == 0)
                 {
                     if (string.Compare(pd.OLD_VERSION, "Y") == 0)
                     {//old
-                        MatchingPIDs = pd.MATCHING_PIDS.Split(',');
+                        MatchingPIDs = (pd.MATCHING_PIDS == null) ? null : pd.MATCHING_PIDS.Split(',');
                         if (MatchingPIDs != null)
                         {
                             VidPidList = new List<uint>();
@@ -801,9 +800,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         /// </summary>
         private void Load_UtilityVersion()
         {
+            XmlReader Reader = null;
             try
             {
-                XmlReader Reader = XmlReader.Create(Filename);
+                Reader = XmlReader.Create(Filename);
                 while (Reader.Read())
                 {
                     if (Reader.NodeType == XmlNodeType.Element
@@ -834,6 +834,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             {
                 // The exception is swallowed, and only Error records that loading failed.
                 Error = -1;
+                if (Reader != null) Reader.Close();
             }
         }
 
@@ -848,9 +849,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             // lookups on their default answers.
             Serieses = null;
             Mx5XmlConfigSeries Series = null;
+            XmlReader Reader = null;
             try
             {
-                XmlReader Reader = XmlReader.Create(Filename);
+                Reader = XmlReader.Create(Filename);
                 while (Reader.Read())
                 {
                     if ((Reader.NodeType == XmlNodeType.Element)
@@ -942,6 +944,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (Exception ex)
             {
                 Error = -1;
+                if (Reader != null) Reader.Close();
             }
         }
 
@@ -958,9 +961,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             string CategoryNbr, HardwareId, ProductId, CategoryDesc;
 
             Mx5XmlConfigHardware Hw = null;
+            XmlReader Reader = null;
             try
             {
-                XmlReader Reader = XmlReader.Create(Filename);
+                Reader = XmlReader.Create(Filename);
                 while (Reader.Read())
                 {
                     if ((Reader.NodeType == XmlNodeType.Element)
@@ -1041,6 +1045,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (Exception ex)
             {
                 Error = -1;
+                if (Reader != null) Reader.Close();
             }
         }
         
@@ -1055,9 +1060,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             PidDefs = null;
             Mx5XmlConfigPidDef Pid = null;
+            XmlReader Reader = null;
             try
             {
-                XmlReader Reader = XmlReader.Create(Filename);
+                Reader = XmlReader.Create(Filename);
                 while (Reader.Read())
                 {
                     if ((Reader.NodeType == XmlNodeType.Element)
@@ -1195,6 +1201,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (Exception ex)
             {
                 Error = -1;
+                if (Reader != null) Reader.Close();
             }
         }
 
@@ -1207,9 +1214,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             Groups = new List<Mx5XmlConfigGroup>();
             Mx5XmlConfigGroup Grp = null;
+            XmlReader Reader = null;
             try
             {
-                XmlReader Reader = XmlReader.Create(Filename);
+                Reader = XmlReader.Create(Filename);
                 while (Reader.Read())
                 {
                     if ((Reader.NodeType == XmlNodeType.Element)
@@ -1269,6 +1277,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (Exception ex)
             {
                 Error = -1;
+                if (Reader != null) Reader.Close();
             }
         }
 
@@ -1281,9 +1290,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             DeviceChannelControls = null;
             Mx5XmlConfigDeviceChannelControl DeviceChannelControl = null;
+            XmlReader Reader = null;
             try
             {
-                XmlReader Reader = XmlReader.Create(Filename);
+                Reader = XmlReader.Create(Filename);
                 while (Reader.Read())
                 {
                     if ((Reader.NodeType == XmlNodeType.Element)
@@ -1344,6 +1354,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (Exception ex)
             {
                 Error = -1;
+                if (Reader != null) Reader.Close();
             }
         }
         
@@ -1357,9 +1368,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             ChannelAttributes = null;
             Mx5XmlConfigChannelAttribute ChannelAttribute = null;
+            XmlReader Reader = null;
             try
             {
-                XmlReader Reader = XmlReader.Create(Filename);
+                Reader = XmlReader.Create(Filename);
                 while (Reader.Read())
                 {
                     if ((Reader.NodeType == XmlNodeType.Element)
@@ -1414,6 +1426,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (Exception ex)
             {
                 Error = -1;
+                if (Reader != null) Reader.Close();
             }
         }
 
@@ -1427,9 +1440,10 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
         {
             OutputControlDescriptions = null;
             Mx5XmlConfigOutputControlDescription ChannelAttribute = null;
+            XmlReader Reader = null;
             try
             {
-                XmlReader Reader = XmlReader.Create(Filename);
+                Reader = XmlReader.Create(Filename);
                 while (Reader.Read())
                 {
                     if ((Reader.NodeType == XmlNodeType.Element)
@@ -1510,6 +1524,7 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
             catch (Exception ex)
             {
                 Error = -1;
+                if (Reader != null) Reader.Close();
             }
         }
         #endregion PRIVATEs
