@@ -27,10 +27,11 @@ namespace DraveDor.Mx5Xml
 				settings.Schemas.Add("http://tempuri.org", SchemaFilename);
 				settings.ValidationType = ValidationType.Schema;
 
-				XmlReader reader = XmlReader.Create(Filename, settings);
-
 				XmlDocument document = new XmlDocument();
-				document.Load(reader);
+				using (XmlReader reader = XmlReader.Create(Filename, settings))
+				{
+					document.Load(reader);
+				}
 
 				// The handler is empty, so a validation problem passed to it is ignored and does
 				// not make this method return false.
