@@ -97,7 +97,7 @@ namespace DraveDor.Mx5Xml
 
 			try
 			{
-				XmlReader Reader = XmlReader.Create(Filename);
+				using ( XmlReader Reader = XmlReader.Create(Filename) )
 	
 				if ( null != Reader )
 				{
