@@ -61,9 +61,10 @@ namespace DraveDor.Mx5Xml
             if (Filename == null) { return; }
             if (Profiles != null) { Profiles.Clear(); }
 
+            XmlReader reader = null;
             try
             {
-                XmlReader reader = XmlReader.Create(Filename);
+                reader = XmlReader.Create(Filename);
 
                 string Version = string.Empty;
 
@@ -115,6 +116,7 @@ namespace DraveDor.Mx5Xml
                 reader.Close();
             }
             catch (Exception ex) { Err = ex; }
+            finally { if (reader != null) { reader.Close(); } }
         }
         public override void Write()
         {
