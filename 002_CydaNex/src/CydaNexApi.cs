@@ -241,15 +241,19 @@ namespace CydaNex
             // stop any cmd running
             if (Cmd != null)
             {
-                // If the thread has not yet set IsRunning, the stop request is skipped and Cmd is
-                // simply dropped while its thread may still run.
+                // The stop request is raised even if the thread has not yet set IsRunning, and
+                // Cmd is dropped only after its thread has ended.
+                Cmd.Stop();
                 if (Cmd.IsRunning)
                 {
-                    Cmd.Stop();
                     while (Cmd.IsRunning)
                     {
                         System.Threading.Thread.Sleep(20);
                     }
+                }
+                if ((thread != null) && (thread != System.Threading.Thread.CurrentThread))
+                {
+                    thread.Join();
                 }
                 Cmd = null;
             }
@@ -365,15 +369,13 @@ namespace CydaNex
         }
 
         /// <summary>
-        /// This always returns false, even after the settings have been passed on to the device
-        /// manager.
+        /// Returns the device manager's result for a non-null list, and false for a null list.
         /// </summary>
         public Boolean SaveSysSettings(List<Mx5Setting> Settings)
         {
             if (Settings != null)
             {
-                DeviceManager.SaveSysSettings(Settings);
-                return false;
+                return DeviceManager.SaveSysSettings(Settings);
             }
             return false;
         }
@@ -721,9 +723,10 @@ namespace CydaNex
                     return new CydaNexServer(this.DeviceManagers.GetDeviceManager(RegId));
                 }
             }
-            catch (IndexOutOfRangeException)
+            catch (IndexOutOfRangeException ex)
             {
                 Console.WriteLine("Index out of range exception occured while creating Mx5TLV object.");
+                Console.WriteLine(ex.ToString());
                 return (null);
             }
 
@@ -1027,11 +1030,11 @@ namespace CydaNex
         }
 
         /// <summary>
-        /// This forwards to the system settings setter, not the application one.
+        /// This forwards to the application settings setter.
         /// </summary>
         public Boolean SetAppSettingsFile(CydaNexDevice CliDevice, byte[] SettingsFile)
         {
-            return CliServers.SetSysSettingsFile(CliDevice, SettingsFile);
+            return CliServers.SetAppSettings(CliDevice, SettingsFile);
         }
 
         //
@@ -1054,7 +1057,7 @@ namespace CydaNex
 
         public Boolean SetAppSettingsFile(CydaNexService.CydaNexClient CliClient, byte[] SettingsFile)
         {
-            return CliServers.SetSysSettingsFile(CliClient, SettingsFile);
+            return CliServers.SetAppSettings(CliClient, SettingsFile);
         }
 
         /// <summary>
@@ -1155,11 +1158,13 @@ namespace CydaNex
             if (CmdRespStart(Client, Cmd, out Resp, out Event, TimeOut))
             {
                 // If an inner call times out without a response, it stops the server and returns
-                // false. This loop ignores that result and calls again, so the wait continues
-                // until a response appears.
+                // false. This loop then gives up and returns false as well.
                 while (Resp == null)
                 {
-                    CmdRespEvent(Client, Cmd, out Resp, out Event, TimeOut);
+                    if (CmdRespEvent(Client, Cmd, out Resp, out Event, TimeOut) == false)
+                    {
+                        return false;
+                    }
                 }
 
                 return true;

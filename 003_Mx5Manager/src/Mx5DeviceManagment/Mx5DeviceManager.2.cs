@@ -134,10 +134,18 @@ namespace Mx5Manager.Mx5DeviceManagment
             }
             else
             {
-                BL3Master = DraveDorApi.TieBL3Master(Posh);
-                byte[] SysFile = DraveDorApi.GetSysProfileFile(BL3Master);
-                byte[] AppFile = DraveDorApi.GetAppProfileFile(BL3Master);
-                ProfileManagers = new Mx5ProfileManagers(SysFile, AppFile);
+                try
+                {
+                    BL3Master = DraveDorApi.TieBL3Master(Posh);
+                    byte[] SysFile = DraveDorApi.GetSysProfileFile(BL3Master);
+                    byte[] AppFile = DraveDorApi.GetAppProfileFile(BL3Master);
+                    ProfileManagers = new Mx5ProfileManagers(SysFile, AppFile);
+                }
+                catch (IndexOutOfRangeException)
+                {
+                    Close();
+                    throw;
+                }
             }
             return true;
         }
