@@ -91,8 +91,9 @@ namespace CydaNex.CydaNexCmds
 
         /// <summary>
         /// Burns fw in chunks of at most 0x800 bytes. For example, 0x1900 bytes are burned as
-        /// 0x800, 0x800, 0x800 and then 0x100. Each chunk goes to ADDR_FMD plus the running offset,
-        /// not to the addr field.
+        /// 0x800, 0x800, 0x800 and then 0x100. Each chunk goes to the addr field (ADDR_FMD unless
+        /// given) plus the running offset; the CRC32 of the whole image is then checked once at addr
+        /// and a response is posted only when it matches.
         /// </summary>
         public override void Proc()
         {
@@ -114,13 +115,17 @@ namespace CydaNex.CydaNexCmds
                         data = new Byte[0x800];
                     Array.Copy(fw, addr, data, 0, data.Length);
                     // A failed burn leaves the loop and ends Proc.
-                    if (!BurnFlash(ADDR_FMD + addr, data))
+                    if (!BurnFlash(this.addr + addr, data))
                         break;
                     addr += (UInt32)data.Length;
                 }
-
-                // Validate
-                GetFlashCrc32(this.addr, this.fw);
+                else
+                {
+                    // Validate
+                    if (GetFlashCrc32(this.addr, this.fw))
+                        Server.SetResp(new CydaNexRespFmd());
+                    break;
+                }
             }
             IsRunning = false;
         }
