@@ -89,8 +89,8 @@ namespace CydaNex.CydaNexCmds
                 ;
         }
         /// <summary>
-        /// Sends one piece per pass while bytes remain, then runs the CRC check on each pass until
-        /// a stop is requested. For a 5000-byte image, the passes send 2048, 2048 and then 904
+        /// Sends one piece per pass while bytes remain, then runs the CRC check once and posts a
+        /// response when it matches. For a 5000-byte image, the passes send 2048, 2048 and then 904
         /// bytes.
         /// </summary>
         public override void Proc()
@@ -118,12 +118,17 @@ namespace CydaNex.CydaNexCmds
 
                     // A failed write leaves the loop: pos does not advance, IsRunning is cleared,
                     // and no response is posted.
-                    if (BurnFlash(0x08006000u + pos, Data) == false)
+                    if (BurnFlash(addr + pos, Data) == false)
                         break;
 
                     pos += (UInt32)Data.Length;
                 }
-                GetFlashCrc32(addr, fw);
+                else
+                {
+                    if (GetFlashCrc32(addr, fw))
+                        Server.SetResp(new CydaNexRespFmd());
+                    break;
+                }
             }
             IsRunning = false;
         }
