@@ -100,7 +100,7 @@ namespace CydaNex
 
         public bool SetAppSettingsFile(CydaNexDevice CliDevice, Byte[] SettingsFile)
         {
-            return CliServers.SetSysSettingsFile(CliDevice, SettingsFile);
+            return CliServers.SetAppSettings(CliDevice, SettingsFile);
         }
 
         public Byte[] GetSysSettingsFile(CydaNexClient CliClient)
@@ -120,7 +120,7 @@ namespace CydaNex
 
         public bool SetAppSettingsFile(CydaNexClient CliClient, Byte[] SettingsFile)
         {
-            return CliServers.SetSysSettingsFile(CliClient, SettingsFile);
+            return CliServers.SetAppSettings(CliClient, SettingsFile);
         }
 
         // Connections...
@@ -222,7 +222,7 @@ namespace CydaNex
         /// Starts Cmd and waits up to TimeOut for the first result. If that wait ends with an
         /// event, Resp is still null. The loop then keeps polling, in rounds of up to TimeOut each,
         /// until a response arrives, and the events seen along the way are discarded. It returns
-        /// false only if the first wait sees neither an event nor a response.
+        /// false if any wait sees neither an event nor a response.
         /// </summary>
         static public bool CmdRespEvent(CydaNexClient Client, CydaNexCmd Cmd, out CydaNexResp Resp, TimeSpan TimeOut)
         {
@@ -235,7 +235,10 @@ namespace CydaNex
                 while (Resp == null)
                 {
                     // Bounce out awaiting completion...
-                    CmdRespEvent(Client, Cmd, out Resp, out Event, TimeOut);
+                    if (!CmdRespEvent(Client, Cmd, out Resp, out Event, TimeOut))
+                    {
+                        return false;
+                    }
                 }
                 return true;
             }
