@@ -56,7 +56,7 @@ namespace CydaNex
             // A single device is looked up by its HWID, then by VIDPID if that gives null or
             // empty. With more devices, only the first two are passed as a pair, in list order,
             // with the same fallback.
-            if (CliDevices == null)
+            if ((CliDevices == null) || (CliDevices.Count == 0))
             {
                 return String.Empty;
             }
@@ -92,7 +92,7 @@ namespace CydaNex
 
         public String GetPreviewImage(Mx5XmlConfig XmlConfig)
         {
-            if (CliDevices == null)
+            if ((CliDevices == null) || (CliDevices.Count == 0))
             {
                 return String.Empty;
             }
@@ -123,7 +123,7 @@ namespace CydaNex
 
         public String GetImage(Mx5XmlConfig XmlConfig)
         {
-            if (CliDevices == null)
+            if ((CliDevices == null) || (CliDevices.Count == 0))
             {
                 return String.Empty;
             }
