@@ -683,7 +683,7 @@ namespace Mx5Manager.Mx5DeviceManagment
             {
                 foreach (KeyValuePair<Mx5SettingKey, Mx5Setting> Setting in SettingsPool)
                 {
-                    if (SearchList(SettingArray, Setting.Value) == false)
+                    if (SearchList(SettingArray, Setting.Value) == true)
                     {
                         List<Mx5Setting> SettingList = GetSettingList(SettingsPool, Setting.Key);
                         if (SettingList != null)
