@@ -71,6 +71,7 @@ namespace Mx5Manager.Mx5DeviceManagment
         public int COUNT { get { if (this.Devices == null) return 0; return this.Devices.Count; } }
         public bool Open(String RegId)
         {
+            if (this.DEVICES == null) return false;
             foreach (Mx5UsbDevice Device in this.DEVICES)
             {
                 if (String.Compare(RegId, Device.RegId) == 0)
@@ -98,6 +99,7 @@ namespace Mx5Manager.Mx5DeviceManagment
         }
         public bool Close(String RegId)
         {
+            if (this.DEVICES == null) return false;
             foreach (Mx5UsbDevice Device in this.DEVICES)
             {
                 if (String.Compare(RegId, Device.RegId) == 0)
@@ -109,7 +111,7 @@ namespace Mx5Manager.Mx5DeviceManagment
         }
         public bool Close(Mx5UsbDevice Device)
         {
-            if (Device.GetPosh().IsOpen)
+            if (Device.GetPosh().IsOpen && this.DeviceManagers != null)
             {
                 foreach (Mx5DeviceManager DeviceManager in this.DeviceManagers)
                 {
@@ -127,6 +129,7 @@ namespace Mx5Manager.Mx5DeviceManagment
         }
         public Mx5DeviceManager GetDeviceManager(String RegId)
         {
+            if (this.DeviceManagers == null) return null;
             foreach (Mx5DeviceManager DeviceManager in this.DeviceManagers)
             {
                 if (String.Compare(DeviceManager.DEVICE.RegId, RegId) == 0) return DeviceManager;
@@ -135,6 +138,7 @@ namespace Mx5Manager.Mx5DeviceManagment
         }
         public string GetDeviceName(String RegId)
         {
+            if (this.DEVICES == null) return null;
             foreach (Mx5UsbDevice Device in this.DEVICES)
             {
                 if (String.Compare(Device.RegId, RegId) == 0) return Device.ToString();
