@@ -172,12 +172,12 @@ namespace Mx5Manager.Mx5DeviceManagment.Mx5ProfileManager
         }
 
         /// <summary>
-        /// Sets the list to null rather than emptying it, then asks the file manager to clear the
+        /// Empties the list, then asks the file manager to clear the
         /// system file, which happens only when its clear flag is set.
         /// </summary>
         public void ClearSysProfileManagers()
         {
-            SysProfileManagers = null;
+            SysProfileManagers.Clear();
             ProfileFileManager.ClearSysFile();
         }
 
@@ -186,7 +186,7 @@ namespace Mx5Manager.Mx5DeviceManagment.Mx5ProfileManager
         /// </summary>
         public void ClearAppProfileManagers()
         {
-            AppProfileManagers = null;
+            AppProfileManagers.Clear();
             ProfileFileManager.ClearAppFile();
         }
 
