@@ -181,22 +181,22 @@ namespace Mx5Manager.Mx5DeviceManagment.Mx5ProfileManager
         }
 
         /// <summary>
-        /// The list becomes null, so any later Get, Update or Remove call on system profiles
-        /// throws.
+        /// The list becomes empty, so any later Get, Update or Remove call on system profiles
+        /// works on an empty list.
         /// </summary>
         public void ClearSysProfileManagers()
         {
-            SysProfileManagers = null;
+            SysProfileManagers = new List<Mx5ProfileManager>();
             ProfileFileManager.ClearSysFile();
         }
 
         /// <summary>
-        /// The list becomes null, so any later call on application profiles throws. ClearAppFile
-        /// always clears the bytes.
+        /// The list becomes empty, so any later call on application profiles works on an empty
+        /// list. ClearAppFile always clears the bytes.
         /// </summary>
         public void ClearAppProfileManagers()
         {
-            AppProfileManagers = null;
+            AppProfileManagers = new List<Mx5ProfileManager>();
             ProfileFileManager.ClearAppFile();
         }
 
