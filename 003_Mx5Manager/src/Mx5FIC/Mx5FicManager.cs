@@ -128,7 +128,7 @@ namespace Mx5Manager.Mx5FIC
 
         private Mx5FicReader GetReader(Mx5Cn Cn)
         {
-            if (Readers != null)
+            if (Readers != null && Readers.READERS != null)
             {
                 foreach (Mx5FicReader Reader in Readers.READERS)
                 {
@@ -143,9 +143,9 @@ namespace Mx5Manager.Mx5FIC
 
         private Mx5FicChannel GetChannel(Mx5Cn Cn)
         {
-            if (Channels != null)
+            if (Channels != null && Channels.CHANNELS != null)
             {
-                // Enumerating here throws if Channels exists but its list is null.
+                // No channel is found when Channels or its list is null.
                 foreach (Mx5FicChannel Channel in Channels.CHANNELS)
                 {
                     if (Channel.PORT == Cn.PORT)
