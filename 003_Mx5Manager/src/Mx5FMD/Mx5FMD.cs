@@ -97,7 +97,7 @@ namespace Mx5Manager.Mx5FMD
                     if (this.hwid != null && this.VALID)
                     {
                         byte[] hwid = this.ID2ID(id[2], id[3], id[4], id[5]);
-                        for (int i = 0; i < this.hwid_size; i += 2)
+                        for (int i = 0; i + 1 < this.hwid_size; i += 2)
                         {
                             if (this.hwid[i] == hwid[0] && this.hwid[i + 1] == hwid[1])
                             {
