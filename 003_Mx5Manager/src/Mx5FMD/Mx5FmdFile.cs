@@ -266,7 +266,7 @@ namespace Mx5Manager.Mx5FMD
                     if (hwid != null && VALID == true)
                     {
                         byte[] deviceHwid = ID2ID(id[2], id[3], id[4], id[5]);
-                        for(int i = 0; i < hwid_size; i+=2)
+                        for(int i = 0; i + 1 < hwid_size; i+=2)
                         {
                             if (this.hwid[i] == deviceHwid[0] && this.hwid[i+1] == deviceHwid[1])
                             {
