@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DraveDor;
 using DraveDor.Mx5Profile;
 
@@ -27,8 +28,7 @@ namespace Mx5Manager.Mx5Settings
         public override Mx5Setting Update(Mx5Setting NewSetting)
         {
             Mx5SettingAppName AppNameSetting = (Mx5SettingAppName)NewSetting;
-            // Compares NAME properties, not the bytes.
-            if (String.Compare(NAME, AppNameSetting.NAME) != 0)
+            if (!Enumerable.SequenceEqual(BYTES, AppNameSetting.BYTES))
             {
                 // Shares the new setting's byte array instead of copying it.
                 BYTES = AppNameSetting.BYTES;

@@ -2,6 +2,7 @@
  * Wraps the profile holding an application name as raw bytes and rebuilds a profile from them.
  */
 using System;
+using System.Linq;
 using DraveDor.Mx5Profile;
 
 namespace Mx5Manager.Mx5Settings
@@ -26,10 +27,10 @@ namespace Mx5Manager.Mx5Settings
         {
             Mx5SettingAppName Clone = (Mx5SettingAppName)NewSetting;
 
-            // The change test compares NAME values with String.Compare. When they differ, the
+            // The change test compares the BYTES contents element by element. When they differ, the
             // clone's byte array is taken over by reference and the clone is returned; otherwise
             // the result is null.
-            if (String.Compare(NAME,Clone.NAME) != 0)
+            if (!Enumerable.SequenceEqual(BYTES, Clone.BYTES))
             {
                 this.BYTES = Clone.BYTES;
                 return Clone;
