@@ -39,6 +39,7 @@ namespace Mx5Manager.Mx5Settings
                 if (Daylight.BYTES[0] != BYTES[0])
                 {
                     BYTES = Daylight.BYTES;
+                    ctrl = BYTES[0];
                     return Daylight;
                 }
             }
