@@ -13,7 +13,8 @@ namespace Mx5Manager.Mx5Settings
         public const UInt16 SETTING_NO = 0;
                 
         /// <summary>
-        /// Copy of the first value byte, taken at construction, which needs a non-empty value.
+        /// Copy of the first value byte, taken at construction, which needs a non-empty value, and
+        /// again when Update adopts a new value.
         /// ENABLE changes only this copy and Refresh writes it back to BYTES[0]. For example, ctrl
         /// 0x02 becomes 0x03 when enabled and 0x02 again when disabled.
         /// </summary>
@@ -38,7 +39,8 @@ namespace Mx5Manager.Mx5Settings
             // Only the first byte is compared, and an empty clone value counts as no change.
             if ((Clone.BYTES.Length > 0) && (Clone.BYTES[0] != BYTES[0]))
             {
-                this.BYTES = Clone.BYTES;
+                this.BYTES = (byte[])Clone.BYTES.Clone();
+                this.ctrl = this.BYTES[0];
                 return Clone;
             }
             return null;
