@@ -18,6 +18,8 @@ namespace Mx5Manager.Mx5Settings
         public Mx5SettingBarcodeFormat(Mx5BL3Profile Profile) : base(Profile)
         {
             NAME = "BARCODE format";
+            if (BYTES != null && BYTES.Length > 0)
+                format = BYTES[0];
         }
 
         public override Mx5BL3Profile GetProfile()
@@ -33,6 +35,7 @@ namespace Mx5Manager.Mx5Settings
             if(NewBarcodeFormat.BYTES.Length>0 && NewBarcodeFormat.BYTES[0] != BYTES[0])
             {
                 BYTES = NewBarcodeFormat.BYTES;
+                format = BYTES[0];
                 return NewBarcodeFormat;
             }
             return null;
