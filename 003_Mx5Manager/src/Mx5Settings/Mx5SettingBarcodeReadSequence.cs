@@ -47,9 +47,12 @@ namespace Mx5Manager.Mx5Settings
             set
             {
                 if (value)
-                    CHAIN_ID = ID;
+                {
+                    if (CHAIN_ID == ID)
+                        CHAIN_ID = 0;
+                }
                 else
-                    CHAIN_ID = 0;
+                    CHAIN_ID = ID;
             }
         }
         
@@ -151,6 +154,7 @@ namespace Mx5Manager.Mx5Settings
                     Settings = new List<Mx5Setting>();
                     Settings.Add(BarcodeSetting);
                     delay = ((Mx5SettingBarcodeConfig)BarcodeSetting).DELAY;
+                    ChainId = ((Mx5SettingBarcodeConfig)BarcodeSetting).CHAIN_ID;
 
                     if (((Mx5SettingBarcodeConfig)BarcodeSetting).ID != ((Mx5SettingBarcodeConfig)BarcodeSetting).CHAIN_ID)
                     {
