@@ -296,6 +296,11 @@ namespace Mx5Manager.Mx5Settings
                 return NewSetting;
             }
 
+            if (setting.CNS == null)
+            {
+                return null;
+            }
+
             // Returns the new setting on the first incoming function that is unknown or whose port
             // or control bits differ.
             foreach (Mx5Cn cn in setting.CNS)
