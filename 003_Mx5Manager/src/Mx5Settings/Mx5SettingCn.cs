@@ -165,6 +165,7 @@ namespace Mx5Manager.Mx5Settings
             }
             // Entries present only in the stored list do not count as a change; only incoming
             // entries are checked.
+            if (NewCn.CNS == null) return null;
             foreach( Mx5Cn Cn in NewCn.CNS)
             {
                 Mx5Cn Ecn = GetCn(Cn.FUNC);
