@@ -19,6 +19,7 @@ namespace Mx5Manager.Mx5Settings
         public Mx5SettingEmDataFormat(Mx5BL3Profile Profile) : base(Profile)
         {
             NAME = "RFID-LF data format";
+            if (BYTES.Length > 0) format = BYTES[0];
         }
 
         public override Mx5BL3Profile GetProfile()
