@@ -169,6 +169,11 @@ namespace Mx5Manager.Mx5Settings
                 if (!dump.BYTES.SequenceEqual(this.BYTES))
                 {
                     this.BYTES = dump.BYTES;
+                    this.flags = this.BYTES[0];
+                    this.ss = this.BYTES[1];
+                    this.es = this.BYTES[2];
+                    this.cr = this.BYTES[3];
+                    this.lf = this.BYTES[4];
                     return dump;
                 }
             }
