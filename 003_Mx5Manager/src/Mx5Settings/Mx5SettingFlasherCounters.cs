@@ -43,6 +43,9 @@ namespace Mx5Manager.Mx5Settings
             if (COUNTS != NewCounters.COUNTS)
             {
                 BYTES = NewSetting.BYTES;
+                MaxCount = NewCounters.MaxCount;
+                UsedCount = NewCounters.UsedCount;
+                FailCount = NewCounters.FailCount;
                 return NewCounters;
             }
             return null;
