@@ -71,6 +71,8 @@ namespace Mx5Manager.Mx5Settings
             if (!setting.BYTES.SequenceEqual(this.BYTES))
             {
                 this.BYTES = setting.BYTES;
+                Array.Copy(this.BYTES, this.hwid, 12);
+                this.uid = BitConverter.ToUInt32(this.BYTES, 12);
                 return setting;
             }
 
@@ -78,7 +80,7 @@ namespace Mx5Manager.Mx5Settings
         }
         public override void Refresh()
         {
-            // Writes back the cached HWID and UID, overwriting any bytes taken over by Update.
+            // Writes back the cached HWID and UID into the setting bytes.
             Array.Copy(this.hwid, 0, this.BYTES, 0, 12);
             Array.Copy(BitConverter.GetBytes(uid), 0, this.BYTES, 12, 4);
         }
