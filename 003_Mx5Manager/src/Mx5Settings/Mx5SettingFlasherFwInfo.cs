@@ -45,7 +45,9 @@ namespace Mx5Manager.Mx5Settings
             Mx5SettingFlasherFwInfo NewInfo = (Mx5SettingFlasherFwInfo)NewSetting;
             if (!NewInfo.BYTES.SequenceEqual(BYTES))
             {
-                BYTES = NewInfo.BYTES;
+                BYTES = (byte[])NewInfo.BYTES.Clone();
+                Array.Copy(BYTES, hwid, 12);
+                uid = BitConverter.ToUInt32(BYTES, 12);
                 return NewInfo;
             }
             return null;
