@@ -63,7 +63,7 @@ namespace Mx5Manager.Mx5Settings
             }
             // Stored entries missing from the incoming list are not checked, so removals alone
             // report no change.
-            foreach (Mx5Fn Fn in NewFn.FNS)
+            foreach (Mx5Fn Fn in NewFn.FNS ?? new List<Mx5Fn>())
             {
                 Mx5Fn EFn = GetFn(Fn.FN);
                 if (EFn == null)
