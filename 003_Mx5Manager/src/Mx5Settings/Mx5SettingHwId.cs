@@ -94,7 +94,7 @@ namespace Mx5Manager.Mx5Settings
 
             // Returns null when the bytes are unchanged; otherwise it adopts the new bytes and
             // returns the new setting.
-            if (newSetting.BYTES.SequenceEqual(BYTES))
+            if (newSetting.BYTES == BYTES || (newSetting.BYTES != null && BYTES != null && newSetting.BYTES.SequenceEqual(BYTES)))
             {
                 return null;
             }
