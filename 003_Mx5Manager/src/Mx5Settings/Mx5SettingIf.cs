@@ -340,7 +340,7 @@ namespace Mx5Manager.Mx5Settings
                 return NewSetting;
             }
 
-            foreach (Mx5If @If in newSetting.IFS)
+            foreach (Mx5If @If in newSetting.IFS ?? new List<Mx5If>())
             {
                 Mx5If OldIf = GetIf(@If.PORT);
 
