@@ -44,7 +44,9 @@ namespace Mx5Manager.Mx5Settings
             // Compares only the first two bytes; any bytes after them are not checked.
             if (newSetting.BYTES[0] != BYTES[0] || newSetting.BYTES[1] != BYTES[1])
             {
-                this.BYTES = newSetting.BYTES;
+                this.BYTES = (byte[])newSetting.BYTES.Clone();
+                ctrl  = BYTES[0];
+                flags = BYTES[1];
                 return newSetting;
             }
             else
