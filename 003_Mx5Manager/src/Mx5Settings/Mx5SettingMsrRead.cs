@@ -133,6 +133,9 @@ namespace Mx5Manager.Mx5Settings
             else
             {
                 this.BYTES = newSetting.BYTES;
+                tracks = new Mx5MsrTrack[3] { new Mx5MsrTrack(this.BYTES, 0), 
+                                              new Mx5MsrTrack(this.BYTES, 4),
+                                              new Mx5MsrTrack(this.BYTES, 8)};
                 return newSetting;
             }
             
