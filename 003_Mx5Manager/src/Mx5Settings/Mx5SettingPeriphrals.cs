@@ -155,6 +155,7 @@ namespace Mx5Manager.Mx5Settings
             if (newSetting.BYTES[0] != this.BYTES[0])
             {
                 this.BYTES = newSetting.BYTES;
+                this.ctrl = this.BYTES[0];
                 return newSetting;
             }
             else
