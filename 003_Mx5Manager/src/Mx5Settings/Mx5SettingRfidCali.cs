@@ -14,7 +14,7 @@ namespace  Mx5Manager.Mx5Settings
         public const ushort SSID = SETTING_ID, SINDEX = SETTING_NO;
 
         /// <summary>
-        /// Set only through CALI; Refresh copies it into byte 0.
+        /// Loaded from byte 0 on construction and set through CALI; Refresh copies it into byte 0.
         /// </summary>
         byte cali;
 
@@ -22,6 +22,8 @@ namespace  Mx5Manager.Mx5Settings
             :base(Profile)
         {
             this.NAME = "RFID calibration";
+            if (this.BYTES.Length != 0)
+                cali = this.BYTES[0];
         }
 
         public byte CALI
