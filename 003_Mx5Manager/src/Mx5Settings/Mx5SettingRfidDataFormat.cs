@@ -19,6 +19,7 @@ namespace Mx5Manager.Mx5Settings
             :base(Profile)
         {
             this.NAME = "RFID data format";
+            if (BYTES.Length != 0) format = BYTES[0];
         }
 
         public override Mx5BL3Profile GetProfile()
