@@ -100,6 +100,14 @@ namespace Mx5Manager.Mx5Settings
                     // shared with the new setting.
                     this.BYTES = setting.BYTES;
 
+                    if (this.BYTES.Length == 4)
+                    {
+                        this.decOptionLimit = this.BYTES[0];
+                        this.decPaddingOption = this.BYTES[1];
+                        this.hexOptionLimit = this.BYTES[2];
+                        this.hexPaddingOption = this.BYTES[3];
+                    }
+
                     return setting;
                 }
             }
