@@ -45,6 +45,10 @@ public class Mx5ManagerTests
         Assert.IsType<Mx5SettingMsrSs>(Assert.Single(removed));
         Assert.Equal(2, ((Mx5SettingCharCase)Assert.Single(changed)).CASE);
         Assert.IsType<Mx5SettingMsrCr>(Assert.Single(added));
+        // A delay-only change of an enabled RFID card counts too.
+        Mx5SettingFactory.CompareSettings(Mx5SettingFactory.File2Settings(P(0x5303, 1, 1, 0, 0)),
+            Mx5SettingFactory.File2Settings(P(0x5303, 1, 5, 0, 0)), out removed, out changed, out added);
+        Assert.IsType<Mx5SettingRfidRead>(Assert.Single(changed));
     }
 
     [Fact]

@@ -177,8 +177,8 @@ namespace Mx5Manager.Mx5Settings
         }
 
         /// <summary>
-        /// Only a change in enabled state counts; a delay change alone returns null and the payload
-        /// is not copied.
+        /// A change in enabled state, or in the delay of an enabled card, counts; otherwise returns
+        /// null and the payload is not copied.
         /// </summary>
         public override Mx5Setting Update(Mx5Setting NewSetting)
         {
@@ -187,7 +187,8 @@ namespace Mx5Manager.Mx5Settings
             {
                 foreach (Mx5SettingRfidCard card in cards)
                 {
-                    if (card.TYPE == rfidCard.TYPE && card.ENABLED != rfidCard.ENABLED)
+                    if (card.TYPE == rfidCard.TYPE && (card.ENABLED != rfidCard.ENABLED
+                        || (rfidCard.ENABLED && card.DELAY != rfidCard.DELAY)))
                     {
                         BYTES = rfid.BYTES;
 
