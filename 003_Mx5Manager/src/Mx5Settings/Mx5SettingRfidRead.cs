@@ -178,6 +178,7 @@ namespace Mx5Manager.Mx5Settings
                 foreach (Mx5SettingRfidCard card in cards) {
                     if (card.TYPE == newCard.TYPE && card.ENABLED != newCard.ENABLED) {
                         BYTES = setting.BYTES;
+                        foreach (Mx5SettingRfidCard adopted in setting.CARDS) UpdateCards(adopted);
                         return setting;
                     }
                 }
