@@ -367,7 +367,7 @@ namespace Mx5Manager.Mx5FIC
         /// </summary>
         private Mx5FicChannel GetChannel(Mx5Settings.Mx5Cn Cn)
         {
-            if (this.Channels != null)
+            if (this.Channels != null && this.Channels.CHANNELS != null)
             {
                 foreach (Mx5FicChannel Channel in this.Channels.CHANNELS)
                 {
