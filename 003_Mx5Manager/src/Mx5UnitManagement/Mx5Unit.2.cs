@@ -71,6 +71,10 @@ namespace Mx5Manager.Mx5UnitManagement
             Mx5UnitKey NewKey = GetUnitKey(Device);
             if (Mx5Unit.CanGroup(Key, NewKey))
             {
+                if (Key == null)
+                {
+                    Key = NewKey;
+                }
                 if (Devices == null)
                 {
                     Devices = new List<Mx5UsbDevice>();
