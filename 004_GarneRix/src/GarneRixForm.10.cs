@@ -629,13 +629,13 @@ namespace GarneRix
                             if (IF.PORT == 4 || IF.PORT == 5 || IF.PORT == 15)
                             {
                                 Mx5SettingAppId AppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
-                                Mx5UID M_Version = new Mx5UID(AppId.APPID);
+                                Mx5UID M_Version = (AppId != null) ? new Mx5UID(AppId.APPID) : default(Mx5UID);
                                 // Firmware with M of 3 or more puts the port 4 interface at
                                 // interface number 0, so the XML lookup is skipped in that case.
                                 // Port 5, port 15 and older firmware resolve the number from the
                                 // channel PID (low 16 bits of VIDPID, e.g. 0x0C8A1234 gives
                                 // "1234") and the interface name.
-                                byte InterfaceNumber = (M_Version.M >= 3 && IF.PORT == 4) ? (byte)0x00 : XmlConfig.GetInterfaceNumber((vidpids.VIDPID & 0xffff).ToString("X4"), IF.NAME);
+                                byte InterfaceNumber = (AppId != null && M_Version.M >= 3 && IF.PORT == 4) ? (byte)0x00 : XmlConfig.GetInterfaceNumber((vidpids.VIDPID & 0xffff).ToString("X4"), IF.NAME);
                                 String COM = CliClient.GetComPortName(InterfaceNumber);
                                 // A second COM name is looked up under the fixed interface name
                                 // "VRS1_R/W". It is used only when the first lookup yields a null

@@ -489,7 +489,7 @@ namespace GarneRix {
 							if (If.PORT == (byte)4 || If.PORT == (byte)5 || If.PORT == (byte)15)
 							{
 								Mx5SettingAppId appid = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey((ushort)0x4000, (ushort)0x0000));
-								DraveDor.Mx5UID mx5UID = new DraveDor.Mx5UID(appid.APPID);
+								DraveDor.Mx5UID mx5UID = new DraveDor.Mx5UID(appid != null ? appid.APPID : 0u);
 								// On ports 4, 5 and 15 the COM port's interface number has two
 								// sources. When the application id's M is 3 or more and the port
 								// is 4, interface 0 is used directly. Otherwise it is looked up in

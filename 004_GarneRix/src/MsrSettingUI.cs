@@ -73,9 +73,8 @@ namespace GarneRix
                             {
                                 byte comport_if_num;
                                 // When the UID's M field is 3 or more and the port is 4, interface
-                                // 0 is used directly instead of the XML lookup. The app ID setting
-                                // is cast and dereferenced without a null check.
-                                if ((new Mx5UID(((Mx5Settings.Mx5SettingAppId)Mx5Settings.Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5Settings.Mx5SettingKey(0x4000, 0))).APPID).M >= 3u) && 
+                                // 0 is used directly instead of the XML lookup.
+                                if ((Mx5Settings.Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5Settings.Mx5SettingKey(0x4000, 0)) is Mx5Settings.Mx5SettingAppId appId && new Mx5UID(appId.APPID).M >= 3u) && 
                                     (4 == port.PORT))
                                     comport_if_num = 0;
                                 else
