@@ -313,6 +313,10 @@ public class SerialJobTests
             string[] cmds = { "Left Shift 1 Bit(s)", "Reverse By Byte" };
             string[] pages = { "SrlMsrTabPage", "SrlBarcodeTabPage", "ModuleTabPage_1" }, boxes = { "SrlMsrT2SsCheckBox", "SrlBarcodeSendCRCheckBox", "SoundOnCheckBox_1" };
             Func<string> checks = () => string.Concat(boxes.Select(c => F<CheckBox>(f, c).Checked ? 1 : 0));
+            Func<Mx5SRLProfile> profile = () => F<CydaNexUI>(f, "CliUi").GetClients().CLIENTS[0].SRLPROFILE;
+            byte[] gen = profile().GEN_SETTINGS.SelectMany(a => a).ToArray();
+            gen[6 + 10 + 5] = 7;                                            // a stored byte no control shows
+            profile().SaveSettings(gen, 1);
             Tab(f, "SrlRfidTabPage");
             for (int i = 0; i < 2; i++)
             {
@@ -330,6 +334,7 @@ public class SerialJobTests
 
             Reopen(k9j);
             Assert.Equal("000", checks());
+            Assert.Equal(7, profile().GEN_SETTINGS[2][5]);
             Assert.Equal(cmds, list.Items.Cast<string>());
             Answer("Yes");
             Click(f, "btnResetToDefaults_Click");

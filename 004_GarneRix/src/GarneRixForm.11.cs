@@ -336,13 +336,14 @@ namespace GarneRix
                     Dblock1[9] = g2[9];
                 }
 
-                // Only bytes 0–4 of the second block are set. Bytes 5–9 stay 0 whatever the device
-                // stored there.
+                // Only bytes 3–4 of the second block come from the UI. The other bytes keep what
+                // the device stored there.
                 Dblock2[0] = g3[0]; 
                 Dblock2[1] = g3[1]; 
                 Dblock2[2] = g3[2]; 
                 Dblock2[3] = Convert.ToByte(CardSlotSensorCheckBox.Checked);
                 Dblock2[4] = Convert.ToByte(ExternalTriggerButtonCheckBox.Checked);
+                Buffer.BlockCopy(g3, 5, Dblock2, 5, 5);
 
                 byte[] combine = new byte[g1.Length + Dblock1.Length + Dblock2.Length];
 
