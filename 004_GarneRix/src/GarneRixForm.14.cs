@@ -199,10 +199,10 @@ namespace GarneRix
                         RfidCustomPaddingTruncationComboBox.Items.Add(i + " Hex Zero Padding");
                     }
 
-                    // The upper bound is HEX_OPTION_LIMIT - 1 because "Auto" is already item 0 of
-                    // the combo box. With a limit of 20, this adds 16 zero-padding entries and
-                    // then "Custom Hex option 1".."Custom Hex option 3".
-                    for (i = 17; i <= (RfidDataPadding.HEX_OPTION_LIMIT - 1); i++) // minus 1 to take into account auto option in first
+                    // The upper bound is HEX_OPTION_LIMIT itself: "Auto" at item 0 takes no option
+                    // number. With a limit of 20, this adds 16 zero-padding entries and then
+                    // "Custom Hex option 1".."Custom Hex option 4".
+                    for (i = 17; i <= RfidDataPadding.HEX_OPTION_LIMIT; i++)
                     {
                         RfidCustomPaddingTruncationComboBox.Items.Add("Custom Hex option " + (i - 16));
                     }
@@ -210,9 +210,8 @@ namespace GarneRix
                 else
                 {
                     int i = 0;
-                    // The decimal list has 17 fixed widths, against 16 for hex. Unlike the hex
-                    // branch, the custom loop below runs up to DEC_OPTION_LIMIT itself, with no
-                    // minus one.
+                    // The decimal list has 17 fixed widths, against 16 for hex. As in the hex
+                    // branch, the custom loop below runs up to DEC_OPTION_LIMIT itself.
                     for (i = 1; (i <= RfidDataPadding.DEC_OPTION_LIMIT) && (i <= 17); i++)
                     {
                         RfidCustomPaddingTruncationComboBox.Items.Add(i + " Digit Zero Padding");
@@ -335,6 +334,7 @@ namespace GarneRix
                 }
                 else
                 {
+                    RfidAutoReadCheckedListBox.Enabled = true;
                     foreach (Mx5Settings.Mx5SettingRfidCard card in RfidRead.CARDS)
                     {
                         // Items are keyed by card NAME. UpdateSetting matches checked state back
@@ -423,7 +423,7 @@ namespace GarneRix
                                 Mx5Settings.Mx5SettingAppId applicationid = (Mx5Settings.Mx5SettingAppId)Mx5Settings.Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
                                 // For M of 3 or more on port 4, interface 0 is used directly
                                 // instead of the XML lookup by VID/PID and channel name.
-                                if (new Mx5UID(applicationid.APPID).M >= 3 && oif.PORT == 4)
+                                if (applicationid != null && new Mx5UID(applicationid.APPID).M >= 3 && oif.PORT == 4)
                                 {
                                     intf = 0;
                                 }
