@@ -196,9 +196,9 @@ namespace GarneRix {
                 string PortName = comPortName.Substring(start, end - start);
 
                 if (sender == test_c1_backgroundWorker)
-                    test_c1Label.Text = test_c1Label.Text + "(" + PortName + ")";
+                    test_c1Label.BeginInvoke((MethodInvoker)delegate { test_c1Label.Text = test_c1Label.Text + "(" + PortName + ")"; });
                 else
-                    test_c2Label.Text = test_c2Label.Text + "(" + PortName + ")";
+                    test_c2Label.BeginInvoke((MethodInvoker)delegate { test_c2Label.Text = test_c2Label.Text + "(" + PortName + ")"; });
                 try {
                     byte[] rxBuffer = new byte[t.reportSize];
                     byte[] tmp = new byte[2000];
@@ -212,7 +212,7 @@ namespace GarneRix {
                         t.isRunning = false;
                         DialogResult Result = MessageBox.Show("Error: Unable to open \"" + PortName + "\" as it is being used by another application! Please close the application using this COM Port and try again");
                         if (Result == DialogResult.OK) {
-                            parent.DeviceTabControl.SelectedTab = ModuleSettingsTab;
+                            parent.BeginInvoke((MethodInvoker)delegate { parent.DeviceTabControl.SelectedTab = ModuleSettingsTab; });
                         }
 
                         return;
@@ -220,11 +220,15 @@ namespace GarneRix {
 
                     
                     if (sender == test_c1_backgroundWorker) {
-                        test_c1AutoReadLabel.BackColor = Color.Orange;
-                        test_c1AutoReadLabel.Text = "ON";
+                        test_c1AutoReadLabel.BeginInvoke((MethodInvoker)delegate {
+                            test_c1AutoReadLabel.BackColor = Color.Orange;
+                            test_c1AutoReadLabel.Text = "ON";
+                        });
                     } else {
-                        test_c2AutoReadLabel.BackColor = Color.Orange;
-                        test_c2AutoReadLabel.Text = "ON";
+                        test_c2AutoReadLabel.BeginInvoke((MethodInvoker)delegate {
+                            test_c2AutoReadLabel.BackColor = Color.Orange;
+                            test_c2AutoReadLabel.Text = "ON";
+                        });
                     }
 
                     BackgroundWorker worker = sender as BackgroundWorker;
@@ -249,14 +253,16 @@ namespace GarneRix {
                                 // Each chunk is appended to any data not yet shown. The watchdog
                                 // timeout later prints the whole run as one dump and resets
                                 // hidReport to null.
-                                if (t.hidReport == null)
-                                    newHidReport = rxBuffer;
-                                else {
-                                    newHidReport = new byte[t.hidReport.Length + rxBuffer.Length];
-                                    t.hidReport.CopyTo(newHidReport, 0);
-                                    rxBuffer.CopyTo(newHidReport, t.hidReport.Length);
+                                lock (reportLock) {
+                                    if (t.hidReport == null)
+                                        newHidReport = rxBuffer;
+                                    else {
+                                        newHidReport = new byte[t.hidReport.Length + rxBuffer.Length];
+                                        t.hidReport.CopyTo(newHidReport, 0);
+                                        rxBuffer.CopyTo(newHidReport, t.hidReport.Length);
+                                    }
+                                    t.hidReport = newHidReport;
                                 }
-                                t.hidReport = newHidReport;
 
                                 // The progress value is the chunk length, not a percentage.
                                 // ProgressChanged compares it with reportSize to decide whether to
@@ -296,7 +302,7 @@ namespace GarneRix {
                     Console.WriteLine("[Srl" + TestTabPage.Name + "]   Error: Unexpected Error\r" + exc.ToString());
                     e.Cancel = true;
                     t.isRunning = false;
-                    parent.DeviceTabControl.SelectedTab = ModuleSettingsTab;
+                    parent.BeginInvoke((MethodInvoker)delegate { parent.DeviceTabControl.SelectedTab = ModuleSettingsTab; });
                     return;
                 } finally {
                     if (t.comPort != null && t.comPort.IsOpen) {
@@ -323,6 +329,7 @@ namespace GarneRix {
                     test_c2AutoReadLabel.BackColor = Color.Orange;
                     test_c2AutoReadLabel.Text = "ON";
                 }
+                Mx5UsbChannel usbChannel = null;
                 try {
                     byte[] rxBuffer = new byte[t.reportSize];
                     byte[] tmp = new byte[t.reportSize];
@@ -330,7 +337,7 @@ namespace GarneRix {
                     BackgroundWorker worker = sender as BackgroundWorker;
 
                     // Only the first channel returned for this serial number and port is used.
-                    Mx5UsbChannel usbChannel = (DraveDorApi.OpenChannel(CliClient.SN, t.port))[0];
+                    usbChannel = (DraveDorApi.OpenChannel(CliClient.SN, t.port))[0];
                     while (t.port > 0) {
 
                         // The channel is opened at the start of each outer pass and closed after
@@ -387,6 +394,9 @@ namespace GarneRix {
                     return;
                 } catch (Exception exc) {
                     Console.WriteLine("[Srl" + TestTabPage.Name + "]   Error: Unexpected Error\r" + exc.ToString());
+                    if (usbChannel != null) {
+                        usbChannel.Close();
+                    }
                     return;
                 } finally {
                     t.isRunning = false;
@@ -404,13 +414,13 @@ namespace GarneRix {
                 // the way it is displayed to the user.
                 
                 if (sender == test_c1_backgroundWorker) {
-                    // Chunks larger than reportSize do not restart the watchdog. The data they
-                    // added is still printed when the current timer elapses.
-                    if (c1_thread.reportSize >= e.ProgressPercentage) {
+                    // Chunks larger than reportSize do not restart a running watchdog, but start
+                    // one when none exists. The data they added is printed when the timer elapses.
+                    if (c1_thread.reportSize >= e.ProgressPercentage || c1_thread.watchDogTimer == null) {
                         updateWatchdog(ref c1_thread.watchDogTimer,false);
                     }
                 } else if (sender == test_c2_backgroundWorker) {
-                    if (c2_thread.reportSize >= e.ProgressPercentage) {
+                    if (c2_thread.reportSize >= e.ProgressPercentage || c2_thread.watchDogTimer == null) {
                         updateWatchdog(ref c2_thread.watchDogTimer,false);
                     }
                 }            
@@ -433,6 +443,7 @@ namespace GarneRix {
                 } else if (watchDogTimer == null) {
                     // timeout has elapsed after last data was read
                     watchDogTimer = new System.Timers.Timer(250);
+                    watchDogTimer.SynchronizingObject = test_c1Data;
                     // AutoReset is false, so the timer fires once per burst. Each new chunk
                     // restarts the 250 ms wait through the Stop/Start branch.
                     watchDogTimer.Elapsed += new ElapsedEventHandler(ReqRespTimeout);
@@ -476,26 +487,30 @@ namespace GarneRix {
             }
 
             /// <summary>
-            /// Runs on a timer thread, not the UI thread. The source is compared with each
+            /// Runs on the UI thread through the timer's synchronizing object. The source is compared with each
             /// channel's timer to pick which list receives the dump.
             /// </summary>
             private void ReqRespTimeout(Object source, ElapsedEventArgs e) {
                 if (source == c1_thread.watchDogTimer) {
                     c1_thread.watchDogTimer.Stop();
 
-                    if (c1_thread.hidReport != null) {  // has there been data since the last pass through report.
-                        WriteReport(c1_thread.hidReport,ref test_c1Data);
+                    lock (reportLock) {
+                        if (c1_thread.hidReport != null) {  // has there been data since the last pass through report.
+                            WriteReport(c1_thread.hidReport,ref test_c1Data);
+                        }
+                        // hidReport is cleared after printing so that the next burst starts a new
+                        // dump.
+                        c1_thread.hidReport = null; // flag that the pending data has been handled.
                     }
-                    // hidReport is cleared after printing so that the next burst starts a new
-                    // dump.
-                    c1_thread.hidReport = null; // flag that the pending data has been handled.
 
                 } else if (source == c2_thread.watchDogTimer) {
                     c2_thread.watchDogTimer.Stop();
-                    if (c2_thread.hidReport != null) {
-                        WriteReport(c2_thread.hidReport, ref test_c2Data);
+                    lock (reportLock) {
+                        if (c2_thread.hidReport != null) {
+                            WriteReport(c2_thread.hidReport, ref test_c2Data);
+                        }
+                        c2_thread.hidReport = null;
                     }
-                    c2_thread.hidReport = null;
                 }
 
             }
@@ -559,6 +574,9 @@ namespace GarneRix {
                 }
             }
 
+
+            // Guards hidReport between the serial worker and the watchdog handler.
+            private readonly object reportLock = new object();
 
             /// <summary>
             /// Per-channel state that is shared between the UI thread, the worker and the watchdog
@@ -708,7 +726,8 @@ namespace GarneRix {
                 // app settings. Each is cast to its specific setting type.
                 Mx5SettingFn fn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4200, 0));
                 Mx5SettingCn cn = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4400, 0));
-                Mx5UID uid = new Mx5UID(((Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0))).APPID);
+                Mx5SettingAppId appId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
+                Mx5UID uid = new Mx5UID(appId != null ? appId.APPID : 0u);
                 UpdateUI(fn, cn, uid);
 
             }

@@ -26,6 +26,8 @@ namespace GarneRix
     {
         public partial class TestSettingUI
         {
+            private readonly object reportLock = new object();
+
             /// <summary>
             /// Per-channel state shared between a channel's background worker, its watchdog timer
             /// and the UI handlers; it is a struct, so it must be passed by ref to change the
@@ -65,11 +67,11 @@ namespace GarneRix
                     string comPort = com.Substring(s, end - s);
                     if (sender == test_c1_backgroundWorker)
                     {
-                        test_c1Label.Text += "(" + comPort + ")";
+                        test_c1Label.BeginInvoke((MethodInvoker)delegate { test_c1Label.Text += "(" + comPort + ")"; });
                     }
                     else
                     {
-                        test_c2Label.Text += "(" + comPort + ")";
+                        test_c2Label.BeginInvoke((MethodInvoker)delegate { test_c2Label.Text += "(" + comPort + ")"; });
                     }
                     int min = 0;
                     try
@@ -86,19 +88,17 @@ namespace GarneRix
                             DialogResult res = MessageBox.Show("Error: Unable to open \"" + comPort + "\" as it is being used by another application! Please close the application using this COM Port and try again");
                             if (res == DialogResult.OK)
                             {
-                                parent.DeviceTabControl.SelectedTab = ModuleSettingsTab;
+                                parent.BeginInvoke((MethodInvoker)delegate { parent.DeviceTabControl.SelectedTab = ModuleSettingsTab; });
                             }
                             return;
                         }
                         if (sender == test_c1_backgroundWorker)
                         {
-                            test_c1AutoReadLabel.BackColor = Color.Orange;
-                            test_c1AutoReadLabel.Text = "ON";
+                            test_c1AutoReadLabel.BeginInvoke((MethodInvoker)delegate { test_c1AutoReadLabel.BackColor = Color.Orange; test_c1AutoReadLabel.Text = "ON"; });
                         }
                         else
                         {
-                            test_c2AutoReadLabel.BackColor = Color.Orange;
-                            test_c2AutoReadLabel.Text = "ON";
+                            test_c2AutoReadLabel.BeginInvoke((MethodInvoker)delegate { test_c2AutoReadLabel.BackColor = Color.Orange; test_c2AutoReadLabel.Text = "ON"; });
                         }
                         BackgroundWorker b = sender as BackgroundWorker;
                         // port is not changed inside the loop, so the loop ends only through
@@ -120,18 +120,21 @@ namespace GarneRix
                                     // With no pending data the chunk starts a new report;
                                     // otherwise it is appended so bytes arriving close together
                                     // are dumped as one block.
-                                    if (t.hidReport == null)
+                                    lock (reportLock)
                                     {
-                                        tmp2 = tmp;
-                                    }
-                                    else
-                                    {
-                                        tmp2 = new byte[t.hidReport.Length + tmp.Length];
-                                        t.hidReport.CopyTo(tmp2, 0);
-                                        tmp.CopyTo(tmp2, t.hidReport.Length);
-                                    }
+                                        if (t.hidReport == null)
+                                        {
+                                            tmp2 = tmp;
+                                        }
+                                        else
+                                        {
+                                            tmp2 = new byte[t.hidReport.Length + tmp.Length];
+                                            t.hidReport.CopyTo(tmp2, 0);
+                                            tmp.CopyTo(tmp2, t.hidReport.Length);
+                                        }
 
-                                    t.hidReport = tmp2;
+                                        t.hidReport = tmp2;
+                                    }
                                     // The progress value carries the byte count, not a percentage;
                                     // the ProgressChanged handler compares it with reportSize.
                                     b.ReportProgress(tmp.Length);
@@ -197,21 +200,20 @@ namespace GarneRix
                 int min = 0;
                 if (sender == test_c1_backgroundWorker)
                 {
-                    test_c1AutoReadLabel.BackColor = Color.Orange;
-                    test_c1AutoReadLabel.Text = "ON";
+                    test_c1AutoReadLabel.BeginInvoke((MethodInvoker)delegate { test_c1AutoReadLabel.BackColor = Color.Orange; test_c1AutoReadLabel.Text = "ON"; });
                 }
                 else
                 {
-                    test_c2AutoReadLabel.BackColor = Color.Orange;
-                    test_c2AutoReadLabel.Text = "ON";
+                    test_c2AutoReadLabel.BeginInvoke((MethodInvoker)delegate { test_c2AutoReadLabel.BackColor = Color.Orange; test_c2AutoReadLabel.Text = "ON"; });
                 }
 
+                Mx5UsbChannel channel = null;
                 try
                 {
                     byte[] tmp = new byte[t.reportSize];
                     byte[] data = new byte[t.reportSize];
                     BackgroundWorker b = sender as BackgroundWorker;
-                    Mx5UsbChannel channel = DraveDorApi.OpenChannel(CliClient.SN, t.port)[0];
+                    channel = DraveDorApi.OpenChannel(CliClient.SN, t.port)[0];
 
                     while (t.port >= 0)
                     {
@@ -230,21 +232,24 @@ namespace GarneRix
                                 tmp = new byte[t.reportSize];
                                 Array.Copy(data, 0, tmp, 0, Math.Min(data.Length, tmp.Length));
                                 byte[] tmp2;
-                                if (t.hidReport == null)
+                                lock (reportLock)
                                 {
-                                    tmp2 = tmp;
-                                    // Only the first report of a new block is sent back to the
-                                    // device; later reports in the same block are only appended.
-                                    channel.SendOut(tmp);
-                                }
-                                else
-                                {
-                                    tmp2 = new byte[t.hidReport.Length + tmp.Length];
-                                    t.hidReport.CopyTo(tmp2, 0);
-                                    tmp.CopyTo(tmp2, t.hidReport.Length);
-                                }
+                                    if (t.hidReport == null)
+                                    {
+                                        tmp2 = tmp;
+                                        // Only the first report of a new block is sent back to the
+                                        // device; later reports in the same block are only appended.
+                                        channel.SendOut(tmp);
+                                    }
+                                    else
+                                    {
+                                        tmp2 = new byte[t.hidReport.Length + tmp.Length];
+                                        t.hidReport.CopyTo(tmp2, 0);
+                                        tmp.CopyTo(tmp2, t.hidReport.Length);
+                                    }
 
-                                t.hidReport = tmp2;
+                                    t.hidReport = tmp2;
+                                }
                                 b.ReportProgress(tmp.Length);
                             }
                             if (b.CancellationPending)
@@ -268,6 +273,10 @@ namespace GarneRix
                 catch (Exception ex)
                 {
                     Console.WriteLine("[" + TestTabPage.Name + "]   Error: Unexpected Error\r" + ex.ToString());
+                    if (channel != null)
+                    {
+                        channel.Close();
+                    }
                 }
                 finally
                 {
@@ -277,20 +286,20 @@ namespace GarneRix
 
             /// <summary>
             /// Restarts the channel's watchdog when the reported byte count is at most reportSize;
-            /// larger chunks do not restart it.
+            /// larger chunks do not restart a running one, but start one when none exists.
             /// </summary>
             public void backgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
             {
                 if (sender == test_c1_backgroundWorker)
                 {
-                    if (c1_thread.reportSize >= e.ProgressPercentage)
+                    if (c1_thread.reportSize >= e.ProgressPercentage || c1_thread.watchDogTimer == null)
                     {
                         updateWatchdog(ref c1_thread.watchDogTimer, false);
                     }
                 }
                 else if (sender == test_c2_backgroundWorker)
                 {
-                    if (c2_thread.reportSize >= e.ProgressPercentage)
+                    if (c2_thread.reportSize >= e.ProgressPercentage || c2_thread.watchDogTimer == null)
                     {
                         updateWatchdog(ref c2_thread.watchDogTimer, false);
                     }
@@ -314,6 +323,7 @@ namespace GarneRix
                 else if (watchDogTimer == null)
                 {
                     watchDogTimer = new System.Timers.Timer(250);
+                    watchDogTimer.SynchronizingObject = test_c1Data;
                     watchDogTimer.Elapsed += new ElapsedEventHandler(ReqRespTimeout);
                     // One-shot timer: it fires once, 250 ms after the last restart, which marks
                     // the end of a burst of data.
@@ -365,28 +375,35 @@ namespace GarneRix
             }
 
             /// <summary>
-            /// Runs on a timer thread once no data has arrived for 250 ms and dumps the gathered
-            /// bytes as one report, then clears them so the next burst starts fresh.
+            /// Runs on the UI thread through the timer's synchronizing object once no data has arrived
+            /// for 250 ms and dumps the gathered bytes as one report, then clears them so the next
+            /// burst starts fresh.
             /// </summary>
             private void ReqRespTimeout(object source, ElapsedEventArgs e)
             {
                 if (source == c1_thread.watchDogTimer)
                 {
                     c1_thread.watchDogTimer.Stop();
-                    if (c1_thread.hidReport != null)
+                    lock (reportLock)
                     {
-                        WriteReport(c1_thread.hidReport, ref test_c1Data);
+                        if (c1_thread.hidReport != null)
+                        {
+                            WriteReport(c1_thread.hidReport, ref test_c1Data);
+                        }
+                        c1_thread.hidReport = null;
                     }
-                    c1_thread.hidReport = null;
                 }
                 else if (source == c2_thread.watchDogTimer)
                 {
                     c2_thread.watchDogTimer.Stop();
-                    if (c2_thread.hidReport != null)
+                    lock (reportLock)
                     {
-                        WriteReport(c2_thread.hidReport, ref test_c2Data);
+                        if (c2_thread.hidReport != null)
+                        {
+                            WriteReport(c2_thread.hidReport, ref test_c2Data);
+                        }
+                        c2_thread.hidReport = null;
                     }
-                    c2_thread.hidReport = null;
                 }
             }
 
