@@ -720,17 +720,20 @@ namespace GarneRix
 
             // DEVICE_TYPE 2 is never rebooted from here. The settings-file tab reboots the first
             // device, like ModuleTabPage_1.
-            if (DeviceTabControl.SelectedTab != null && Cli.DEVICE_TYPE != 2)
+            if (DeviceTabControl.SelectedTab != null)
             {
 				if (DeviceTabControl.SelectedTab == DeviceTabControl.TabPages["ModuleTabPage_1"] ||
                     DeviceTabControl.SelectedTab == DeviceTabControl.TabPages["SettingsFileTabPage"])
                 {
-                    Cli.SERVER.Jmp2App();
+                    if (Cli.DEVICE_TYPE != 2)
+                        Cli.SERVER.Jmp2App();
                 }
                 else
                 if (DeviceTabControl.SelectedTab == DeviceTabControl.TabPages["ModuleTabPage_2"])
                 {
-                    CliUi.GetClient(SelectedCliUnit.CLIDEVICES[1]).SERVER.Jmp2App();
+                    CydaNexClient Cli2 = CliUi.GetClient(SelectedCliUnit.CLIDEVICES[1]);
+                    if (Cli2.DEVICE_TYPE != 2)
+                        Cli2.SERVER.Jmp2App();
                 }
             }
         }
