@@ -44,12 +44,12 @@ namespace GarneRix
             RfidStartAddressTextBox.Enabled = RfidAutoReadCheckBox.Checked;
             RfidBlksToReadTextBox.Enabled = RfidAutoReadCheckBox.Checked;
             RfidReadingPassTextBox.Enabled = RfidAutoReadCheckBox.Checked;
-            // These three lines run after the auto-read lines above and overwrite them. The memory
-            // radio button alone decides whether the start address, block count and password boxes
-            // are enabled, even when auto-read is off.
-            RfidStartAddressTextBox.Enabled = RfidMemoryAutoReadRadioButton.Checked;
-            RfidBlksToReadTextBox.Enabled = RfidMemoryAutoReadRadioButton.Checked;
-            RfidReadingPassTextBox.Enabled = RfidMemoryAutoReadRadioButton.Checked;
+            // These three lines run after the auto-read lines above and overwrite them. The start
+            // address, block count and password boxes are enabled only when auto-read is on and
+            // the memory radio button is checked.
+            RfidStartAddressTextBox.Enabled = RfidAutoReadCheckBox.Checked && RfidMemoryAutoReadRadioButton.Checked;
+            RfidBlksToReadTextBox.Enabled = RfidAutoReadCheckBox.Checked && RfidMemoryAutoReadRadioButton.Checked;
+            RfidReadingPassTextBox.Enabled = RfidAutoReadCheckBox.Checked && RfidMemoryAutoReadRadioButton.Checked;
             btnSaveDeviceSettings.Enabled = RfidRWSettingUi.settingsChanged();
         }
 
@@ -62,9 +62,9 @@ namespace GarneRix
         {
             // The memory-read fields apply only in memory auto-read mode. The same rule is applied
             // in RfidAutoReadCheckBox_CheckedChanged, so both handlers must change together.
-            RfidStartAddressTextBox.Enabled = RfidMemoryAutoReadRadioButton.Checked;
-            RfidBlksToReadTextBox.Enabled = RfidMemoryAutoReadRadioButton.Checked;
-            RfidReadingPassTextBox.Enabled = RfidMemoryAutoReadRadioButton.Checked;
+            RfidStartAddressTextBox.Enabled = RfidAutoReadCheckBox.Checked && RfidMemoryAutoReadRadioButton.Checked;
+            RfidBlksToReadTextBox.Enabled = RfidAutoReadCheckBox.Checked && RfidMemoryAutoReadRadioButton.Checked;
+            RfidReadingPassTextBox.Enabled = RfidAutoReadCheckBox.Checked && RfidMemoryAutoReadRadioButton.Checked;
             btnSaveDeviceSettings.Enabled = RfidRWSettingUi.settingsChanged();
         }
 
@@ -143,7 +143,7 @@ namespace GarneRix
             // the text is drawn over both.
             if (e.Index == mainTabControl.SelectedIndex)
             {
-                e.Graphics.FillRectangle(new SolidBrush(Color.Gold), e.Bounds);
+                e.Graphics.FillRectangle(Brushes.Gold, e.Bounds);
             }
             // Owner drawing replaces the default header text, so the text must be drawn here or
             // the tab shows blank.
@@ -156,7 +156,7 @@ namespace GarneRix
             if (e.Index == DeviceTabControl.SelectedIndex)
             {
                 // Device tabs use a blue fill so they differ from the gold used for the main tabs.
-                e.Graphics.FillRectangle(new SolidBrush(Color.DodgerBlue), e.Bounds);
+                e.Graphics.FillRectangle(Brushes.DodgerBlue, e.Bounds);
             }
             TextRenderer.DrawText(e.Graphics, tab.Text, e.Font, e.Bounds, tab.ForeColor);
         }
