@@ -127,7 +127,7 @@ namespace GarneRix
 					foreach (CydaNexDevice dev in item.CLIUNIT.CLIDEVICES)
 					{
 						//Don't flash the LED for dual devices that share a com port
-						if (!dev.ISBOOTLOAD && dev.HWID.Length != 8)
+						if (!dev.ISBOOTLOAD && dev.HWID != null && dev.HWID.Length != 8)
 						{
 							var client = CliUi.OpenClient(dev);
 							if (client != null)
@@ -153,7 +153,7 @@ namespace GarneRix
 
 						}
                         //Flash only the BL3-Serial master device LED since the slave is sharing the com port
-                        else if (dev.HWID.Length == 8 )
+                        else if (dev.HWID != null && dev.HWID.Length == 8 )
 						{
 							var client = CliUi.OpenClient(dev);
 							if (client != null)
@@ -933,9 +933,9 @@ namespace GarneRix
 
             if (device != null)
             {
-                // Once more than 16 items are listed, further devices are dropped and the bar is
+                // Once 16 items are collected, further devices are dropped and the bar is
                 // held at 95.
-                if (DevicesListView.Items.Count <= 16)
+                if (ListViewItems.Count < 16)
                 {
                     // add to a list first; the items are shown when the scan completes
                     ListViewItems.Add(device);
