@@ -467,6 +467,11 @@ namespace GarneRix
                 if (userpass == "")
                 {
                     MessageBox.Show("Failed to Initialize Upgrade information with device. Please try again");
+                    FwupProgressBar.Visible = false;
+                    FwupUpdateFirmwareButton.Enabled = true;
+                    FwupReactivateFirmwareButton.Enabled = true;
+                    FwupBrowseButton.Enabled = true;
+                    FwupProgressBarInfo1Label.Text = "";
                     return;
                 }
                 int index = userpass.IndexOf(";");
@@ -516,6 +521,7 @@ namespace GarneRix
                 foreach (SimpleWifi.AccessPoint ap in potentialConnections)
                 {
                     attempts ++;
+                    upgradeStage = 0;
 
                     // Stage is still 0 here, so this is an attempt count that the progress handler
                     // scales by the number of candidate APs.
@@ -598,9 +604,9 @@ namespace GarneRix
                     // Derived per-step delay: payload bytes over 12018 bytes/s, in ms, split
                     // across the 97 progress steps UpgradeVerifyingWait reports. Example: a
                     // 1,166,000-byte DATA gives 1,166,000,000 / 12018 = 97,021 ms, / 97 = 1000 ms
-                    // per step. Integer math: a DATA.Length above about 2,147,483 bytes overflows
-                    // the int product before the division.
-                    watchDogTimeoutTime = (uint)((Fmd.DATA.Length * 1000) / baudRate / 97);
+                    // per step. The product is computed in 64-bit math so large payloads do not
+                    // overflow before the division.
+                    watchDogTimeoutTime = (uint)(((long)Fmd.DATA.Length * 1000) / baudRate / 97);
 
                     thread = new Thread(new ThreadStart(UpgradeVerifyingWait));
                     thread.IsBackground = true;
