@@ -68,7 +68,7 @@ namespace GarneRix
 
                 if (filter == null || filter == string.Empty)
                 {
-                    openFileDialog.Filter = "FMD files (*.fmd)|*.fmd|All files (*.*)|*.*";
+                    openFileDialog.Filter = "All files (*.*)|*.*|FMD files (*.fmd)|*.fmd";
                 }
                 else
                 {
@@ -183,10 +183,9 @@ namespace GarneRix
             private void UpgradeVerifyingWait()
             {
                 int i = 2;
-                // The flag is reset here, in the thread itself, so a stale true from a previous
-                // run cannot end this loop at once. The flag is only set to true after Verifying2
-                // returns.
-                verifyStageThreadForceClose = false;
+                // The flag is reset by UpgradeDoWork before this thread starts, so a stale true
+                // from a previous run cannot end this loop at once. The flag is only set to true
+                // after Verifying2 returns.
                 // The loop reports 3..97 while Upgrade_Verifying2 blocks, so the bar keeps moving
                 // during the verify stage. It stops early once verifyStageThreadForceClose is set,
                 // and 98 is then reported by UpgradeDoWork after success.
@@ -284,6 +283,7 @@ namespace GarneRix
                             // and 60 s of margin is added. Example: 156800 / 1568 = 100, so the
                             // timeout is 160000 ms.
                             verifyStageTimeoutTimeMs = Fmd.DATA.Length / speed * 1000 + 60000;
+                            verifyStageThreadForceClose = false;
                             thread = new Thread(UpgradeVerifyingWait);
                             thread.IsBackground = true;
                             thread.Start();
