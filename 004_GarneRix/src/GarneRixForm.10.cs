@@ -84,6 +84,7 @@ namespace GarneRix
                     ScSettingUi.Host = this;
                     return true;
                 }
+                this.ScSettingUi = null;
                 return false;
             }
 

@@ -222,6 +222,7 @@ namespace GarneRix
                     MsrSettingUi.Host = this;
                     return true;
                 }
+                this.MsrSettingUi = null;
                 return false;
             }
 
