@@ -120,6 +120,7 @@ namespace GarneRix
                     if (client.ISBOOTLOAD)
                     {
                         ModuleFwupUI2.BindClient(client);
+                        ModuleSettingUI2.BindClient(null);
                     }
                     else
                     {
@@ -184,9 +185,8 @@ namespace GarneRix
             clearSelectedModuleDetails();
 
             SelectedCliUnit = CliUnit;
-            // CliUnit is used here before the null test below, so a null unit throws at this line
-            // rather than returning.
-            String model = CliUnit.GetName(XmlConfig);
+            // A null unit gives an empty model name here and returns at the test below.
+            String model = CliUnit == null ? null : CliUnit.GetName(XmlConfig);
             SelectedDeviceModelLabel.Text = "Model: " + model;
 
             // A unit with no devices keeps the model label that was just set, and all module boxes
@@ -241,6 +241,10 @@ namespace GarneRix
             foreach (CydaNexDevice CliDevice in SelectedCliUnit.CLIDEVICES)
             {
                 byte[] ClientHWID = CliDevice.HWID;
+                if (ClientHWID == null)
+                {
+                    continue;
+                }
                 if (ClientHWID.Length == 8)
                 {
 
@@ -298,10 +302,13 @@ namespace GarneRix
                 }
                 else
                 {
-                    // When a unit has two devices, this loop runs once per device. The same tab
-                    // page can then be added more than once, and the flags from both devices add
+                    // When a unit has two devices, this loop runs once per device. The tab page is
+                    // only added when not already present, and the flags from both devices add
                     // up.
-                    mainTabControl.TabPages.Add(SettingsFileDummyTabPage);
+                    if (!mainTabControl.TabPages.Contains(SettingsFileDummyTabPage))
+                    {
+                        mainTabControl.TabPages.Add(SettingsFileDummyTabPage);
+                    }
                     MainSettingsFileButton.Visible = true;
                     MainSettingsFileButton.Enabled = true;
 
@@ -338,7 +345,10 @@ namespace GarneRix
                         }
                         if (ConfigSeries.HasModuleType(Mx5XmlConfigSeries.MODULE_TYPE.BARCODE_QUICKSET))
                         {
-                            mainTabControl.TabPages.Add(QuicksetDummyTabPage);
+                            if (!mainTabControl.TabPages.Contains(QuicksetDummyTabPage))
+                            {
+                                mainTabControl.TabPages.Add(QuicksetDummyTabPage);
+                            }
                             MainQuicksetButton.Visible = true;
                             MainQuicksetButton.Enabled = true;
                             MainBarcodeEnabledCheckBox.Checked = true;
@@ -377,7 +387,7 @@ namespace GarneRix
                 client = CliUi.GetClient(SelectedCliUnit.CLIDEVICES[0]);
                 LastModuleSelected = ModuleSettingUI1;
 
-                if(client.ISBOOTLOAD)
+                if(client != null && client.ISBOOTLOAD)
                 {
                     DeviceTabControl.SelectedTab = ModuleTabPage_1;
 
@@ -390,7 +400,7 @@ namespace GarneRix
                 client = CliUi.GetClient(SelectedCliUnit.CLIDEVICES[1]);
                 LastModuleSelected = ModuleSettingUI2;
 
-                if (client.ISBOOTLOAD)
+                if (client != null && client.ISBOOTLOAD)
                 {
                     DeviceTabControl.SelectedTab = ModuleTabPage_2;
 
@@ -412,9 +422,8 @@ namespace GarneRix
                 int connectionType = client.SERVER.DEVICEMANAGER.getMaster();
                 if (connectionType == 1)
                 {
-                    // This always writes the client to device 0, even when it was fetched for the
-                    // module 2 tab.
-                    SelectedCliUnit.CLIDEVICES[0].CLIENT = client;
+                    // This writes the client back to the device it was fetched for.
+                    SelectedCliUnit.CLIDEVICES[LastModuleSelected == ModuleSettingUI2 ? 1 : 0].CLIENT = client;
 
                     // Setting keys: 0x4200 is the function list, 0x1001 is the hardware ID, 0x4100
                     // is VID/PID and 0x4000 is the app ID. The cast throws if the factory returns
@@ -600,20 +609,21 @@ namespace GarneRix
         private void ReopenDeviceWait()
         {
             // The worker only waits about 15 seconds. It never calls ReportProgress, so the
-            // progress handler does not run. The wait form is created on the worker thread.
+            // progress handler does not run. The wait form is shown on the UI thread and closed
+            // when the worker completes.
             BackgroundWorker bw = new BackgroundWorker { WorkerReportsProgress = true};
+
+            GarneRixWait w = new GarneRixWait();
+            w.StartPosition = FormStartPosition.CenterParent;
+            w.Show();
 
             bw.DoWork += new DoWorkEventHandler(
             delegate (object o, DoWorkEventArgs args)
             {
-                GarneRixWait w = new GarneRixWait();
-                w.StartPosition = FormStartPosition.CenterParent;
-                w.Show();
                 for (int i = 1; i<= 15; i++)
                 { 
                     System.Threading.Thread.Sleep(1000);
                 }
-                w.Close();
                 return;
             });
 
@@ -626,6 +636,7 @@ namespace GarneRix
             bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
             delegate (object o, RunWorkerCompletedEventArgs args)
             {
+                w.Close();
                 this.label1.Text = "Finished!";
 
             });
