@@ -168,7 +168,7 @@ namespace GarneRix
                 {
                     double dblTemp;
 
-                    if (!double.TryParse(DevTabBatteryVoltageInput.Text, out dblTemp))
+                    if (!double.TryParse(DevTabBatteryVoltageInput.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dblTemp))
                     {
                         MessageBox.Show("Invalid Voltage Format.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         DevTabBatteryVoltageInput.Clear();
