@@ -94,6 +94,23 @@ public class GarneRixJobsTests
     }
 
     [Fact]
+    public void KeepsTheLastCustomPaddingOption()
+    {
+        // RFID-HF and EM output in hex with custom padding, the option at its limit of 20.
+        Attach("PAD1");
+        System.IO.File.WriteAllText("Mx5CppDevices.xml", System.IO.File.ReadAllText("Mx5CppDevices.xml")
+            .Replace("val=\"00 00 00 0D 00\"", "val=\"04 00 00 0D 00\"").Replace("val=\"00 00 00 00\"", "val=\"14 00 14 14\""));
+        Thread.Sleep(1000);
+        GarneRixForm f = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
+        f.Show();
+        Scanned(f);
+        Click(f, "MainSelectButton_Click");
+        Assert.Equal(20, F<ComboBox>(f, "EmCustomPaddingTruncationComboBox").SelectedIndex);
+        Assert.Equal(20, F<ComboBox>(f, "RfidCustomPaddingTruncationComboBox").SelectedIndex);
+        f.Close();
+    }
+
+    [Fact]
     public void ChangesSavesAndGetsSettingsOnEachTab()
     {
         GarneRixForm f = Open("GRX2");

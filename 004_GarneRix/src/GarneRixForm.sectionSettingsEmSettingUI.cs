@@ -134,8 +134,8 @@ namespace GarneRix
                         this.EmCustomPaddingTruncationComboBox.Items.Add(paddingLength + " Hex Zero Padding");
                     // Hex: up to 16 plain padding lengths, then custom entries numbered from 1.
                     // With HEX_OPTION_LIMIT 20 this gives 16 padding items and "Custom Hex option
-                    // 1" to 3, because this loop stops at limit minus 1.
-                    for (int paddingLength = 17; paddingLength <= this.EmDataPadding.HEX_OPTION_LIMIT - 1; paddingLength++)
+                    // 1" to 4, because this loop runs up to and including the limit.
+                    for (int paddingLength = 17; paddingLength <= this.EmDataPadding.HEX_OPTION_LIMIT; paddingLength++)
                         this.EmCustomPaddingTruncationComboBox.Items.Add("Custom Hex option " + (paddingLength - 16));
                 } else
                 {
@@ -280,7 +280,7 @@ namespace GarneRix
                                 // Interface 0 is used when the UID M value is 3 or more on K9JHID;
                                 // otherwise the index comes from the config using the low 16 bits
                                 // of VID/PID as four hex digits.
-                                byte emIdx = ((new Mx5UID(((Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey((ushort)0x4000, (ushort)0))).APPID).M >= 3 && (emIf.PORT == (byte)Mx5PortType.K9JHID)) ? (byte)0 : XmlConfig.GetInterfaceNumber(((uint)vidPid.VIDPID & (uint)0xFFFF).ToString("X4"), emIf.NAME));
+                                byte emIdx = ((Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey((ushort)0x4000, (ushort)0)) is Mx5SettingAppId emAppId && new Mx5UID(emAppId.APPID).M >= 3 && (emIf.PORT == (byte)Mx5PortType.K9JHID)) ? (byte)0 : XmlConfig.GetInterfaceNumber(((uint)vidPid.VIDPID & (uint)0xFFFF).ToString("X4"), emIf.NAME));
                                 string emComName = CliClient.GetComPortName(emIdx);
                                 if (!string.IsNullOrEmpty(emComName))
                                 {
