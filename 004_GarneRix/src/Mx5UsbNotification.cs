@@ -53,14 +53,20 @@ namespace GarneRix
                 // Size has to be set after construction, because the API reads it to learn the
                 // structure's length.
                 dbi.Size = Marshal.SizeOf(dbi);
-                // This unmanaged buffer is never freed here and stays allocated after
-                // registration.
+                // This unmanaged buffer is freed once registration has read it.
                 IntPtr buffer = Marshal.AllocHGlobal(dbi.Size);
                 Marshal.StructureToPtr(dbi, buffer, true);
 
                 // The flags value 0 sends notifications to a window handle, so windowHandle must
                 // belong to a window that handles WM_DEVICECHANGE.
-                notificationHandle = RegisterDeviceNotification(windowHandle, buffer, 0);
+                try
+                {
+                    notificationHandle = RegisterDeviceNotification(windowHandle, buffer, 0);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(buffer);
+                }
             }
 
             /// <summary>
