@@ -48,6 +48,22 @@ public class RfidTests
             Pump(3000);
             Assert.True(F<CheckBox>(f, "RfidEMCheckBox").Checked && F<RadioButton>(f, "RfidMemoryAutoReadRadioButton").Checked && F<RadioButton>(f, "RfidIso15693RadioButton").Checked);
             Assert.Equal("A1B2C3D4E5F6 0010 0004", F<TextBox>(f, "RfidReadingPassTextBox").Text + " " + F<TextBox>(f, "RfidStartAddressTextBox").Text + " " + F<TextBox>(f, "RfidBlksToReadTextBox").Text);
+            // A save refused for an address past the card keeps the change unsaved; with auto-read
+            // off, the memory boxes stay off after Get.
+            F<CheckBox>(f, "RfidEMCheckBox").Checked = false;
+            F<TextBox>(f, "RfidStartAddressTextBox").Text = "001A";
+            Answer("OK");
+            Click(f, "btnSaveNewSettings_Click");
+            F<CheckBox>(f, "RfidMagAutoReadCheckBox").Checked ^= true;
+            F<CheckBox>(f, "RfidMagAutoReadCheckBox").Checked ^= true;
+            Assert.True(F<Button>(f, "btnSaveDeviceSettings").Enabled);
+            F<TextBox>(f, "RfidStartAddressTextBox").Text = "0010";
+            F<CheckBox>(f, "RfidAutoReadCheckBox").Checked = false;
+            Click(f, "btnSaveNewSettings_Click");
+            Pump(3000);
+            Click(f, "btnGetCurrentSettings_Click");
+            Pump(3000);
+            Assert.False(F<TextBox>(f, "RfidStartAddressTextBox").Enabled);
         }
         finally
         {

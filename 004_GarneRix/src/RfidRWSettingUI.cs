@@ -50,10 +50,10 @@ namespace GarneRix
             private BackgroundWorker comBWorker;
             public bool IsRWOn;
             /// <summary>
-            /// While true, UpdateSettings stores nothing. It is set when a read starts and cleared
-            /// when the read's completion handler has filled in the controls.
+            /// While true, UpdateSettings stores nothing. It starts true, is set when a read starts,
+            /// and is cleared when the read's completion handler has filled in the controls.
             /// </summary>
-            private bool UpdateUiFlag;
+            private bool UpdateUiFlag = true;
             private string rwComName;
 
             private M2RWController M2RW = new M2RWController();
@@ -99,12 +99,17 @@ namespace GarneRix
             /// </summary>
             public void UpdateUI(string comName)
             {
+                if (comBWorker != null && comBWorker.IsBusy)
+                {
+                    comBWorker.RunWorkerCompleted += (s, a) => UpdateUI(comName);
+                    return;
+                }
                 btnSaveDeviceSettings.Enabled = false;
                 UpdateUiFlag = true;
                 rwComName = comName;
 
-                // This is always a freshly created worker, so the IsBusy check below is always
-                // false for it.
+                // A read is started only when no worker is busy; otherwise it follows the running
+                // one, so the IsBusy check below is always false for this fresh worker.
                 comBWorker = new BackgroundWorker();
                 comBWorker.WorkerReportsProgress = true;
 
@@ -130,6 +135,7 @@ namespace GarneRix
             /// </summary>
             public void UpdateUI(Mx5Settings.Mx5SettingFn Fns, Mx5Settings.Mx5SettingCn Cns)
             {
+                bool wasUpdating = UpdateUiFlag;
                 UpdateUiFlag = true;
 
                 if (null == Fns || null == Cns)
@@ -176,7 +182,7 @@ namespace GarneRix
                     }
                 }
 
-                UpdateUiFlag = false;
+                UpdateUiFlag = wasUpdating;
             }
 
             public String getComName()
@@ -223,6 +229,10 @@ namespace GarneRix
 
             public void UpdateSettings()
             {
+                if (comBWorker != null && comBWorker.IsBusy)
+                {
+                    return;
+                }
                 comBWorker = new BackgroundWorker();
                 comBWorker.WorkerReportsProgress = true;
                 comBWorker.DoWork += new DoWorkEventHandler(comBWorker_DoWork);
@@ -234,13 +244,18 @@ namespace GarneRix
                 if (!UpdateUiFlag)
                 {
                     //Update settings.
+                    var prevMagCardAutoRead = M2RW.magCardAutoRead;
+                    var prevEMOn = M2RW.EMOn;
+                    var prevRFIDAutoRead = M2RW.RFIDAutoRead;
+                    var prevUIDAutoRead = M2RW.UIDAutoRead;
+                    var prevSupportedCardType = M2RW.supportedCardType;
                     M2RW.magCardAutoRead = RfidMagAutoReadCheckBox.Checked;
                     M2RW.EMOn = RfidEMCheckBox.Checked;
                     M2RW.RFIDAutoRead = RfidAutoReadCheckBox.Checked;
                     M2RW.UIDAutoRead = RfidUIDAutoReadRadioButton.Checked;
                     M2RW.MemoryAutoRead = RfidMemoryAutoReadRadioButton.Checked;
-                    // cardTypes is assigned only by a completed read. Calling this before the
-                    // first read finishes throws.
+                    // cardTypes is assigned only by a completed read, which is also what first
+                    // clears UpdateUiFlag.
                     if (cardTypes[0].Checked)
                     {
                         M2RW.supportedCardType = 0;
@@ -265,6 +280,14 @@ namespace GarneRix
                         // range, and -2 means the start block and block count are incompatible. In
                         // both cases the port is not opened and nothing is written.
                         int error = M2RW.checkAddressAndBlksToRead();
+                        if (error == -1 || error == -2)
+                        {
+                            M2RW.magCardAutoRead = prevMagCardAutoRead;
+                            M2RW.EMOn = prevEMOn;
+                            M2RW.RFIDAutoRead = prevRFIDAutoRead;
+                            M2RW.UIDAutoRead = prevUIDAutoRead;
+                            M2RW.supportedCardType = prevSupportedCardType;
+                        }
                         if (error == -1)
                         {
 
@@ -358,6 +381,8 @@ namespace GarneRix
                 // Check if the result has an exception
                 if (e.Error != null)
                 {
+                    MessageBox.Show("The RFID-HF-RW settings were unable to be retrieved: " + e.Error.Message,
+                    "Error: Zenrator Device Management Utility", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     return;
                 }
 
