@@ -38,15 +38,17 @@ namespace GarneRix
                 if (profile.CHANNEL_PID == "9117")
                 {
                     string portname = CliClient.GetComPortName(0);
-                    // Returns before the channel label is set when no COM port name is found, so
-                    // the label keeps its previous text.
-                    if (portname == string.Empty || !portname.Contains("COM")) return;
-                    // Takes the text between the first "(" and ")", e.g. "USB Serial (COM7)" gives
-                    // "COM7"; a name with "COM" but no parentheses makes Substring throw.
-                    int start = portname.IndexOf("(") + 1;
-                    int end = portname.IndexOf(")");
-                    string port = portname.Substring(start, end - start);
-                    channel = "(" + port + ")";
+                    // Leaves the channel text empty when no COM port name is found, so the label
+                    // still shows the current output mode.
+                    if (portname != string.Empty && portname.Contains("COM"))
+                    {
+                        // Takes the text between the first "(" and ")", e.g. "USB Serial (COM7)" gives
+                        // "COM7"; a name with "COM" but no parentheses is used whole.
+                        int start = portname.IndexOf("(") + 1;
+                        int end = portname.IndexOf(")");
+                        string port = end > start ? portname.Substring(start, end - start) : portname;
+                        channel = "(" + port + ")";
+                    }
                 }
                 // 0, 1 and 2 are the only output codes with a name; any other value shows a blank
                 // label.

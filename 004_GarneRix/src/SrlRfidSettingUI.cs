@@ -251,12 +251,13 @@ namespace GarneRix
                 if (profile.CHANNEL_PID == "9117")
                 {
                     string portname = CliClient.GetComPortName(0);
-                    // Returns before the channel label is set when no COM port name is found.
-                    if (portname == string.Empty || !portname.Contains("COM")) return;
-                    int start = portname.IndexOf("(") + 1;
-                    int end = portname.IndexOf(")");
-                    string port = portname.Substring(start, end - start);
-                    channel = "(" + port + ")";
+                    if (portname != string.Empty && portname.Contains("COM"))
+                    {
+                        int start = portname.IndexOf("(") + 1;
+                        int end = portname.IndexOf(")");
+                        string port = end > start ? portname.Substring(start, end - start) : portname;
+                        channel = "(" + port + ")";
+                    }
                 }
                 switch (profile.CHANNEL_OUTPUTS[3])
                 {

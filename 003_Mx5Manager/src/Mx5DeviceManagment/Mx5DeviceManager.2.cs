@@ -76,7 +76,7 @@ namespace Mx5Manager.Mx5DeviceManagment
                     // "系统处理通道(COM22)"
                     int SoltIdx = PortName.IndexOf("(") + 1;
                     int EndIdx = PortName.IndexOf(")");
-                    SerialPort port = GlobalSerialPorts.GlobalSerialPort.GetSerialPort(PortName.Substring(SoltIdx, EndIdx - SoltIdx));
+                    SerialPort port = GlobalSerialPorts.GlobalSerialPort.GetSerialPort(EndIdx > SoltIdx ? PortName.Substring(SoltIdx, EndIdx - SoltIdx) : PortName);
                     if (port != null && port.IsOpen)
                     {
                         port.DiscardInBuffer();
@@ -100,7 +100,7 @@ namespace Mx5Manager.Mx5DeviceManagment
                     // "系统处理通道(COM22)"
                     int SoltIdx = PortName.IndexOf("(") + 1;
                     int EndIdx = PortName.IndexOf(")");
-                    SerialPort port = GlobalSerialPorts.GlobalSerialPort.GetSerialPort(PortName.Substring(SoltIdx, EndIdx - SoltIdx));
+                    SerialPort port = GlobalSerialPorts.GlobalSerialPort.GetSerialPort(EndIdx > SoltIdx ? PortName.Substring(SoltIdx, EndIdx - SoltIdx) : PortName);
                     if (port != null && port.IsOpen)
                     {
                         port.DiscardInBuffer();
