@@ -657,12 +657,12 @@ namespace DraveDor
                 // INS OR REPLACE NEW ENTRIES
                 foreach (Mx5BL3Profile Iterator in Profiles)
                 {
-                    Mx5BL3Profile profile_lament = GetSysProfile(Master, Iterator.ID);
+                    Mx5BL3Profile deviceProfile = GetSysProfile(Master, Iterator.ID);
 
                     // Unchanged profiles are skipped, so calling again with the same list writes
                     // nothing.
-                    if (profile_lament == null ||
-                        !Iterator.GetBytes().SequenceEqual(profile_lament.GetBytes()))
+                    if (deviceProfile == null ||
+                        !Iterator.GetBytes().SequenceEqual(deviceProfile.GetBytes()))
                     {
                         // SetSysProfile reads back and compares, so every write made here is also
                         // verified.
@@ -737,10 +737,10 @@ namespace DraveDor
                 // INS OR REPLACE NEW ENTRIES
                 foreach (Mx5BL3Profile Iterator in Profiles)
                 {
-                    Mx5BL3Profile profile_lament = GetAppProfile(Master, Iterator.ID);
+                    Mx5BL3Profile deviceProfile = GetAppProfile(Master, Iterator.ID);
 
-                    if (profile_lament == null ||
-                        !Iterator.GetBytes().SequenceEqual(profile_lament.GetBytes()))
+                    if (deviceProfile == null ||
+                        !Iterator.GetBytes().SequenceEqual(deviceProfile.GetBytes()))
                     {
                         if (!SetAppProfile(Master, Iterator))
                         {
