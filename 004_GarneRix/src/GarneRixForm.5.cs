@@ -861,26 +861,26 @@ namespace GarneRix
                                     return;
                                 }
                                 // make sure one is the rfid for this device
-                                foreach (var chph in rfidDevices)
+                                foreach (var vidPid in rfidDevices)
                                 {
                                     // Matching works on substrings of the device path, such as
                                     // "VID_xxxx" and "PID_xxxx", so the config VID and PID strings
                                     // must be written the way they appear in those paths.
-                                    if (x.Contains("VID_" + chph.VID) && x.Contains("PID_" + chph.PID))
+                                    if (x.Contains("VID_" + vidPid.VID) && x.Contains("PID_" + vidPid.PID))
                                     {
                                         hubfound = true;
                                         break;
                                     }
                                 }
                                 // and that the other one is the fingerprint
-                                foreach (var chph in fpDevices)
+                                foreach (var vidPid in fpDevices)
                                 {
-                                    if (x.Contains("VID_" + chph.VID) && x.Contains("PID_" + chph.PID))
+                                    if (x.Contains("VID_" + vidPid.VID) && x.Contains("PID_" + vidPid.PID))
                                     {
                                         // needed this to create the garnerixmainlistviewitem
                                         FPdev = new Mx5UsbDevice();
-                                        FPdev.Pid = Convert.ToInt32(chph.PID, 16);
-                                        FPdev.Vid = Convert.ToInt32(chph.VID, 16);
+                                        FPdev.Pid = Convert.ToInt32(vidPid.PID, 16);
+                                        FPdev.Vid = Convert.ToInt32(vidPid.VID, 16);
                                         FingerprintFound = true;
                                         break;
                                     }
