@@ -74,9 +74,9 @@ namespace Mx5Manager.Mx5DeviceManagment
                 if (PortName != string.Empty && PortName.Contains("COM") == true)
                 {
                     // "系统处理通道(COM22)"
-                    int SoltIdx = PortName.IndexOf("(") + 1;
+                    int StartIdx = PortName.IndexOf("(") + 1;
                     int EndIdx = PortName.IndexOf(")");
-                    SerialPort port = GlobalSerialPorts.GlobalSerialPort.GetSerialPort(EndIdx > SoltIdx ? PortName.Substring(SoltIdx, EndIdx - SoltIdx) : PortName);
+                    SerialPort port = GlobalSerialPorts.GlobalSerialPort.GetSerialPort(EndIdx > StartIdx ? PortName.Substring(StartIdx, EndIdx - StartIdx) : PortName);
                     if (port != null && port.IsOpen)
                     {
                         port.DiscardInBuffer();
@@ -98,9 +98,9 @@ namespace Mx5Manager.Mx5DeviceManagment
                 if (PortName != string.Empty && PortName.Contains("COM") == true)
                 {
                     // "系统处理通道(COM22)"
-                    int SoltIdx = PortName.IndexOf("(") + 1;
+                    int StartIdx = PortName.IndexOf("(") + 1;
                     int EndIdx = PortName.IndexOf(")");
-                    SerialPort port = GlobalSerialPorts.GlobalSerialPort.GetSerialPort(EndIdx > SoltIdx ? PortName.Substring(SoltIdx, EndIdx - SoltIdx) : PortName);
+                    SerialPort port = GlobalSerialPorts.GlobalSerialPort.GetSerialPort(EndIdx > StartIdx ? PortName.Substring(StartIdx, EndIdx - StartIdx) : PortName);
                     if (port != null && port.IsOpen)
                     {
                         port.DiscardInBuffer();
