@@ -47,10 +47,10 @@ namespace GarneRix
                     // bytes. With neither, the filter is empty and the plain FMD filter is shown.
                     return "-" + UTF8Encoding.UTF8.GetString(hwid.HWID) + "-";
                 }
-                byte[] asset = CliClient.RetrieveHwId();
-                if (asset != null && asset.Length >= 6)
+                byte[] rawHwId = CliClient.RetrieveHwId();
+                if (rawHwId != null && rawHwId.Length >= 6)
                 {
-                    return "-" + UTF8Encoding.UTF8.GetString(asset, 2, 4) + "-";
+                    return "-" + UTF8Encoding.UTF8.GetString(rawHwId, 2, 4) + "-";
                 }
                 return string.Empty;
             }
