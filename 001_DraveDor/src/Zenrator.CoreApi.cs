@@ -641,14 +641,14 @@ namespace DraveDor
             {
                 {
                     //Delete
-                    UInt16 numWrited = 0;
+                    UInt16 profileCount = 0;
                     Mx5BL3Profile profile = null;
                     if( Master.ReadProfile( (byte)0,
-                        (byte)0, ref numWrited, out profile ) )
+                        (byte)0, ref profileCount, out profile ) )
                     {
                         // Indexes are read after earlier deletions within the same loop, so the
                         // device-side numbering may shift while it runs.
-                        for( UInt16 index = 0; index < numWrited; index++ )
+                        for( UInt16 index = 0; index < profileCount; index++ )
                         {
                             if( Master.ReadProfile(
                                 (byte)0,
@@ -712,12 +712,12 @@ namespace DraveDor
             {
                 {
                     //Delete
-                    UInt16 numWrited = 0;
+                    UInt16 profileCount = 0;
                     Mx5BL3Profile profile = null;
                     if( Master.ReadProfile( (byte)1,
-                        (byte)0, ref numWrited, out profile ) )
+                        (byte)0, ref profileCount, out profile ) )
                     {
-                        for( UInt16 index = 0; index < numWrited; index++ )
+                        for( UInt16 index = 0; index < profileCount; index++ )
                         {
                             if( Master.ReadProfile(
                                 (byte)1,
@@ -851,12 +851,12 @@ namespace DraveDor
         {
             byte[] file_buffer = null;
 
-            UInt16 numWrited = 0;
+            UInt16 profileCount = 0;
             Mx5BL3Profile Profile = null;
             if( Master.ReadProfile( file, 
-                (byte)0, ref numWrited, out Profile ) )
+                (byte)0, ref profileCount, out Profile ) )
             {
-                for( UInt16 index = 0; index < numWrited; index++ )
+                for( UInt16 index = 0; index < profileCount; index++ )
                 {
                     if(Master.ReadProfile( 
                         file, (byte)1, ref index, out Profile )
