@@ -46,10 +46,10 @@ namespace GarneRix
                     {
                         EmSettingUi.UpdateUI(emPadding);
                     }
-                    Mx5SettingEmDump emWaveChar = (Mx5SettingEmDump)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5311, 0));
-                    if (emWaveChar != null)
+                    Mx5SettingEmDump emDump = (Mx5SettingEmDump)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5311, 0));
+                    if (emDump != null)
                     {
-                        EmSettingUi.UpdateUI(emWaveChar);
+                        EmSettingUi.UpdateUI(emDump);
                     }
                     Mx5SettingEmOps emOps = (Mx5SettingEmOps)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5310, 0));
                     if (emOps != null)
