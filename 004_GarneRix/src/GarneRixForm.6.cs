@@ -16,7 +16,7 @@ using System.Collections.Concurrent;
 namespace GarneRix {
 	public partial class GarneRixForm : Form {
 
-		private void InitializeComponent2() {
+		private void CreateSettingUIs() {
 			// Both module pages share the same save, quick-settings and get buttons. The trailing
 			// arguments are passed as null.
 			ModuleSettingUI1 = new ModuleSettingUI(XmlConfig, ModuleTabPage_1, DeviceTabControl,

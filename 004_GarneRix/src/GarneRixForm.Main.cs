@@ -92,7 +92,7 @@ namespace GarneRix
             copyright = FileVersionInfo.GetVersionInfo(typeof(GarneRixForm).Assembly.Location).LegalCopyright;
 
             InitializeComponent();
-            InitializeComponent2();
+            CreateSettingUIs();
 
             // Device images are keyed by file name, as the configuration names them.
             if (Directory.Exists("images"))
