@@ -490,7 +490,7 @@ namespace GarneRix
                 }
             }
 
-            public void UpdateUI_General2()
+            public void UpdateUI_GeneralWithoutBarcode()
             {
                 CardSlotSensorCheckBox.Enabled = false;
                 ExternalTriggerButtonCheckBox.Enabled = false;

@@ -485,7 +485,7 @@ namespace GarneRix
                     {
                         ModuleSettingUI1.InitUI();
                         ModuleSettingUI1.InitMsrUI();
-                        if (ModuleSettingUI1.BarcodeTabPagePresent) { ModuleSettingUI1.InitBarcodeUI(); } else { ModuleSettingUI1.UpdateUI_General2(); }
+                        if (ModuleSettingUI1.BarcodeTabPagePresent) { ModuleSettingUI1.InitBarcodeUI(); } else { ModuleSettingUI1.UpdateUI_GeneralWithoutBarcode(); }
                         if (ModuleSettingUI1.RfidTabPagePresent) { ModuleSettingUI1.InitRfidUI(); }
                         if (ModuleSettingUI1.EmTabPagePresent) { ModuleSettingUI1.InitEmUI(); }
                     }
@@ -508,7 +508,7 @@ namespace GarneRix
                     {
                         ModuleSettingUI2.InitUI();
                         ModuleSettingUI2.InitMsrUI();
-                        if (ModuleSettingUI2.BarcodeTabPagePresent) { ModuleSettingUI2.InitBarcodeUI(); } else { ModuleSettingUI2.UpdateUI_General2();}
+                        if (ModuleSettingUI2.BarcodeTabPagePresent) { ModuleSettingUI2.InitBarcodeUI(); } else { ModuleSettingUI2.UpdateUI_GeneralWithoutBarcode();}
                         if (ModuleSettingUI2.RfidTabPagePresent) { ModuleSettingUI2.InitRfidUI(); }
                         if (ModuleSettingUI2.EmTabPagePresent) { ModuleSettingUI2.InitEmUI(); }
                     }

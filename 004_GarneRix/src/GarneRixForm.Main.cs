@@ -432,7 +432,7 @@ namespace GarneRix
             }
             else
             {
-                Module.UpdateUI_General2();
+                Module.UpdateUI_GeneralWithoutBarcode();
             }
             if (Module.SetupRfidUI(ref RfidSettingUi))
             {
