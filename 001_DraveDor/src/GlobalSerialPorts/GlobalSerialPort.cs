@@ -18,7 +18,7 @@ namespace DraveDor.GlobalSerialPorts
         #region Private Members
 
         static Dictionary<string, SerialPort> Ports;
-        private const int BAUDE_115200 = 115200;
+        private const int BAUD_115200 = 115200;
         #endregion
 
         #region Public Methods
@@ -30,13 +30,13 @@ namespace DraveDor.GlobalSerialPorts
         /// <returns></returns>
         public static bool CreatePort(string comName)
         {
-            return CreatePort(comName, BAUDE_115200);
+            return CreatePort(comName, BAUD_115200);
         }
 
         /// <summary>
         /// If a port is already registered this returns true without applying the new baud rate.
         /// </summary>
-        public static bool CreatePort(string comName, int baudeRate)
+        public static bool CreatePort(string comName, int baudRate)
         {
             // create port for port manager
             if (Ports == null) 
@@ -46,7 +46,7 @@ namespace DraveDor.GlobalSerialPorts
 
             if (!Ports.ContainsKey(comName))
             {
-                SerialPort newPort = OpenSerialPort(comName, baudeRate);
+                SerialPort newPort = OpenSerialPort(comName, baudRate);
 
                 if (newPort != null)
                 {
@@ -64,7 +64,7 @@ namespace DraveDor.GlobalSerialPorts
         /// Up to 3 attempts with a 500 ms pause after each failure; returns null only after the
         /// third failure.
         /// </summary>
-        private static SerialPort OpenSerialPort(string comName, int baudeRate)
+        private static SerialPort OpenSerialPort(string comName, int baudRate)
         {
             SerialPort port = null;
             for (int i = 0; i < 3; ++i)     //Try max 3 times
@@ -73,7 +73,7 @@ namespace DraveDor.GlobalSerialPorts
                 {
                     port = new SerialPort(comName);
 
-                    port.BaudRate = baudeRate;
+                    port.BaudRate = baudRate;
                     port.Parity = Parity.None;
                     port.StopBits = StopBits.One;
                     port.DataBits = 8;
