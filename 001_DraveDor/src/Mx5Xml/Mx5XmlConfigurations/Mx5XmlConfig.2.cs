@@ -926,26 +926,26 @@ namespace DraveDor.Mx5Xml.Mx5XmlConfigurations
                 return false;
             }
 
-            string HwdefConctenate = null;
+            string HwdefConcatenated = null;
             foreach (Mx5XmlConfigHardware mod in Modules)
             {
-                if (HwdefConctenate == null)
+                if (HwdefConcatenated == null)
                 {
-                    HwdefConctenate = mod.HARDWARE_ID;
+                    HwdefConcatenated = mod.HARDWARE_ID;
                 }
                 else
                 {
-                    HwdefConctenate = HwdefConctenate + "-" + mod.HARDWARE_ID;
+                    HwdefConcatenated = HwdefConcatenated + "-" + mod.HARDWARE_ID;
                 }
             }
             // This is null only if the list was empty, which was already rejected above. A module
             // with a null HARDWARE_ID leaves the string null only if it is the first entry.
-            if (HwdefConctenate == null)
+            if (HwdefConcatenated == null)
             {
                 return false;
             }
 
-            Mx5XmlConfigGroup CompareGroup = new Mx5XmlConfigGroup(HwdefConctenate);
+            Mx5XmlConfigGroup CompareGroup = new Mx5XmlConfigGroup(HwdefConcatenated);
 
             foreach (Mx5XmlConfigGroup grp in Groups)
             {
