@@ -20,9 +20,9 @@ namespace GarneRix
     {
         public partial class ModuleSettingUI
         {
-            #region 13.56 MHz
+            #region EM
             /// <summary>
-            /// Reloads the 13.56 MHz panel from the stored app settings. The function and channel
+            /// Reloads the EM (RFID-LF) panel from the stored app settings. The function and channel
             /// tables are applied first. Each optional setting (0x5314, 0x5315, 0x5311, 0x5310) is
             /// pushed only if present, and the final parameterless UpdateUI runs last.
             /// </summary>
