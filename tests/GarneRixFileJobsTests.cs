@@ -14,7 +14,7 @@ using Mx5Manager.Mx5Settings;
 using Xunit;
 using static GarneRixJobsTests;
 
-// Jobs 6-11 of the main window (firmware, settings file, quickset, debug, test, help/about),
+// The main window's firmware update, settings file, Quickset, Debug and Test tabs and Help/About,
 // through the form's own handlers, on the stand-in reader.
 [Collection("devices")]
 public class GarneRixFileJobsTests

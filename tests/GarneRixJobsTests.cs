@@ -5,7 +5,8 @@ using System.Windows.Forms;
 using GarneRix;
 using Xunit;
 
-// Jobs 1-5 and 12 of the main window, through the form's own handlers, on the stand-in reader.
+// The main window's device selection, settings tabs, reboot and factory reset, and plug/unplug
+// handling, through the form's own handlers, on the stand-in reader.
 [Collection("devices")]
 public class GarneRixJobsTests
 {

@@ -171,7 +171,7 @@ internal sealed class K9JForm : IDisposable
     }
 }
 
-// Job 7: a K9J unit's settings file (its four blocks and hardware ID) through the form's handlers.
+// A K9J unit's settings file (its four blocks and hardware ID) through the form's handlers.
 [Collection("devices")]
 public class SerialFileJobTests
 {
@@ -285,7 +285,8 @@ public class SerialTabJobTests
     }
 }
 
-// Jobs 2 and 3 and the Test and Developer tabs of a K9J unit, through the form's handlers.
+// Saving each settings tab, reading it back and the factory reset, and the Test and Developer tabs
+// of a K9J unit, through the form's handlers.
 [Collection("devices")]
 public class SerialJobTests
 {
