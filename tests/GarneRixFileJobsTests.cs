@@ -84,7 +84,7 @@ public class GarneRixFileJobsTests
     }
 
     [Fact]
-    public void Job6_FirmwareUpdateFromFmd()
+    public void FirmwareUpdateFromFmd()
     {
         GarneRixForm f = Open("FWU1");
         Click(f, "MainSelectButton_Click");
@@ -117,7 +117,7 @@ public class GarneRixFileJobsTests
     }
 
     [Fact]
-    public void Job6_ReactivateFirmware()
+    public void ReactivateFirmware()
     {
         GarneRixForm f = Open("FWU2");
         CydaNexUI ui = F<CydaNexUI>(f, "CliUi");
@@ -134,7 +134,7 @@ public class GarneRixFileJobsTests
     }
 
     [Fact]
-    public void Job7_SettingsFileSavedLoadedAndWritten()
+    public void SettingsFileSavedLoadedAndWritten()
     {
         GarneRixForm f = Open("SMD1");
         Click(f, "MainSettingsFileButton_Click");
@@ -180,7 +180,7 @@ public class GarneRixFileJobsTests
     }
 
     [Fact]
-    public void Job8_QuicksetShowsReaderDetails()
+    public void QuicksetShowsReaderDetails()
     {
         GarneRixForm f = Open("QCK1");
         Click(f, "MainQuicksetButton_Click");
@@ -206,7 +206,7 @@ public class GarneRixFileJobsTests
     }
 
     [Fact]
-    public void Job9_DebugTabGetsAndClearsProfiles()
+    public void DebugTabGetsAndClearsProfiles()
     {
         GarneRixForm f = Open("DBG1");
         Click(f, "MainSelectButton_Click");
@@ -225,7 +225,7 @@ public class GarneRixFileJobsTests
     }
 
     [Fact]
-    public void Job10_TestTabShowsChannelData()
+    public void TestTabShowsChannelData()
     {
         GarneRixForm f = Open("TST1");
         // MSR (function 2) sent to HID1 (port 19), the reader's interface 1 on channel 12.
@@ -264,7 +264,7 @@ public class GarneRixFileJobsTests
     }
 
     [Fact]
-    public void Job11_HelpOpensManual()
+    public void HelpOpensManual()
     {
         GarneRixForm f = Open("HLP1");
         TabControl main = F<TabControl>(f, "mainTabControl");
