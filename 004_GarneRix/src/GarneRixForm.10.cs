@@ -33,25 +33,25 @@ namespace GarneRix
                     EmSettingUi.UpdateClient(CliClient);
                     // The function (0x4200) and channel (0x4400) tables are passed without null
                     // checks. Handling a missing table is left to UpdateUI.
-                    Mx5SettingFn FN = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4200, 0));
-                    Mx5SettingCn CN = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4400, 0));
+                    Mx5SettingFn FN = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingFn.SETTING_ID, Mx5SettingFn.SETTING_NO));
+                    Mx5SettingCn CN = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingCn.SETTING_ID, Mx5SettingCn.SETTING_NO));
                     EmSettingUi.UpdateUI(FN, CN);
-                    Mx5SettingEmDataFormat emDataFormat = (Mx5SettingEmDataFormat)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5314, 0));
+                    Mx5SettingEmDataFormat emDataFormat = (Mx5SettingEmDataFormat)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingEmDataFormat.SETTING_ID, Mx5SettingEmDataFormat.SETTING_NO));
                     if (emDataFormat != null) 
                     { 
                         EmSettingUi.UpdateUI(emDataFormat);    
                     }
-                    Mx5SettingEmDataPadding emPadding = (Mx5SettingEmDataPadding)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5315, 0));
+                    Mx5SettingEmDataPadding emPadding = (Mx5SettingEmDataPadding)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingEmDataPadding.SETTING_ID, Mx5SettingEmDataPadding.SETTING_NO));
                     if (emPadding != null)
                     {
                         EmSettingUi.UpdateUI(emPadding);
                     }
-                    Mx5SettingEmDump emDump = (Mx5SettingEmDump)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5311, 0));
+                    Mx5SettingEmDump emDump = (Mx5SettingEmDump)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingEmDump.SETTING_ID, Mx5SettingEmDump.SETTING_NO));
                     if (emDump != null)
                     {
                         EmSettingUi.UpdateUI(emDump);
                     }
-                    Mx5SettingEmOps emOps = (Mx5SettingEmOps)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5310, 0));
+                    Mx5SettingEmOps emOps = (Mx5SettingEmOps)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingEmOps.SETTING_ID, Mx5SettingEmOps.SETTING_NO));
                     if (emOps != null)
                     {
                         EmSettingUi.UpdateUI(emOps);
@@ -77,7 +77,7 @@ namespace GarneRix
             /// </summary>
             public bool SetupScUI(ref ScSettingUI ScSettingUi)
             {
-                Mx5SettingScConf scConf = (Mx5SettingScConf)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5500, 0));
+                Mx5SettingScConf scConf = (Mx5SettingScConf)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingScConf.SETTING_ID, Mx5SettingScConf.SETTING_NO));
                 if (scConf != null)
                 {
                     this.ScSettingUi = ScSettingUi;
@@ -92,10 +92,10 @@ namespace GarneRix
             {
                 if (ScSettingUi != null)
                 {
-                    Mx5SettingFn FN = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4200, 0));
-                    Mx5SettingCn CN = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4400, 0));
+                    Mx5SettingFn FN = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingFn.SETTING_ID, Mx5SettingFn.SETTING_NO));
+                    Mx5SettingCn CN = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingCn.SETTING_ID, Mx5SettingCn.SETTING_NO));
                     ScSettingUi.UpdateUI(FN, CN);
-                    Mx5SettingScConf scConf = (Mx5SettingScConf)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5500, 0));
+                    Mx5SettingScConf scConf = (Mx5SettingScConf)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingScConf.SETTING_ID, Mx5SettingScConf.SETTING_NO));
                     if (scConf != null)
                     {
                         ScSettingUi.UpdateUI(scConf);                        
@@ -428,7 +428,7 @@ namespace GarneRix
 
             private void UpdateUI_LedOnCheckBox()
             {
-                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5001, 0));
+                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingPeriphrals.SETTING_ID, Mx5SettingPeriphrals.SETTING_NO));
                 // These single-field helpers do not null-check setting 0x5001, unlike
                 // UpdateUI_General.
                 LedOnCheckBox.Checked = S.LED_ENABLED;
@@ -436,13 +436,13 @@ namespace GarneRix
 
             private void UpdateUI_SoundOnCheckBox()
             {
-                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5001, 0));
+                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingPeriphrals.SETTING_ID, Mx5SettingPeriphrals.SETTING_NO));
                 SoundOnCheckBox.Checked = S.BEEP_ENABLED;
             }
 
             private void UpdateUI_CardSlotSensorCheckBox()
             {
-                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5001, 0));
+                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingPeriphrals.SETTING_ID, Mx5SettingPeriphrals.SETTING_NO));
                 CardSlotSensorCheckBox.Checked = S.SENSOR_ENABLED;
             }
 
@@ -455,13 +455,13 @@ namespace GarneRix
 
             private void UpdateUI_ExternalTriggerButtonCheckBox()
             {
-                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5001, 0));
+                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingPeriphrals.SETTING_ID, Mx5SettingPeriphrals.SETTING_NO));
                 ExternalTriggerButtonCheckBox.Checked = S.BUTTON_ENABLED;
             }
 
             private void UpdateUI_General()
             {
-                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5001, 0));
+                Mx5SettingPeriphrals S = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingPeriphrals.SETTING_ID, Mx5SettingPeriphrals.SETTING_NO));
                 // When the peripherals setting is absent, the controls are cleared and disabled.
                 // The add-on cable box is not touched in that case.
                 if (S != null)
@@ -514,7 +514,7 @@ namespace GarneRix
             }
             private void UpdateUI_CharacterCase()
             {
-                Mx5SettingCharCase S = (Mx5SettingCharCase)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5102, 0));
+                Mx5SettingCharCase S = (Mx5SettingCharCase)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingCharCase.SETTING_ID, Mx5SettingCharCase.SETTING_NO));
                 if (S != null)
                 {
                     // CASE 0 means as-is, 1 upper and 2 lower. Any other value unchecks all three
@@ -541,9 +541,9 @@ namespace GarneRix
                 // other value leaves the label unchanged.
                 if (CliClient.DEVICE_TYPE == 1)
                 {
-                    Mx5SettingFn FN = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4200, 0));
-                    Mx5SettingCn CN = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4400, 0));
-                    Mx5SettingIf IF = (Mx5SettingIf)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4300, 0));
+                    Mx5SettingFn FN = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingFn.SETTING_ID, Mx5SettingFn.SETTING_NO));
+                    Mx5SettingCn CN = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingCn.SETTING_ID, Mx5SettingCn.SETTING_NO));
+                    Mx5SettingIf IF = (Mx5SettingIf)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingIf.SETTING_ID, Mx5SettingIf.SETTING_NO));
                     if (FN != null)
                     {
                         // The label is appended to, not replaced, so it must be cleared beforehand
@@ -621,7 +621,7 @@ namespace GarneRix
                         FNCNIFString = FN.NAME + ": " + IF.NAME;
 
                         String ExtraString = String.Empty;
-                        Mx5SettingVidPid vidpids = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4100, 0));
+                        Mx5SettingVidPid vidpids = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID, Mx5SettingVidPid.SETTING_NO));
                         if (vidpids != null)
                         {
                             // Only ports 4, 5 and 15 get a COM port suffix, and only when the
@@ -629,7 +629,7 @@ namespace GarneRix
                             // interface".
                             if (IF.PORT == 4 || IF.PORT == 5 || IF.PORT == 15)
                             {
-                                Mx5SettingAppId AppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
+                                Mx5SettingAppId AppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO));
                                 Mx5UID M_Version = (AppId != null) ? new Mx5UID(AppId.APPID) : default(Mx5UID);
                                 // Firmware with M of 3 or more puts the port 4 interface at
                                 // interface number 0, so the XML lookup is skipped in that case.
@@ -708,10 +708,10 @@ namespace GarneRix
                 }
                 else
                 {
-                    Mx5SettingAppId A = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
+                    Mx5SettingAppId A = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO));
                     if (A != null)
                     {
-                        Mx5SettingHwId H = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x1001, 0));
+                        Mx5SettingHwId H = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingHwId.SETTING_ID, Mx5SettingHwId.SETTING_NO));
                         if (H != null)
                         {
                             Mx5VidPid SelectedChannel = (Mx5VidPid)UsbChannelSelectorComboBox.SelectedItem;
@@ -720,7 +720,7 @@ namespace GarneRix
                                 String[] descriptions = XmlConfig.GetChannelDescriptions(A.APPID, H.HWID, SelectedChannel.VIDPID);
                                 if (descriptions != null)
                                 {
-                                    Mx5SettingVidPid VidpidSetting = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4100, 0));
+                                    Mx5SettingVidPid VidpidSetting = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID, Mx5SettingVidPid.SETTING_NO));
                                     // FicManager is dereferenced here without a null check, so
                                     // this branch relies on FicManager being set whenever
                                     // SrlProfile is null.
@@ -756,7 +756,7 @@ namespace GarneRix
                 {
                     UsbChannelSelectorComboBox.Items.Clear();
                     UsbChannelSelectorComboBox.Enabled = true;
-                    Mx5SettingHwId h = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x1001, 0));
+                    Mx5SettingHwId h = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingHwId.SETTING_ID, Mx5SettingHwId.SETTING_NO));
                     string name = XmlConfig.GetChannelName(FicManager.VIDPID);
                     if (name != null && name != string.Empty)
                     {
@@ -823,9 +823,9 @@ namespace GarneRix
             }
             private void UpdateUI_ModuleInformationLabel()
             {
-                Mx5SettingHwId Hwid = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x1001, 0));
-                Mx5SettingVidPid Vidpid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4100, 0));
-                Mx5SettingAppId Appid = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
+                Mx5SettingHwId Hwid = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingHwId.SETTING_ID, Mx5SettingHwId.SETTING_NO));
+                Mx5SettingVidPid Vidpid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID, Mx5SettingVidPid.SETTING_NO));
+                Mx5SettingAppId Appid = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO));
                 if (Hwid != null)
                 {
                     // The model name is looked up by hardware ID bytes first and by the client's

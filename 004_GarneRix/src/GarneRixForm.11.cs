@@ -544,7 +544,7 @@ namespace GarneRix
                     }
 
 
-                    Mx5SettingPeriphrals Inst = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5001));
+                    Mx5SettingPeriphrals Inst = (Mx5SettingPeriphrals)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingPeriphrals.SETTING_ID));
                     Inst.LED_ENABLED = LedOnCheckBox.Checked;
 					Inst.BEEP_ENABLED = SoundOnCheckBox.Checked;
 					Inst.EXTENDEDBEEP_ENABLED = ExtendedBeepCheckBox.Checked;
@@ -553,7 +553,7 @@ namespace GarneRix
 					Inst.CABLE_ENABLED = EnableAddOnCableCheckBox.Checked;
 					Inst.Refresh();
 
-					Mx5SettingCharCase Inst2 = (Mx5SettingCharCase)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5102));
+					Mx5SettingCharCase Inst2 = (Mx5SettingCharCase)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingCharCase.SETTING_ID));
 
 					// If no case radio button is checked, CASE keeps its previous value.
 					if (LowerRadioButton.Checked)
@@ -643,7 +643,7 @@ namespace GarneRix
 					// The choice is written to both the FicManager and the app setting, so the
 					// save uses the new VIDPID.
 					FicManager.VIDPID = newVidPid;
-					((Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4100))).Update(new Mx5SettingVidPid(FicManager.VIDPID));
+					((Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID))).Update(new Mx5SettingVidPid(FicManager.VIDPID));
 
 					UpdateSaveButton();
                     UpdateUI_ChannelInfoComboBox();
@@ -1111,7 +1111,7 @@ namespace GarneRix
 				}
 				else
 				{
-					Mx5SettingFn Fn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4200));
+					Mx5SettingFn Fn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingFn.SETTING_ID));
 
 					// A missing setting is skipped. The VIDPID setting below is not null-checked.
 					if (Fn != null)
@@ -1119,20 +1119,20 @@ namespace GarneRix
 						Fn.Update(FicManager.FN);
 					}
 
-					Mx5SettingCn Cn = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4400));
+					Mx5SettingCn Cn = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingCn.SETTING_ID));
 
 					if (Cn != null)
 					{
 						Cn.Update(FicManager.CN);
 					}
 
-					Mx5SettingIf If = (Mx5SettingIf)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4300));
+					Mx5SettingIf If = (Mx5SettingIf)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingIf.SETTING_ID));
 
 					if (If != null)
 					{
 						If.Update(FicManager.IF);
 					}
-					((Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4100))).Update(new Mx5SettingVidPid(FicManager.VIDPID));
+					((Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID))).Update(new Mx5SettingVidPid(FicManager.VIDPID));
 				}
 			}
 

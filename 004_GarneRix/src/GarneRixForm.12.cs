@@ -127,7 +127,7 @@ namespace GarneRix
                         // The function is fetched again by number so the write lands on the
                         // manager's own entry, which is then passed to the setting.
                         this.FicManager.FN.GetFn(Fn.FN).ENABLE = ChkBox.Checked;
-                        ((Mx5SettingFn)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(0x4200, 0))).Update(this.FicManager.FN);
+                        ((Mx5SettingFn)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingFn.SETTING_ID, Mx5SettingFn.SETTING_NO))).Update(this.FicManager.FN);
                     }
 
                     // Channel handling reads ChkBox.Checked, so it must run after the checkbox has
@@ -203,7 +203,7 @@ namespace GarneRix
                         if (Channel != null)
                         {
                             Cn.PORT = Channel.PORT;
-                            Mx5SettingCn setting = (Mx5SettingCn)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(0x4400, 0));
+                            Mx5SettingCn setting = (Mx5SettingCn)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingCn.SETTING_ID, Mx5SettingCn.SETTING_NO));
                             setting.Update(FicManager.CN);
 
                             // Whichever function's channel was edited, the dump format is always
@@ -212,7 +212,7 @@ namespace GarneRix
                             Mx5Cn cn = setting.GetCn(2);
                             if (cn != null) 
                             {
-                                Mx5SettingMsrDump dump = (Mx5SettingMsrDump)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x5201, 0));
+                                Mx5SettingMsrDump dump = (Mx5SettingMsrDump)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingMsrDump.SETTING_ID, Mx5SettingMsrDump.SETTING_NO));
                                 if (dump != null)
                                 {
                                     // Function 2 on port 6 selects dump format 1, and every other

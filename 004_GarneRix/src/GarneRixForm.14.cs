@@ -413,14 +413,14 @@ namespace GarneRix
                         }
 
                         // Check if COM port is possible
-                        Mx5Settings.Mx5SettingVidPid vidpids = (Mx5Settings.Mx5SettingVidPid)Mx5Settings.Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(0x4100, 0));
+                        Mx5Settings.Mx5SettingVidPid vidpids = (Mx5Settings.Mx5SettingVidPid)Mx5Settings.Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(Mx5Settings.Mx5SettingVidPid.SETTING_ID, Mx5Settings.Mx5SettingVidPid.SETTING_NO));
 
                         if (vidpids != null)
                         {
                             byte intf = 0;
                             if (oif.PORT == 4 || oif.PORT == 5 || oif.PORT == 15)
                             {
-                                Mx5Settings.Mx5SettingAppId applicationid = (Mx5Settings.Mx5SettingAppId)Mx5Settings.Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
+                                Mx5Settings.Mx5SettingAppId applicationid = (Mx5Settings.Mx5SettingAppId)Mx5Settings.Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(Mx5Settings.Mx5SettingAppId.SETTING_ID, Mx5Settings.Mx5SettingAppId.SETTING_NO));
                                 // For M of 3 or more on port 4, interface 0 is used directly
                                 // instead of the XML lookup by VID/PID and channel name.
                                 if (applicationid != null && new Mx5UID(applicationid.APPID).M >= 3 && oif.PORT == 4)

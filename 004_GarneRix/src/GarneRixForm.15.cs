@@ -724,9 +724,9 @@ namespace GarneRix {
 
                 // Reads the function table, the connection table and the application id from the
                 // app settings. Each is cast to its specific setting type.
-                Mx5SettingFn fn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4200, 0));
-                Mx5SettingCn cn = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4400, 0));
-                Mx5SettingAppId appId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
+                Mx5SettingFn fn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingFn.SETTING_ID, Mx5SettingFn.SETTING_NO));
+                Mx5SettingCn cn = (Mx5SettingCn)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingCn.SETTING_ID, Mx5SettingCn.SETTING_NO));
+                Mx5SettingAppId appId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO));
                 Mx5UID uid = new Mx5UID(appId != null ? appId.APPID : 0u);
                 UpdateUI(fn, cn, uid);
 

@@ -328,7 +328,7 @@ namespace GarneRix {
 				this.UpdateUiFlag = true;
 				// Only ids 0x5400 (first sequence) and 0x5401 (second sequence) are shown. Any
 				// other id changes no control, though the flag is still raised and lowered.
-				if (ReadSequence.ID == 0x5400) {
+				if (ReadSequence.ID == Mx5SettingBarcodeReadSequence.FIRST_READ_SEQ_SSID) {
 					this.BarcodeFirstReadSequenceCheckBox.Checked = true;
 					// The box is ticked and disabled, so the sequence is shown as present and
 					// cannot be switched off from here.
@@ -354,7 +354,7 @@ namespace GarneRix {
 						ReadSequence.DELAY <= this.BarcodeFirstReadSequenceTrackBar.Maximum) {
 						this.BarcodeFirstReadSequenceTrackBar.Value = (int)ReadSequence.DELAY;
 					}
-				} else if (ReadSequence.ID == 0x5401) {
+				} else if (ReadSequence.ID == Mx5SettingBarcodeReadSequence.SECOND_READ_SEQ_SSID) {
 					this.BarcodeSecondReadSequenceCheckBox.Checked = true;
 					this.BarcodeSecondReadSequenceCheckBox.Enabled = false;
 					this.SecondReadSequence = ReadSequence;
@@ -479,7 +479,7 @@ namespace GarneRix {
 
 						// If the 0x4100 setting is absent, the label keeps the bare interface
 						// name.
-						Mx5SettingVidPid vidpid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey((ushort)0x4100, (ushort)0x0000));
+						Mx5SettingVidPid vidpid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID, Mx5SettingVidPid.SETTING_NO));
 						if (vidpid != null)
 						{
 							// Only the low 16 bits of VIDPID take part in the lookup key.
@@ -488,7 +488,7 @@ namespace GarneRix {
 							// ports show just the interface name.
 							if (If.PORT == (byte)4 || If.PORT == (byte)5 || If.PORT == (byte)15)
 							{
-								Mx5SettingAppId appid = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey((ushort)0x4000, (ushort)0x0000));
+								Mx5SettingAppId appid = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO));
 								DraveDor.Mx5UID mx5UID = new DraveDor.Mx5UID(appid != null ? appid.APPID : 0u);
 								// On ports 4, 5 and 15 the COM port's interface number has two
 								// sources. When the application id's M is 3 or more and the port

@@ -24,7 +24,7 @@ namespace GarneRix
                 {
                     // The flasher counters are read from application settings under key 0x4F00/0.
                     // If the setting is absent, the panel is left as it is.
-                    Mx5SettingFlasherCounters flasher = (Mx5SettingFlasherCounters)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(0x4F00, 0));
+                    Mx5SettingFlasherCounters flasher = (Mx5SettingFlasherCounters)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingFlasherCounters.SETTING_ID, Mx5SettingFlasherCounters.SETTING_NO));
                     if (flasher != null)
                     {
                         FlasherSettingUi.UpdateUI(flasher);
@@ -39,7 +39,7 @@ namespace GarneRix
 
             public string GetBrowseFilterString()
             {
-                Mx5SettingHwId hwid = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(CliClient.SYSSETTINGS, new Mx5SettingKey(0x1001, 0));
+                Mx5SettingHwId hwid = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(CliClient.SYSSETTINGS, new Mx5SettingKey(Mx5SettingHwId.SETTING_ID, Mx5SettingHwId.SETTING_NO));
                 if (hwid != null)
                 {
                     // The HWID setting is used first to build the filter. If it is absent, bytes

@@ -355,7 +355,7 @@ namespace GarneRix
                 {
                     if (Module.DEVICE_TYPE == 1)
                     {
-                        var TempHWID = (Mx5Manager.Mx5Settings.Mx5SettingHwId)Mx5Manager.Mx5Settings.Mx5SettingFactory.GetSetting(Module.SYSSETTINGS, new Mx5Manager.Mx5Settings.Mx5SettingKey(0x1001, 0x0000));
+                        var TempHWID = (Mx5Manager.Mx5Settings.Mx5SettingHwId)Mx5Manager.Mx5Settings.Mx5SettingFactory.GetSetting(Module.SYSSETTINGS, new Mx5Manager.Mx5Settings.Mx5SettingKey(Mx5Manager.Mx5Settings.Mx5SettingHwId.SETTING_ID, Mx5Manager.Mx5Settings.Mx5SettingHwId.SETTING_NO));
 
                         byte[] HWIDsys = null;
                         byte[] HWIDapp = null;
@@ -568,7 +568,7 @@ namespace GarneRix
                     if (Module != null)
                     {
                         if ((Mx5Manager.Mx5Settings.Mx5SettingQuickSet)Mx5Manager.Mx5Settings.Mx5SettingFactory.
-                            GetSetting(Module.APPSETTINGS,new Mx5Manager.Mx5Settings.Mx5SettingKey(0x5480,0))
+                            GetSetting(Module.APPSETTINGS,new Mx5Manager.Mx5Settings.Mx5SettingKey(Mx5Manager.Mx5Settings.Mx5SettingQuickSet.SETTING_ID,Mx5Manager.Mx5Settings.Mx5SettingQuickSet.SETTING_NO))
                             == Mx5Manager.Mx5Settings.Mx5SettingQuickSet.Disable)
                         {
                             btnQuickSettings.Visible = false;

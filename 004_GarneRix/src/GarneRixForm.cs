@@ -428,11 +428,11 @@ namespace GarneRix
                     // Setting keys: 0x4200 is the function list, 0x1001 is the hardware ID, 0x4100
                     // is VID/PID and 0x4000 is the app ID. The cast throws if the factory returns
                     // a different setting type.
-                    Mx5SettingFn settingFn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(0x4200, 0));
-                    Mx5SettingBl3Id settingBl3IdTest = (Mx5SettingBl3Id)Mx5SettingFactory.GetSetting(client.SYSSETTINGS, new Mx5SettingKey(0x3000, 0));
-                    Mx5SettingHwId settingHwId = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(client.SYSSETTINGS, new Mx5SettingKey(0x1001, 0));
-                    Mx5SettingVidPid settingVidPid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(0x4100, 0));
-                    Mx5SettingAppId settingAppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(0x4000, 0));
+                    Mx5SettingFn settingFn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(Mx5SettingFn.SETTING_ID, Mx5SettingFn.SETTING_NO));
+                    Mx5SettingBl3Id settingBl3IdTest = (Mx5SettingBl3Id)Mx5SettingFactory.GetSetting(client.SYSSETTINGS, new Mx5SettingKey(Mx5SettingBl3Id.SETTING_ID, Mx5SettingBl3Id.SETTING_NO));
+                    Mx5SettingHwId settingHwId = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(client.SYSSETTINGS, new Mx5SettingKey(Mx5SettingHwId.SETTING_ID, Mx5SettingHwId.SETTING_NO));
+                    Mx5SettingVidPid settingVidPid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID, Mx5SettingVidPid.SETTING_NO));
+                    Mx5SettingAppId settingAppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(client.APPSETTINGS, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO));
         
                     Mx5Fn rfidRWFn = null;
                     if (settingFn != null)
@@ -528,12 +528,12 @@ namespace GarneRix
                 // Only devices with function 3 fill in the quick-setup labels. With two such
                 // devices, the last one wins.
                 List<Mx5Setting> appSettings = Mx5SettingFactory.File2Settings(client.RetrieveAppFile());
-                Mx5SettingFn settingFn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(0x4200, 0));
+                Mx5SettingFn settingFn = (Mx5SettingFn)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(Mx5SettingFn.SETTING_ID, Mx5SettingFn.SETTING_NO));
                 if (settingFn != null && settingFn.GetFn(3) != null)
                 {
-                    Mx5SettingHwId settingHwId = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(client.SYSSETTINGS, new Mx5SettingKey(0x1001, 0));
-                    Mx5SettingVidPid settingVidPid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(0x4100, 0));
-                    Mx5SettingAppId settingAppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(0x4000, 0));
+                    Mx5SettingHwId settingHwId = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(client.SYSSETTINGS, new Mx5SettingKey(Mx5SettingHwId.SETTING_ID, Mx5SettingHwId.SETTING_NO));
+                    Mx5SettingVidPid settingVidPid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID, Mx5SettingVidPid.SETTING_NO));
+                    Mx5SettingAppId settingAppId = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(appSettings, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO));
 
                     if (settingHwId == null)
                     {

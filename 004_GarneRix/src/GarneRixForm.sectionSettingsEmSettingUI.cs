@@ -272,7 +272,7 @@ namespace GarneRix
 
                         // The COM port suffix is added only when the 0x4100 VID/PID setting exists
                         // and the port is one of the three listed types.
-                        Mx5SettingVidPid vidPid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey((ushort)0x4100, (ushort)0));
+                        Mx5SettingVidPid vidPid = (Mx5SettingVidPid)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID, Mx5SettingVidPid.SETTING_NO));
                         if (vidPid != null)
                         {
                             if ((emIf.PORT == (byte)Mx5PortType.K9JHID) || (emIf.PORT == (byte)Mx5PortType.K9JBLK) || (emIf.PORT == (byte)Mx5PortType.MSDRV))
@@ -280,7 +280,7 @@ namespace GarneRix
                                 // Interface 0 is used when the UID M value is 3 or more on K9JHID;
                                 // otherwise the index comes from the config using the low 16 bits
                                 // of VID/PID as four hex digits.
-                                byte emIdx = ((Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey((ushort)0x4000, (ushort)0)) is Mx5SettingAppId emAppId && new Mx5UID(emAppId.APPID).M >= 3 && (emIf.PORT == (byte)Mx5PortType.K9JHID)) ? (byte)0 : XmlConfig.GetInterfaceNumber(((uint)vidPid.VIDPID & (uint)0xFFFF).ToString("X4"), emIf.NAME));
+                                byte emIdx = ((Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO)) is Mx5SettingAppId emAppId && new Mx5UID(emAppId.APPID).M >= 3 && (emIf.PORT == (byte)Mx5PortType.K9JHID)) ? (byte)0 : XmlConfig.GetInterfaceNumber(((uint)vidPid.VIDPID & (uint)0xFFFF).ToString("X4"), emIf.NAME));
                                 string emComName = CliClient.GetComPortName(emIdx);
                                 if (!string.IsNullOrEmpty(emComName))
                                 {

@@ -61,7 +61,7 @@ namespace GarneRix
                         MsrChannelLabel.Text = port.NAME;
 
                         //Check for COM port addition
-                        Mx5Settings.Mx5SettingVidPid vidpid = (Mx5Settings.Mx5SettingVidPid)Mx5Settings.Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5Settings.Mx5SettingKey(0x4100, 0));
+                        Mx5Settings.Mx5SettingVidPid vidpid = (Mx5Settings.Mx5SettingVidPid)Mx5Settings.Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5Settings.Mx5SettingKey(Mx5Settings.Mx5SettingVidPid.SETTING_ID, Mx5Settings.Mx5SettingVidPid.SETTING_NO));
 
                         // Without the VID/PID setting there is nothing to look up an interface
                         // number with, so the label stays as the bare port name.
@@ -74,7 +74,7 @@ namespace GarneRix
                                 byte comport_if_num;
                                 // When the UID's M field is 3 or more and the port is 4, interface
                                 // 0 is used directly instead of the XML lookup.
-                                if ((Mx5Settings.Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5Settings.Mx5SettingKey(0x4000, 0)) is Mx5Settings.Mx5SettingAppId appId && new Mx5UID(appId.APPID).M >= 3u) && 
+                                if ((Mx5Settings.Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5Settings.Mx5SettingKey(Mx5Settings.Mx5SettingAppId.SETTING_ID, Mx5Settings.Mx5SettingAppId.SETTING_NO)) is Mx5Settings.Mx5SettingAppId appId && new Mx5UID(appId.APPID).M >= 3u) && 
                                     (4 == port.PORT))
                                     comport_if_num = 0;
                                 else

@@ -283,8 +283,8 @@ namespace CydaNex.CydaNexService
             // Must be looked up before AppSettings is reset below, or the setting is lost.
             Mx5SettingHwId mx5SettingHwId = (Mx5SettingHwId)Mx5SettingFactory.GetSetting(this.AppSettings,
                                                                                         new Mx5SettingKey
-                                                                                            (0x1001,
-                                                                                             0x0000));
+                                                                                            (Mx5SettingHwId.SETTING_ID,
+                                                                                             Mx5SettingHwId.SETTING_NO));
             AppSettings = null;
             if (mx5SettingHwId != null)
             {
@@ -305,13 +305,13 @@ namespace CydaNex.CydaNexService
             Mx5SettingHwId mx5SettingHwId =
                 (Mx5SettingHwId)
                 Mx5SettingFactory.GetSetting(this.AppSettings,
-                                             new Mx5SettingKey(0x1001,
-                                                               0x0000));
+                                             new Mx5SettingKey(Mx5SettingHwId.SETTING_ID,
+                                                               Mx5SettingHwId.SETTING_NO));
             Mx5SettingVidPid mx5SettingVidPid =
                 (Mx5SettingVidPid)
                 Mx5SettingFactory.GetSetting(this.AppSettings,
-                                             new Mx5SettingKey(0x4100,
-                                                               0x0000));
+                                             new Mx5SettingKey(Mx5SettingVidPid.SETTING_ID,
+                                                               Mx5SettingVidPid.SETTING_NO));
 
             AppSettings = null;
             if (mx5SettingHwId != null)
@@ -349,8 +349,8 @@ namespace CydaNex.CydaNexService
                 Mx5SettingPeriphrals settings =
                     (Mx5SettingPeriphrals)
                     Mx5SettingFactory.GetSetting(this.AppSettings,
-                                                 new Mx5SettingKey(0x5001,
-                                                                   0x0000));
+                                                 new Mx5SettingKey(Mx5SettingPeriphrals.SETTING_ID,
+                                                                   Mx5SettingPeriphrals.SETTING_NO));
                 if (settings == null)
                     CliServer.FlashLED(oo);
                 else
