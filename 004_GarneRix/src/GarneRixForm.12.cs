@@ -19,11 +19,11 @@ namespace GarneRix
             /// </summary>
             public void UpdateFicManagerChannel_Msr(bool Dir)
             {
-                UpdateFicManagerChannel(FicManager.FN.GetFn(2), MsrCheckBox, MsrChannelComboBox, Dir);
+                UpdateFicManagerChannel(FicManager.FN.GetFn(Mx5Fn.MSR), MsrCheckBox, MsrChannelComboBox, Dir);
             }
             public void UpdateFicManagerEncryption_Msr(bool Dir)
             {
-                UpdateFicManagerEncryption(FicManager.FN.GetFn(2), MsrCheckBox, MsrChannelComboBox, Dir);
+                UpdateFicManagerEncryption(FicManager.FN.GetFn(Mx5Fn.MSR), MsrCheckBox, MsrChannelComboBox, Dir);
             }
 
             /// <summary>
@@ -33,77 +33,77 @@ namespace GarneRix
             /// </summary>
             public void UpdateFicManagerDevice_Rfid(bool Dir)
             {
-                UpdateFicManagerDevice(FicManager.FN.GetFn(5), RfidCheckBox, RfidChannelComboBox, Dir);
-                UpdateFicManagerDevice(FicManager.FN.GetFn(10), RfidCheckBox, RfidChannelComboBox, Dir);
-                UpdateFicManagerDevice(FicManager.FN.GetFn(11), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5Fn.R4UID), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5Fn.M2UID), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5Fn.M2RW), RfidCheckBox, RfidChannelComboBox, Dir);
             }
             /// <summary>
             /// This runs the same three-function sweep as the device method, for the channel only.
             /// </summary>
             public void UpdateFicManagerChannel_Rfid(bool Dir)
             {
-                UpdateFicManagerChannel(FicManager.FN.GetFn(5), RfidCheckBox, RfidChannelComboBox, Dir);
-                UpdateFicManagerChannel(FicManager.FN.GetFn(10), RfidCheckBox, RfidChannelComboBox, Dir);
-                UpdateFicManagerChannel(FicManager.FN.GetFn(11), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerChannel(FicManager.FN.GetFn(Mx5Fn.R4UID), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerChannel(FicManager.FN.GetFn(Mx5Fn.M2UID), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerChannel(FicManager.FN.GetFn(Mx5Fn.M2RW), RfidCheckBox, RfidChannelComboBox, Dir);
             }
             public void UpdateFicManagerEncryption_Rfid(bool Dir)
             {
-                UpdateFicManagerEncryption(FicManager.FN.GetFn(5), RfidCheckBox, RfidChannelComboBox, Dir);
-                UpdateFicManagerEncryption(FicManager.FN.GetFn(10), RfidCheckBox, RfidChannelComboBox, Dir);
-                UpdateFicManagerEncryption(FicManager.FN.GetFn(11), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerEncryption(FicManager.FN.GetFn(Mx5Fn.R4UID), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerEncryption(FicManager.FN.GetFn(Mx5Fn.M2UID), RfidCheckBox, RfidChannelComboBox, Dir);
+                UpdateFicManagerEncryption(FicManager.FN.GetFn(Mx5Fn.M2RW), RfidCheckBox, RfidChannelComboBox, Dir);
             }
 
 
             public void UpdateFicManagerDevice_Em(bool Dir)
             {
-                UpdateFicManagerDevice(FicManager.FN.GetFn(7), EmCheckBox, EmChannelComboBox, Dir);
+                UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5Fn.EMUID), EmCheckBox, EmChannelComboBox, Dir);
             }
             public void UpdateFicManagerChannel_Em(bool Dir)
             {
-                UpdateFicManagerChannel(FicManager.FN.GetFn(7), EmCheckBox, EmChannelComboBox, Dir);
+                UpdateFicManagerChannel(FicManager.FN.GetFn(Mx5Fn.EMUID), EmCheckBox, EmChannelComboBox, Dir);
             }
             public void UpdateFicManagerEncryption_Em(bool Dir)
             {
-                UpdateFicManagerEncryption(FicManager.FN.GetFn(7), EmCheckBox, EmChannelComboBox, Dir);
+                UpdateFicManagerEncryption(FicManager.FN.GetFn(Mx5Fn.EMUID), EmCheckBox, EmChannelComboBox, Dir);
             }
 
             public void UpdateFicManagerDevice_SmartCard(bool Dir)
             {
-                UpdateFicManagerDevice(FicManager.FN.GetFn(4), SmartCardCheckBox, SmartCardChannelComboBox, Dir);
+                UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5Fn.SCCCID), SmartCardCheckBox, SmartCardChannelComboBox, Dir);
             }
             public void UpdateFicManagerChannel_SmartCard(bool Dir)
             {
-                UpdateFicManagerChannel(FicManager.FN.GetFn(4), SmartCardCheckBox, SmartCardChannelComboBox, Dir);
+                UpdateFicManagerChannel(FicManager.FN.GetFn(Mx5Fn.SCCCID), SmartCardCheckBox, SmartCardChannelComboBox, Dir);
             }
             public void UpdateFicManagerEncryption_SmartCard(bool Dir)
             {
-                UpdateFicManagerEncryption(FicManager.FN.GetFn(4), SmartCardCheckBox, SmartCardChannelComboBox, Dir);
+                UpdateFicManagerEncryption(FicManager.FN.GetFn(Mx5Fn.SCCCID), SmartCardCheckBox, SmartCardChannelComboBox, Dir);
             }
 
             public void UpdateFicManagerDevice_IButton(bool Dir)
             {
-                UpdateFicManagerDevice(FicManager.FN.GetFn(14), IButtonCheckBox, IButtonChannelComboBox, Dir);
+                UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5Fn.IBUTTON), IButtonCheckBox, IButtonChannelComboBox, Dir);
             }
             public void UpdateFicManagerChannel_IButton(bool Dir)
             {
-                UpdateFicManagerChannel(FicManager.FN.GetFn(14), IButtonCheckBox, IButtonChannelComboBox, Dir);
+                UpdateFicManagerChannel(FicManager.FN.GetFn(Mx5Fn.IBUTTON), IButtonCheckBox, IButtonChannelComboBox, Dir);
             }
             public void UpdateFicManagerEncryption_IButton(bool Dir)
             {
-                UpdateFicManagerEncryption(FicManager.FN.GetFn(14), IButtonCheckBox, IButtonChannelComboBox, Dir);
+                UpdateFicManagerEncryption(FicManager.FN.GetFn(Mx5Fn.IBUTTON), IButtonCheckBox, IButtonChannelComboBox, Dir);
             }
 
             public void UpdateFicManagerDevice_Barcode(bool Dir)
             {
-                UpdateFicManagerDevice(FicManager.FN.GetFn(3), BarcodeCheckBox, BarcodeChannelComboBox, Dir);
+                UpdateFicManagerDevice(FicManager.FN.GetFn(Mx5Fn.BARCODE), BarcodeCheckBox, BarcodeChannelComboBox, Dir);
             }
             public void UpdateFicManagerChannel_Barcode(bool Dir)
             {
-                UpdateFicManagerChannel(FicManager.FN.GetFn(3), BarcodeCheckBox, BarcodeChannelComboBox, Dir);
+                UpdateFicManagerChannel(FicManager.FN.GetFn(Mx5Fn.BARCODE), BarcodeCheckBox, BarcodeChannelComboBox, Dir);
             }
             public void UpdateFicManagerEncryption_Barcode(bool Dir)
             {
-                UpdateFicManagerEncryption(FicManager.FN.GetFn(3), BarcodeCheckBox, BarcodeChannelComboBox, Dir);
+                UpdateFicManagerEncryption(FicManager.FN.GetFn(Mx5Fn.BARCODE), BarcodeCheckBox, BarcodeChannelComboBox, Dir);
             }
 
             /// <summary>
@@ -209,7 +209,7 @@ namespace GarneRix
                             // Whichever function's channel was edited, the dump format is always
                             // recomputed from function 2's channel, so it follows the Msr channel
                             // only.
-                            Mx5Cn cn = setting.GetCn(2);
+                            Mx5Cn cn = setting.GetCn(Mx5Fn.MSR);
                             if (cn != null) 
                             {
                                 Mx5SettingMsrDump dump = (Mx5SettingMsrDump)Mx5SettingFactory.GetSetting(CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingMsrDump.SETTING_ID, Mx5SettingMsrDump.SETTING_NO));

@@ -463,7 +463,7 @@ namespace GarneRix {
 				if (Fns != null && Cns != null) {
 					// Function and channel entry 3 are the ones this page reports. If that
 					// function is missing, both labels are blanked.
-					Mx5Fn Fn = Fns.GetFn((byte)3);
+					Mx5Fn Fn = Fns.GetFn(Mx5Fn.BARCODE);
 					if (Fn != null) {
 						if (Fn.ENABLE) {
 							this.BarcodeDeviceStatusLabel.Text = "Enabled";
@@ -473,7 +473,7 @@ namespace GarneRix {
 							this.BarcodeDeviceStatusLabel.ForeColor = Color.Red;
 						}
 
-						Mx5Cn Cn = Cns.GetCn((byte)3);
+						Mx5Cn Cn = Cns.GetCn(Mx5Fn.BARCODE);
 						Mx5If If = new Mx5If(Cn.PORT, Cn.CTRL, "");
 						this.BarcodeChannelLabel.Text = If.NAME;
 
