@@ -30,7 +30,7 @@ namespace GarneRix {
             /// </summary>
             private void setMI(SrlChannel channel, ref TestThreadData t) {
                 t.port = VRS1;
-                t.reportSize = 512;
+                t.reportSize = LONG_HID_REPORT_LENGTH;
             }
 
             /// <summary>
@@ -791,12 +791,12 @@ namespace GarneRix {
                         break;
                     case 4:
                         // Interface ports 4 and 5 map to VRS1 and VRS2.
-                        t.port = 1;
+                        t.port = VRS1;
                         t.reportSize = LONG_HID_REPORT_LENGTH;
                         t.portType = (int)Mx5PortTypes.MX5S_PORT_VRS;
                         break;
                     case 5:
-                        t.port = 3;
+                        t.port = VRS2;
                         t.reportSize = LONG_HID_REPORT_LENGTH;
                         t.portType = (int)Mx5PortTypes.MX5S_PORT_VRS;
                         break;
