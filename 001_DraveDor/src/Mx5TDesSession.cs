@@ -44,8 +44,7 @@ namespace DraveDor
                 {
                     return null;
                 }
-                Byte[] de_response = TDes.Decrypt( this.Master.RESPONSE, 1, this.Master.RESPONSE.Length - 1 );
-                return de_response;
+                return TDes.Decrypt( this.Master.RESPONSE, 1, this.Master.RESPONSE.Length - 1 );
             }
             return null;
         }

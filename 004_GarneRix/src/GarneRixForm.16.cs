@@ -601,8 +601,7 @@ namespace GarneRix
                     }
                     //Get BT Info
                     bluetoothEnabledLabel.Text = "YES";
-                    string btname = hidMaster.getBTName();
-                    myBTDeviceNameLabel.Text = btname;
+                    myBTDeviceNameLabel.Text = hidMaster.getBTName();
                     string mac = hidMaster.getMACAddress();
                     // An address shorter than 12 characters is treated as no paired device, and
                     // pairing mode is then disabled.

@@ -1110,8 +1110,7 @@ namespace GarneRix
         {
             if (e.ProgressPercentage == 1)
             {
-                string retString = (string)e.UserState;
-                RFIDDualAutoGetIDLabel.Text = retString;
+                RFIDDualAutoGetIDLabel.Text = (string)e.UserState;
                 RFIDDualAutoGetIDLabel.BackColor = Color.Blue;
                 RFIDDualAutoGetIDLabel.ForeColor = Color.White;
             }

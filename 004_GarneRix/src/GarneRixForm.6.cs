@@ -341,7 +341,7 @@ namespace GarneRix {
 						foreach (Mx5SettingBarcodeRegVal RegVal in ReadSequence.REGVALS) {
 							BarcodeSettingUiRegValCheckBox rvCheckBox = new BarcodeSettingUiRegValCheckBox(RegVal);
 							// A register is shown ticked exactly when its value is nonzero.
-							this.BarcodeFirstReadSequenceCheckedListBox.Items.Add(rvCheckBox, rvCheckBox.REGVAL.VAL != (byte)0);
+							this.BarcodeFirstReadSequenceCheckedListBox.Items.Add(rvCheckBox, rvCheckBox.REGVAL.VAL != 0);
 						}
 					}
 					this.BarcodeFirstReadSequenceCheckedListBox.DisplayMember = "Text";
@@ -352,7 +352,7 @@ namespace GarneRix {
 					// at its previous position.
 					if (ReadSequence.DELAY >= this.BarcodeFirstReadSequenceTrackBar.Minimum &&
 						ReadSequence.DELAY <= this.BarcodeFirstReadSequenceTrackBar.Maximum) {
-						this.BarcodeFirstReadSequenceTrackBar.Value = (int)ReadSequence.DELAY;
+						this.BarcodeFirstReadSequenceTrackBar.Value = ReadSequence.DELAY;
 					}
 				} else if (ReadSequence.ID == Mx5SettingBarcodeReadSequence.SECOND_READ_SEQ_SSID) {
 					this.BarcodeSecondReadSequenceCheckBox.Checked = true;
@@ -362,7 +362,7 @@ namespace GarneRix {
 					if (ReadSequence.REGVALS != null) {
 						foreach (Mx5SettingBarcodeRegVal RegVal in ReadSequence.REGVALS) {
 							BarcodeSettingUiRegValCheckBox rvCheckBox = new BarcodeSettingUiRegValCheckBox(RegVal);
-							this.BarcodeSecondReadSequenceCheckedListBox.Items.Add(rvCheckBox, rvCheckBox.REGVAL.VAL != (byte)0);
+							this.BarcodeSecondReadSequenceCheckedListBox.Items.Add(rvCheckBox, rvCheckBox.REGVAL.VAL != 0);
 						}
 					}
 					this.BarcodeSecondReadSequenceCheckedListBox.DisplayMember = "Text";
@@ -372,7 +372,7 @@ namespace GarneRix {
 					// value is written to the second bar.
 					if (ReadSequence.DELAY >= this.BarcodeFirstReadSequenceTrackBar.Minimum &&
 						ReadSequence.DELAY <= this.BarcodeFirstReadSequenceTrackBar.Maximum) {
-						this.BarcodeSecondReadSequenceTrackBar.Value = (int)ReadSequence.DELAY;
+						this.BarcodeSecondReadSequenceTrackBar.Value = ReadSequence.DELAY;
 					}
 				}
 				this.UpdateUiFlag = false;
@@ -486,7 +486,7 @@ namespace GarneRix {
 							long lvidpid = (vidpid.VIDPID & 0xFFFF);
 							// The COM port suffix is added only for ports 4, 5 and 15. All other
 							// ports show just the interface name.
-							if (If.PORT == (byte)4 || If.PORT == (byte)5 || If.PORT == (byte)15)
+							if (If.PORT == 4 || If.PORT == 5 || If.PORT == 15)
 							{
 								Mx5SettingAppId appid = (Mx5SettingAppId)Mx5SettingFactory.GetSetting(this.CliClient.APPSETTINGS, new Mx5SettingKey(Mx5SettingAppId.SETTING_ID, Mx5SettingAppId.SETTING_NO));
 								DraveDor.Mx5UID mx5UID = new DraveDor.Mx5UID(appid != null ? appid.APPID : 0u);
@@ -496,7 +496,7 @@ namespace GarneRix {
 								// the XML configuration by the masked id as four uppercase hex
 								// digits plus the interface name. For example, 0x08010A07 masked
 								// to 0x0A07 gives "0A07".
-								byte intf = (mx5UID.M >= (uint)3 && If.PORT == (byte)4) ? (byte)0 : GarneRixForm.XmlConfig.GetInterfaceNumber((lvidpid).ToString("X4"), If.NAME);
+								byte intf = (mx5UID.M >= 3 && If.PORT == 4) ? (byte)0 : GarneRixForm.XmlConfig.GetInterfaceNumber((lvidpid).ToString("X4"), If.NAME);
 								String com = this.CliClient.GetComPortName(intf);
 								if (!String.IsNullOrEmpty(com))
 								{

@@ -178,8 +178,7 @@ namespace GarneRix
                 // instruction.
                 for (int i = 0; i < 7; i++)
                 {
-                    int temp = i + 1;
-                    SrlRfidAlignShiftAdjustmentComboBox.Items.Add(temp.ToString());
+                    SrlRfidAlignShiftAdjustmentComboBox.Items.Add((i + 1).ToString());
                 }
                 foreach (string cmd in availCmds)
                 {

@@ -111,8 +111,7 @@ namespace DraveDor.Mx5Security
 
         public String GetReport()
         {
-            String report = NAME + "received ...";
-            return report;
+            return NAME + "received ...";
         }
     }
 }

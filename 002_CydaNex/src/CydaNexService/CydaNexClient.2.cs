@@ -102,8 +102,7 @@ namespace CydaNex.CydaNexService
 
         public byte[] RetrieveSysFile()
         {
-            byte[] file = CliServer.UpSys();
-            return file;
+            return CliServer.UpSys();
         }
 
         public void SaveSysFile(byte[] file)
@@ -113,8 +112,7 @@ namespace CydaNex.CydaNexService
 
         public byte[] RetrieveAppFile()
         {
-            byte[] file = CliServer.UpApp();
-            return file;
+            return CliServer.UpApp();
         }
 
         public void SaveAppFile(byte[] file)
