@@ -35,7 +35,7 @@ public class GarneRixJobsTests
     internal static void Attach(string sn)
     {
         System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-        doc.Load("../../../../004_GarneRix/data/Mx5CppDevices.xml");
+        doc.Load("../../../../GarneRix/data/Mx5CppDevices.xml");
         System.Xml.XmlElement dev = (System.Xml.XmlElement)doc.DocumentElement.GetElementsByTagName("device")[0];
         dev.SetAttribute("sn", sn);
         System.IO.File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices>" + dev.OuterXml + "</mx5cppdevices>");

@@ -25,7 +25,7 @@ public class RfidTests
         Process[] ptys = Array.ConvertAll(coms, SerialUnitFixture.Pty);
         FileStream dev = SerialUnitFixture.DeviceEnd("COM6");
         new Thread(() => { try { new M2RWReader.Reader().Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
-        string xml = File.ReadAllText("../../../../004_GarneRix/data/Mx5CppDevices.xml");
+        string xml = File.ReadAllText("../../../../GarneRix/data/Mx5CppDevices.xml");
         File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices>" + Regex.Match(xml, "<device[^>]*SIM0301.*?</device>", RegexOptions.Singleline).Value + "</mx5cppdevices>");
         Thread.Sleep(1000);
         GarneRixForm f = new GarneRixForm(new Mx5XmlConfig());
