@@ -5,7 +5,8 @@ using System.Windows.Forms;
 using GarneRix;
 using Xunit;
 
-// Jobs 1-5 and 12 of the main window, through the form's own handlers, on the stand-in reader.
+// The main window's device selection, settings tabs, reboot and factory reset, and plug/unplug
+// handling, through the form's own handlers, on the stand-in reader.
 [Collection("devices")]
 public class GarneRixJobsTests
 {
@@ -34,7 +35,7 @@ public class GarneRixJobsTests
     internal static void Attach(string sn)
     {
         System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-        doc.Load("../../../../004_GarneRix/data/Mx5CppDevices.xml");
+        doc.Load("../../../../GarneRix/data/Mx5CppDevices.xml");
         System.Xml.XmlElement dev = (System.Xml.XmlElement)doc.DocumentElement.GetElementsByTagName("device")[0];
         dev.SetAttribute("sn", sn);
         System.IO.File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices>" + dev.OuterXml + "</mx5cppdevices>");
@@ -90,6 +91,23 @@ public class GarneRixJobsTests
         Assert.Equal("DeviceSettingsTabPage", F<TabControl>(f, "mainTabControl").SelectedTab.Name);
         Assert.Equal("ModuleTabPage_1;MsrTabPage;BarcodeTabPage;RfidTabPage;EmTabPage;SmartCardTabPage;TestTabPage1;DebugTabPage;", Tabs(f, "DeviceTabControl"));
         Assert.Equal("Model: MX5-MAG-2D-HF-EM-SC", F<Label>(f, "ModuleInformation1Label_1").Text);
+        f.Close();
+    }
+
+    [Fact]
+    public void KeepsTheLastCustomPaddingOption()
+    {
+        // RFID-HF and EM output in hex with custom padding, the option at its limit of 20.
+        Attach("PAD1");
+        System.IO.File.WriteAllText("Mx5CppDevices.xml", System.IO.File.ReadAllText("Mx5CppDevices.xml")
+            .Replace("val=\"00 00 00 0D 00\"", "val=\"04 00 00 0D 00\"").Replace("val=\"00 00 00 00\"", "val=\"14 00 14 14\""));
+        Thread.Sleep(1000);
+        GarneRixForm f = new GarneRixForm(new DraveDor.Mx5Xml.Mx5XmlConfigurations.Mx5XmlConfig());
+        f.Show();
+        Scanned(f);
+        Click(f, "MainSelectButton_Click");
+        Assert.Equal(20, F<ComboBox>(f, "EmCustomPaddingTruncationComboBox").SelectedIndex);
+        Assert.Equal(20, F<ComboBox>(f, "RfidCustomPaddingTruncationComboBox").SelectedIndex);
         f.Close();
     }
 

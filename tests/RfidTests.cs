@@ -25,7 +25,7 @@ public class RfidTests
         Process[] ptys = Array.ConvertAll(coms, SerialUnitFixture.Pty);
         FileStream dev = SerialUnitFixture.DeviceEnd("COM6");
         new Thread(() => { try { new M2RWReader.Reader().Serve(dev); } catch (Exception) { } }) { IsBackground = true }.Start();
-        string xml = File.ReadAllText("../../../../004_GarneRix/data/Mx5CppDevices.xml");
+        string xml = File.ReadAllText("../../../../GarneRix/data/Mx5CppDevices.xml");
         File.WriteAllText("Mx5CppDevices.xml", "<mx5cppdevices>" + Regex.Match(xml, "<device[^>]*SIM0301.*?</device>", RegexOptions.Singleline).Value + "</mx5cppdevices>");
         Thread.Sleep(1000);
         GarneRixForm f = new GarneRixForm(new Mx5XmlConfig());
@@ -48,6 +48,22 @@ public class RfidTests
             Pump(3000);
             Assert.True(F<CheckBox>(f, "RfidEMCheckBox").Checked && F<RadioButton>(f, "RfidMemoryAutoReadRadioButton").Checked && F<RadioButton>(f, "RfidIso15693RadioButton").Checked);
             Assert.Equal("A1B2C3D4E5F6 0010 0004", F<TextBox>(f, "RfidReadingPassTextBox").Text + " " + F<TextBox>(f, "RfidStartAddressTextBox").Text + " " + F<TextBox>(f, "RfidBlksToReadTextBox").Text);
+            // A save refused for an address past the card keeps the change unsaved; with auto-read
+            // off, the memory boxes stay off after Get.
+            F<CheckBox>(f, "RfidEMCheckBox").Checked = false;
+            F<TextBox>(f, "RfidStartAddressTextBox").Text = "001A";
+            Answer("OK");
+            Click(f, "btnSaveNewSettings_Click");
+            F<CheckBox>(f, "RfidMagAutoReadCheckBox").Checked ^= true;
+            F<CheckBox>(f, "RfidMagAutoReadCheckBox").Checked ^= true;
+            Assert.True(F<Button>(f, "btnSaveDeviceSettings").Enabled);
+            F<TextBox>(f, "RfidStartAddressTextBox").Text = "0010";
+            F<CheckBox>(f, "RfidAutoReadCheckBox").Checked = false;
+            Click(f, "btnSaveNewSettings_Click");
+            Pump(3000);
+            Click(f, "btnGetCurrentSettings_Click");
+            Pump(3000);
+            Assert.False(F<TextBox>(f, "RfidStartAddressTextBox").Enabled);
         }
         finally
         {

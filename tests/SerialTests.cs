@@ -109,6 +109,10 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
             Assert.Equal("1.0", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E, 0x30, 0xE1, 0x2F })); // crc16("1.0") = E12F
             Assert.Equal("", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E, 0x30, 0xE1, 0x2E }));
             Assert.Equal("", answer(new byte[] { 0x40, 0x40, 0x40, 0xBC, 3, 0x31, 0x2E }));
+            // A unit that answers nothing gives a profile with no blocks, also when bound again.
+            Mx5SRLProfile silent = new Mx5SRLProfile(k9j);
+            silent.BindMaster(k9j);
+            Assert.Null(silent.HWID);
             k9j.MX5COMM.Stop();
             GlobalSerialPort.CloseExistingPort("COM7");
             dev.Dispose();
@@ -121,8 +125,7 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
 }
 
 // A K9J unit (stubs/SerialUnit) on a socat pty pair ./port <-> ./port.dev with its upload folder,
-// listed beside a HID reader (Mx5Usb lists virtual COM interfaces only next to HID ones), and the
-// form with the unit selected on the device list.
+// listed beside a HID reader, and the form with the unit selected on the device list.
 internal sealed class K9JForm : IDisposable
 {
     public readonly GarneRixForm Form;
@@ -168,7 +171,7 @@ internal sealed class K9JForm : IDisposable
     }
 }
 
-// Job 7: a K9J unit's settings file (its four blocks and hardware ID) through the form's handlers.
+// A K9J unit's settings file (its four blocks and hardware ID) through the form's handlers.
 [Collection("devices")]
 public class SerialFileJobTests
 {
@@ -282,7 +285,8 @@ public class SerialTabJobTests
     }
 }
 
-// Jobs 2 and 3 and the Test and Developer tabs of a K9J unit, through the form's handlers.
+// Saving each settings tab, reading it back and the factory reset, and the Test and Developer tabs
+// of a K9J unit, through the form's handlers.
 [Collection("devices")]
 public class SerialJobTests
 {
@@ -310,6 +314,10 @@ public class SerialJobTests
             string[] cmds = { "Left Shift 1 Bit(s)", "Reverse By Byte" };
             string[] pages = { "SrlMsrTabPage", "SrlBarcodeTabPage", "ModuleTabPage_1" }, boxes = { "SrlMsrT2SsCheckBox", "SrlBarcodeSendCRCheckBox", "SoundOnCheckBox_1" };
             Func<string> checks = () => string.Concat(boxes.Select(c => F<CheckBox>(f, c).Checked ? 1 : 0));
+            Func<Mx5SRLProfile> profile = () => F<CydaNexUI>(f, "CliUi").GetClients().CLIENTS[0].SRLPROFILE;
+            byte[] gen = profile().GEN_SETTINGS.SelectMany(a => a).ToArray();
+            gen[6 + 10 + 5] = 7;                                            // a stored byte no control shows
+            profile().SaveSettings(gen, 1);
             Tab(f, "SrlRfidTabPage");
             for (int i = 0; i < 2; i++)
             {
@@ -327,6 +335,7 @@ public class SerialJobTests
 
             Reopen(k9j);
             Assert.Equal("000", checks());
+            Assert.Equal(7, profile().GEN_SETTINGS[2][5]);
             Assert.Equal(cmds, list.Items.Cast<string>());
             Answer("Yes");
             Click(f, "btnResetToDefaults_Click");
