@@ -176,6 +176,13 @@ public class GarneRixFileJobsTests
         using (Dialogs(smd)) Click(f, "BrowseOpenDummyBtn_Click");
         Assert.Equal("Device Hardware ID: 1800", F<Label>(f, "FileDummyHWIDLabel").Text);
         Assert.Equal("front desk", F<TextBox>(f, "FileDummyDescriptionTextBox").Text);
+        // A file holding a type that no settings file holds is refused as a corrupted one.
+        string odd = Path.GetFullPath("odd.smd");
+        using (Stream s = File.Create(odd))
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, new List<object> { new[] { "a", "b", "c", "d" }, new Version(1, 0) });
+        said.Clear();
+        using (Dialogs(odd, said)) Click(f, "BrowseOpenDummyBtn_Click");
+        Assert.Contains(said, t => t.StartsWith("An error has occurred when reading the settings file."));
         f.Close();
     }
 

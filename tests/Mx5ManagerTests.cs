@@ -51,6 +51,20 @@ public class Mx5ManagerTests
         Assert.IsType<Mx5SettingRfidRead>(Assert.Single(changed));
     }
 
+    // A barcode config holding only its header lists no registers; the read sequence takes its
+    // config's chain id, and ENABLE reads back as set.
+    [Fact]
+    public void BarcodeReadSequenceKeepsChainAndEnable()
+    {
+        Mx5SettingBarcodeReadSequence seq = new Mx5SettingBarcodeReadSequence(0x5400, Mx5SettingFactory.File2Settings(P(0x5400, 0x00, 0x54, 5)));
+        Assert.Null(seq.REGVALS);
+        Assert.Equal(0x5400, seq.CHAIN_ID);
+        seq.ENABLE = false;
+        Assert.False(seq.ENABLE);
+        seq.ENABLE = true;
+        Assert.True(seq.ENABLE);
+    }
+
     [Fact]
     public void MsrTrackEditsReachTheSettingBytes()
     {

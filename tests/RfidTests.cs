@@ -112,13 +112,16 @@ public class RfidTests
             Assert.Equal(1, ((ComboBox)f("RFIDDualSelectionComboBox")).Items.Count);
             Assert.Equal("RFID-Dual Version: RDR-80581AKU", ((Label)f("RFIDDualFWVersion")).Text);
 
-            ((ComboBox)f("CARDTYPE2")).SelectedIndex = 3;
+            int keri = ((ComboBox)f("CARDTYPE2")).Items.IndexOf("Keri PSC-1 26 Bit");
+            ((ComboBox)f("CARDTYPE2")).SelectedIndex = keri;
             ((CheckBox)f("PRIORITY2")).Checked = ((CheckBox)f("RFIDDualBeep1CheckBox")).Checked = true;
             call("RFIDDual_SaveSettingsClicked");
+            RFIDeas_pcProxAPI.pcProxDLLAPI.SetActConfig(1);
+            Assert.Equal(0xEA02, RFIDeas_pcProxAPI.pcProxDLLAPI.GetCardType());      // the chosen label's code
             ((ComboBox)f("CARDTYPE2")).SelectedIndex = 0;
             ((CheckBox)f("PRIORITY2")).Checked = ((CheckBox)f("RFIDDualBeep1CheckBox")).Checked = false;
             call("RFIDDual_RefreshClicked");
-            Assert.Equal(3, ((ComboBox)f("CARDTYPE2")).SelectedIndex);
+            Assert.Equal(keri, ((ComboBox)f("CARDTYPE2")).SelectedIndex);
             Assert.True(((CheckBox)f("PRIORITY2")).Checked && ((CheckBox)f("RFIDDualBeep1CheckBox")).Checked);
             Assert.False(((CheckBox)f("PRIORITY1")).Checked || ((CheckBox)f("RFIDDualBeep2CheckBox")).Checked);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -80,6 +81,29 @@ public class SerialTests : IClassFixture<SerialUnitFixture>
         profile.BindMaster(m);
         Assert.Equal(2, profile.CHANNEL_NUM);
         Assert.Equal(HWID, profile.HWID);
+    }
+
+    // A block that failed its check at the read is kept null for the settings file, not built.
+    [Fact]
+    public void SettingsFileBlocks_AMissingBlockStaysNull()
+    {
+        Mx5SRLProfile profile = new Mx5SRLProfile(new NoMsrBlock(m.MX5COMM));
+        profile.Settings2FilePrep();
+        Assert.Null(profile.CURRENT_SETTINGS[1]);
+        Assert.NotNull(profile.CURRENT_SETTINGS[0]);
+    }
+
+    class NoMsrBlock : K9JSrlMaster
+    {
+        public NoMsrBlock(DraveDor.Mx5Comm.Mx5Comm comm) : base(comm)
+        {
+        }
+
+        public override void getCurrentSettings()
+        {
+            base.getCurrentSettings();
+            blocks[1] = null;
+        }
     }
 
     [Fact]
@@ -235,8 +259,9 @@ public class SerialTabJobTests
     [Fact]
     public void WifiTab_RefreshOnAddForgetOff()
     {
+        List<string> said = new List<string>();
         using (K9JForm k9j = new K9JForm("COM12", "."))     // the unit sees the access points the PC sees
-        using (Dialogs(null))
+        using (Dialogs(null, said))
         {
             GarneRixForm f = Open(k9j);
             Action<string> click = h =>
@@ -245,8 +270,16 @@ public class SerialTabJobTests
                 Pump(1000);                 // waits out its progress bar
             };
             File.WriteAllText("AccessPoints.txt", "Lab;secret");
+            F<TabControl>(f, "DeviceTabControl").SelectedTab = F<TabPage>(f, "WifiTabPage");
+            Control.CheckForIllegalCrossThreadCalls = true;     // the progress bar is changed on its own thread only
             click("refreshWifiPage");
+            Control.CheckForIllegalCrossThreadCalls = false;
+            Assert.False(F<ProgressBar>(f, "refreshWifiProgressBar").Visible);
             click("wifiOn");
+            // A name with a line break is not sent into the unit's network configuration.
+            F<ComboBox>(f, "ssidComboBox").Text = "Lab\nLab";
+            click("saveNetwork");
+            Assert.Contains(said, t => t.Contains("no line breaks"));
             foreach (string psk in new[] { "wrongpw", "secret" })
             {
                 F<ComboBox>(f, "ssidComboBox").SelectedItem = "Lab";
@@ -264,23 +297,32 @@ public class SerialTabJobTests
     [Fact]
     public void FirmwareTab_Upgrade()
     {
-        int sshd = int.Parse(Process.Start(new ProcessStartInfo("bash", "../../../../stubs/SerialUnit/sftp.sh .") { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadLine());
-        try
+        Directory.CreateDirectory("fw");
+        foreach (string folder in new[] { ".", "fw" })     // an upload to fw never reaches the unit, which never reports it done
         {
-            using (K9JForm k9j = new K9JForm("COM11", "."))
-            using (Dialogs(Path.GetFullPath("K9J.fmd")))
+            int sshd = int.Parse(Process.Start(new ProcessStartInfo("bash", "../../../../stubs/SerialUnit/sftp.sh " + folder) { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadLine());
+            List<string> said = new List<string>();
+            try
             {
-                Click(Open(k9j), "btnFirmwareUpgrade_Click");
-                File.WriteAllBytes("K9J.fmd", Mx5ManagerTests.Fmd(new byte[16], 0, 0));
-                Click(Open(k9j), "SrlFwupBrowseButton_Click");
-                Click(k9j.Form, "SrlFwupUpdateFirmwareButton_Click");
-                Pump(15000); // upload, reboot
-                Assert.EndsWith("BOS Version: 0.48.4", F<Label>(Open(k9j), "ModuleInformation2Label_1").Text);
+                using (K9JForm k9j = new K9JForm("COM11", "."))
+                using (Dialogs(Path.GetFullPath("K9J.fmd"), said))
+                {
+                    Click(Open(k9j), "btnFirmwareUpgrade_Click");
+                    File.WriteAllBytes("K9J.fmd", Mx5ManagerTests.Fmd(new byte[16], 0, 0));
+                    Click(Open(k9j), "SrlFwupBrowseButton_Click");
+                    Click(k9j.Form, "SrlFwupUpdateFirmwareButton_Click");
+                    for (int i = 0; i < (folder == "." ? 15 : 90) && !said.Any(t => t.StartsWith("Failed to upgrade")); i++)
+                        Pump(1000); // upload, reboot; or upload and three polls
+                    if (folder == ".")
+                        Assert.EndsWith("BOS Version: 0.48.4", F<Label>(Open(k9j), "ModuleInformation2Label_1").Text);
+                    else
+                        Assert.Contains(said, t => t.StartsWith("Failed to upgrade"));
+                }
             }
-        }
-        finally
-        {
-            Process.GetProcessById(sshd).Kill();
+            finally
+            {
+                Process.GetProcessById(sshd).Kill();
+            }
         }
     }
 }

@@ -640,6 +640,12 @@ namespace DraveDor
                             {
                                 return false;
                             }
+                            // A deleted profile's successors move down one index.
+                            if (!found)
+                            {
+                                i--;
+                                wcnt--;
+                            }
 
                         }
                         else
@@ -719,6 +725,12 @@ namespace DraveDor
                             if (!found && !DelAppProfile(Master, profile.ID))
                             {
                                 return false;
+                            }
+                            // A deleted profile's successors move down one index.
+                            if (!found)
+                            {
+                                i--;
+                                wcnt--;
                             }
 
                         }

@@ -646,8 +646,8 @@ namespace DraveDor
                     if( Master.ReadProfile( (byte)0,
                         (byte)0, ref profileCount, out profile ) )
                     {
-                        // Indexes are read after earlier deletions within the same loop, so the
-                        // device-side numbering may shift while it runs.
+                        // A deletion moves the later profiles down one index, so the loop steps
+                        // back and counts one fewer.
                         for( UInt16 index = 0; index < profileCount; index++ )
                         {
                             if( Master.ReadProfile(
@@ -669,6 +669,9 @@ namespace DraveDor
                                     {
                                         return false;
                                     }
+                                    // The next profile moved down into this index.
+                                    index--;
+                                    profileCount--;
                                 }
                             }
                             else
@@ -739,6 +742,9 @@ namespace DraveDor
                                     {
                                         return false;
                                     }
+                                    // The next profile moved down into this index.
+                                    index--;
+                                    profileCount--;
                                 }
                             }
                             else

@@ -303,6 +303,7 @@ namespace GarneRix
                     FileOpenPathTextBox.Text = Path.GetFullPath(dialog.FileName);
 
                     var BinaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    BinaryFormatter.Binder = new SettingsFileBinder();
 
                     Object Settings = null;
                     try
@@ -422,6 +423,7 @@ namespace GarneRix
                     FileDummyPathTextBox.Text = Path.GetFullPath(dialog.FileName);
 
                     var BinaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    BinaryFormatter.Binder = new SettingsFileBinder();
 
                     Object Settings = null;
                     try
@@ -843,6 +845,34 @@ namespace GarneRix
         private int CountFPDevices()
         {
             return DPUruNet.ReaderCollection.GetReaders().Count();
+        }
+
+        /// <summary>
+        /// A settings file is read back only as the types a saved file holds: strings, primitives,
+        /// arrays and lists of them, and the settings classes of this program's own assemblies.
+        /// Any other type makes the read fail as a corrupted file does.
+        /// </summary>
+        private sealed class SettingsFileBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (!IsSettingsFileType(type))
+                    throw new System.Runtime.Serialization.SerializationException("Unexpected type in settings file: " + typeName);
+                return type;
+            }
+
+            private static bool IsSettingsFileType(Type type)
+            {
+                if (type == null)
+                    return false;
+                if (type.IsArray)
+                    return IsSettingsFileType(type.GetElementType());
+                if (type.IsGenericType)
+                    return type.GetGenericTypeDefinition() == typeof(List<>) && type.GetGenericArguments().All(IsSettingsFileType);
+                return type.IsPrimitive || type == typeof(string) || type == typeof(object)
+                    || new[] { typeof(GarneRixForm), typeof(Mx5Manager.Mx5Settings.Mx5Setting), typeof(DraveDor.Mx5Profile.Mx5BL3Profile) }.Any(t => t.Assembly == type.Assembly);
+            }
         }
     }
 }

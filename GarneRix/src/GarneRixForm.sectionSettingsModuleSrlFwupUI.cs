@@ -614,11 +614,12 @@ namespace GarneRix
                     // Join blocks the worker until the timed wait ends; CheckUpgradeFinished must
                     // not be polled before the estimated write time has elapsed.
                     thread.Join();
-                    // Up to three polls of 20000 ms each after the timed wait; UpgradeResult is
-                    // set true whether or not any poll reports completion.
+                    // Up to three polls of 20000 ms each after the timed wait; the upgrade counts
+                    // as done only when a poll reports completion.
                     for (int i = 98; i <= 100; i++)
                     {
-                        if (serialMaster.CheckUpgradeFinished(20000))
+                        UpgradeResult = serialMaster.CheckUpgradeFinished(20000);
+                        if (UpgradeResult)
                         {
                             UpgradeWorker.ReportProgress(100);
                             break;
@@ -626,8 +627,6 @@ namespace GarneRix
                         UpgradeWorker.ReportProgress(i);
                     }
                     UpgradeWorker.ReportProgress(100);
-
-                    UpgradeResult = true;
                 }
 
                 else

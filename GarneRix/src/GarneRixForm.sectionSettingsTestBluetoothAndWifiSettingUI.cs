@@ -879,7 +879,10 @@ namespace GarneRix
                 serialMaster = null;
                 progressBar_backgroundWorker = new BackgroundWorker();
                 progressBar_backgroundWorker.WorkerSupportsCancellation = true;
+                progressBar_backgroundWorker.WorkerReportsProgress = true;
                 progressBar_backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
+                progressBar_backgroundWorker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker_ProgressChanged);
+                progressBar_backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
             }
 
             public void UpdateClient(CydaNexClient CliClient)
@@ -1025,8 +1028,8 @@ namespace GarneRix
             }
 
             /// <summary>
-            /// The progress bar worker animates while the blocking device call runs on the UI
-            /// thread, and is then told to stop.
+            /// The progress bar worker runs while the blocking device call runs on the UI thread,
+            /// and is then told to stop; its steps are drawn once the UI thread is free again.
             /// </summary>
             public void RefreshUI()
             {
@@ -1101,6 +1104,11 @@ namespace GarneRix
                     {
                         MessageBox.Show("Please ensure the network name is present before clicking \"Save Network\"");
                     }
+                    // A line break would end the quoted value and start a new configuration line.
+                    else if ((ssidComboBox.Text + pskTextBox.Text).Any(char.IsControl))
+                    {
+                        MessageBox.Show("Please ensure the network name and password hold no line breaks or other control characters before clicking \"Save Network\"");
+                    }
                     else
                     {
                         ssid += "\"" + ssidComboBox.Text + "\"";
@@ -1118,7 +1126,8 @@ namespace GarneRix
 
             /// <summary>
             /// Steps the progress bar every 300 ms until it is full or the worker is cancelled; on
-            /// cancel it fills the bar, waits briefly, then resets and hides it.
+            /// cancel it fills the bar and waits briefly, and RunWorkerCompleted then resets and
+            /// hides it. The bar is changed only on the UI thread, through ProgressChanged.
             /// </summary>
             private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
             {
@@ -1127,24 +1136,25 @@ namespace GarneRix
                 {
                     if (worker.CancellationPending)
                     {
-                        refreshWifiProgressBar.Value = 100;
+                        worker.ReportProgress(100);
                         Thread.Sleep(300);
                         break;
                     }
                     else
                     {
-                        refreshWifiProgressBar.PerformStep();
+                        worker.ReportProgress(0);
                     }
 
                     Thread.Sleep(300);
                 }
-                refreshWifiProgressBar.Value = 0;
-                refreshWifiProgressBar.Hide();
             }
 
             private void backgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
             {
-                refreshWifiProgressBar.PerformStep();
+                if (e.ProgressPercentage == 100)
+                    refreshWifiProgressBar.Value = 100;
+                else
+                    refreshWifiProgressBar.PerformStep();
             }
 
             private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

@@ -565,16 +565,18 @@ namespace DraveDor.Mx5Profile
         public void Settings2FilePrep()
         {
             Mx5SrlPacket packetCreator = new Mx5SrlPacket();
-            byte[] gen = genSettings.SelectMany(a=>a).ToArray();
-            byte[] msr = msrSettings.SelectMany(a=>a).ToArray();
-            byte[] cam = camSettings.SelectMany(a=>a).ToArray();
-            byte[] rfid = rfidSettings.SelectMany(a => a).ToArray();
+            // A block the unit did not give has null parts; it stays null, and a null block is
+            // not written back.
+            byte[] gen = genSettings.Contains(null) ? null : genSettings.SelectMany(a=>a).ToArray();
+            byte[] msr = msrSettings.Contains(null) ? null : msrSettings.SelectMany(a=>a).ToArray();
+            byte[] cam = camSettings.Contains(null) ? null : camSettings.SelectMany(a=>a).ToArray();
+            byte[] rfid = rfidSettings.Contains(null) ? null : rfidSettings.SelectMany(a => a).ToArray();
 
             currentSettings.Clear();
-            currentSettings.Add(packetCreator.CreateBlock(gen, (int)BlockTypes.GEN_BLOCK)); 
-            currentSettings.Add(packetCreator.CreateBlock(msr, (int)BlockTypes.MSR_BLOCK)); 
-            currentSettings.Add(packetCreator.CreateBlock(cam, (int)BlockTypes.CAM_BLOCK)); 
-            currentSettings.Add(packetCreator.CreateBlock(rfid, (int)BlockTypes.RFID_BLOCK)); 
+            currentSettings.Add(gen == null ? null : packetCreator.CreateBlock(gen, (int)BlockTypes.GEN_BLOCK)); 
+            currentSettings.Add(msr == null ? null : packetCreator.CreateBlock(msr, (int)BlockTypes.MSR_BLOCK)); 
+            currentSettings.Add(cam == null ? null : packetCreator.CreateBlock(cam, (int)BlockTypes.CAM_BLOCK)); 
+            currentSettings.Add(rfid == null ? null : packetCreator.CreateBlock(rfid, (int)BlockTypes.RFID_BLOCK)); 
         }
         #endregion
     }

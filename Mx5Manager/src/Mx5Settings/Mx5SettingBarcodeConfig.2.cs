@@ -414,9 +414,8 @@ namespace Mx5Manager.Mx5Settings
         }
 
         /// <summary>
-        /// The setter stores the sequence's own id for true and 0 for false, yet the getter reports
-        /// true only when the chain id differs from the own id, so reading back gives the opposite
-        /// of what was set except when the own id is 0.
+        /// The setter stores the sequence's own id for true and 0 for false; the getter reports
+        /// true for any chain id but 0.
         /// </summary>
         public Boolean ENABLE
         {
@@ -434,7 +433,7 @@ namespace Mx5Manager.Mx5Settings
 
             get
             {
-                return (ID != CHAIN_ID);
+                return (CHAIN_ID != 0x0000);
             }
         }
 
@@ -459,6 +458,11 @@ namespace Mx5Manager.Mx5Settings
                     // throws here.
                     foreach (Mx5SettingBarcodeConfig Config in Settings)
                     {
+                        // A config holding only its header has no register list.
+                        if (Config.REGVALS == null)
+                        {
+                            continue;
+                        }
                         foreach (Mx5SettingBarcodeRegVal RegVal in Config.REGVALS)
                         {
                             if (RegVals == null)
@@ -535,8 +539,9 @@ namespace Mx5Manager.Mx5Settings
                     Settings = new List<Mx5Setting>();
                     Settings.Add(BarcodeSetting);
                     // The delay starts with the primary config's value and is replaced by the
-                    // chained config's value when one is found.
+                    // chained config's value when one is found; the chain id is the primary's.
                     delay = ((Mx5SettingBarcodeConfig)BarcodeSetting).DELAY;
+                    ChainId = ((Mx5SettingBarcodeConfig)BarcodeSetting).CHAIN_ID;
 
                     if (((Mx5SettingBarcodeConfig)BarcodeSetting).ID != ((Mx5SettingBarcodeConfig)BarcodeSetting).CHAIN_ID)
                     {

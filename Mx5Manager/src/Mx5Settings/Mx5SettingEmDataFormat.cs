@@ -1,5 +1,5 @@
 /*
- * Holds the one-byte RFID-LF data format record and packs it into a profile entry under ID 0x5304
+ * Holds the one-byte RFID-LF data format record and packs it into a profile entry under ID 0x5314
  * with TLV tag 0x24. Update looks only at the first byte: an empty incoming record is never a
  * change. A differing first byte makes this record adopt the incoming bytes and return that
  * record.
@@ -11,7 +11,7 @@ namespace Mx5Manager.Mx5Settings
 {
     public class Mx5SettingEmDataFormat : Mx5Setting
     {
-        public const ushort SETTING_ID = 0x5304;
+        public const ushort SETTING_ID = 0x5314;
         public const ushort SETTING_NO = 0x0000;
 
         private byte format = 0x00;

@@ -18,7 +18,7 @@ namespace Mx5Manager.Mx5Settings
         public Mx5SettingHwId()
             :base(SETTING_ID,SETTING_NO)
         {
-            this.BYTES = null;
+            this.BYTES = new byte[0];
             this.NAME = "H/W ID";
         }
 

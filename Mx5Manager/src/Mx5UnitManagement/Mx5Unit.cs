@@ -45,6 +45,9 @@ namespace Mx5Manager.Mx5UnitManagement
         public bool Add(Mx5UsbDevice Device) {
             Mx5UnitKey devKey = GetUnitKey(Device);
             if (CanGroup(this.Key, devKey)) {
+                if (this.Key == null) {
+                    this.Key = devKey;
+                }
                 if (this.Devices == null) {
                     Devices = new List<Mx5UsbDevice>();
                 }
@@ -62,8 +65,8 @@ namespace Mx5Manager.Mx5UnitManagement
 
         /// <summary>
         /// A null new key, which comes from a device that failed to open, never groups, and neither
-        /// does a key equal to four zero bytes. A null unit key accepts any other key without
-        /// adopting it.
+        /// does a key equal to four zero bytes. A null unit key accepts any other key; Add then
+        /// adopts it.
         /// </summary>
         public static bool CanGroup(Mx5UnitKey CurKey, Mx5UnitKey NewKey) {
             if (NewKey == null || NewKey.Equal(new Mx5UnitKey(new byte[4]))) {
