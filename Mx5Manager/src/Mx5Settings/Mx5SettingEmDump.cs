@@ -62,6 +62,11 @@ namespace Mx5Manager.Mx5Settings
             if(NewEmDump.BYTES.Length>0 && !NewEmDump.BYTES.SequenceEqual(BYTES))
             {
                 BYTES = NewEmDump.BYTES;
+                flags = BYTES[0];
+                ss = BYTES[1];
+                es = BYTES[2];
+                cr = BYTES[3];
+                lf = BYTES[4];
                 return NewEmDump;
             }
             return null;
