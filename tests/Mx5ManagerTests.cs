@@ -49,6 +49,14 @@ public class Mx5ManagerTests
         Mx5SettingFactory.CompareSettings(Mx5SettingFactory.File2Settings(P(0x5303, 1, 1, 0, 0)),
             Mx5SettingFactory.File2Settings(P(0x5303, 1, 5, 0, 0)), out removed, out changed, out added);
         Assert.IsType<Mx5SettingRfidRead>(Assert.Single(changed));
+        // The barcode format and flasher counters keep the read or taken values through Refresh.
+        Mx5SettingBarcodeFormat format = (Mx5SettingBarcodeFormat)Mx5SettingFactory.File2Settings(P(0x5420, 3))[0];
+        format.Refresh();
+        Assert.Equal(3, format.BYTES[0]);
+        Mx5SettingFlasherCounters counters = (Mx5SettingFlasherCounters)Mx5SettingFactory.File2Settings(P(0x4F00, new byte[12]))[0];
+        counters.Update(Mx5SettingFactory.File2Settings(P(0x4F00, 5, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0, 0))[0]);
+        counters.Refresh();
+        Assert.Equal(new byte[] { 5, 0, 0, 0, 1 }, counters.BYTES.Take(5));
     }
 
     // A barcode config holding only its header lists no registers; the read sequence takes its

@@ -19,6 +19,8 @@ namespace Mx5Manager.Mx5Settings
             : base(Profile)
         {
             NAME = "BARCODE format";
+            if (BYTES != null && BYTES.Length > 0)
+                format = BYTES[0];
         }
 
         public override Mx5BL3Profile GetProfile()
@@ -35,6 +37,7 @@ namespace Mx5Manager.Mx5Settings
                 if (BarcodeFormat.BYTES[0] != BYTES[0])
                 {
                     BYTES = BarcodeFormat.BYTES;
+                    format = BYTES[0];
                     return BarcodeFormat;
                 }
             }

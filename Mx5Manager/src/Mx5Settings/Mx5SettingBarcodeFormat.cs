@@ -1,5 +1,5 @@
 /*
- * Holds the one-byte barcode format record and packs it into a profile entry under ID 0x5400 with
+ * Holds the one-byte barcode format record and packs it into a profile entry under ID 0x5420 with
  * TLV tag 0x24. Update compares only the first byte of the incoming record and adopts its bytes
  * when that byte differs. It returns the new record as the change, or null when nothing changed.
  */
@@ -10,7 +10,7 @@ namespace Mx5Manager.Mx5Settings
 {
     public class Mx5SettingBarcodeFormat : Mx5Setting
     {
-        public const ushort SETTING_ID = 0x5400;
+        public const ushort SETTING_ID = 0x5420;
         public const ushort SETTING_NO = 0x0000;
 
         private byte format=0x00;

@@ -63,9 +63,10 @@ namespace Mx5Manager.Mx5Settings
             // trigger an upload.
             if (this.COUNTS != setting.COUNTS)
             {
-                // The bytes are replaced but MaxCount keeps its old value, so a later Refresh
-                // writes the old count back over them.
                 this.BYTES = NewSetting.BYTES;
+                this.MaxCount = setting.MaxCount;
+                this.UsedCount = setting.UsedCount;
+                this.FailCount = setting.FailCount;
                 return setting;
             }
 
